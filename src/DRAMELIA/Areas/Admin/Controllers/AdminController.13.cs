@@ -1,0 +1,76 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using DRAMELIA;
+using DRAMELIA.Models;
+using DRAMELIA.Models.Admin;
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class AdminController : Controller
+    {
+        public ActionResult ExpireStaff(string id)
+        {
+
+            var user = db.Users.Find(id);
+            user.IsActive = false;
+            db.Entry(user).State = System.Data.Entity.EntityState.Modified;
+            db.SaveChanges();
+            var recievedChats = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
+
+            foreach (var chat in recievedChats)
+            {
+
+                var messages = db.Messages.Where(m => m.ChatId == chat.Id);
+
+
+                foreach (var mes in messages)
+
+                {
+                    db.Messages.Remove(mes);
+
+                }
+            }
+
+            db.SaveChanges();
+            var recievedChatsDup = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
+
+
+            foreach (var chat in recievedChatsDup)
+            {
+
+                db.Chats.Remove(chat);
+            }
+            db.SaveChanges();
+
+
+            TempData["expirestaff"] = "success";
+            return RedirectToAction("ViewStaff", new { isActive = false });
+        }
+
+        public ActionResult ReactivateStaff(string id)
+        {
+            var user = db.Users.Find(id);
+            {
+                user.IsActive = true;
+                user.UpdatedAt=DateTime.Now;
+                db.Entry(user).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+            }
+            
+            TempData["reactivatestaff"] = "success";
+
+            return RedirectToAction("ViewStaff", new { isActive = true });
+        }
+
+
+    }
+
+
+
+
+
+
+}

@@ -1,0 +1,122 @@
+using DRAMELIA.Models;
+using DRAMELIA.Models.Admin;
+using System;
+using System.Net;
+using System.Web;
+using System.Web.Mvc;
+
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class BlogsController : Controller
+    {
+        /// <summary>
+        /// Turns a blog post back on. The caller must be signed in, and must be an admin or an
+        /// active staff member with blog rights. The id must match an existing post.
+        /// </summary>
+        public ActionResult ActiveBlog(int? id)
+        {
+            ApplicationUser staffUser = getLoginUser();
+            if (staffUser != null)
+            {
+                // Both sides are cast to int here. The staff branch below compares the enum values
+                // directly, so either form matches the same users.
+                if ((int)staffUser.LoginType == (int)userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = staffUser.DisplayName;
+                    ViewBag.Image = staffUser.ImageUrl;
+                    // Admins see every menu section, including invoices. The staff branch never
+                    // sets InvoiceManagement, so staff never see it.
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (staffUser.LoginType == userType.staff)
+                {
+                    // An inactive staff account is logged out rather than sent home, so its
+                    // session ends.
+                    if (!staffUser.IsActive)
+                    {
+                        return RedirectToAction("LogOut", "Account", new { ActiveFlag = "" });
+                    }
+                    // The test is != true, so a null right counts as no right.
+                    if (staffUser.BlogsManagement != true)
+                    {
+                        return RedirectToAction("Index", "Home", new { ActiveFlag = "" });
+                    }
+                    ViewBag.DisplayName = staffUser.DisplayName;
+                    ViewBag.Image = staffUser.ImageUrl;
+                    if (staffUser.AdManagement == true)
+                    {
+                        ViewBag.AdManagement = true;
+                    }
+                    if (staffUser.BlogsManagement == true)
+                    {
+                        ViewBag.BlogsManagement = true;
+                    }
+                    if (staffUser.CategoryManagement == true)
+                    {
+                        ViewBag.CategoryManagement = true;
+                    }
+                    if (staffUser.CustomerManagement == true)
+                    {
+                        ViewBag.CustomerManagement = true;
+                    }
+                    if (staffUser.OfferManagement == true)
+                    {
+                        ViewBag.OfferManagement = true;
+                    }
+                    if (staffUser.PackageManagement == true)
+                    {
+                        ViewBag.PackageManagement = true;
+                    }
+                    if (staffUser.StaffManagement == true)
+                    {
+                        ViewBag.StaffManagement = true;
+                    }
+                    if (staffUser.VendorManagement == true)
+                    {
+                        ViewBag.VendorManagement = true;
+                    }
+                }
+                else
+                {
+                    // A user who is neither admin nor staff, such as a customer, is sent home.
+                    return RedirectToAction("Index", "Home", new { ActiveFlag = "" });
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account", new { ActiveFlag = "" });
+            }
+            // The user checks run before the id checks, so a guest with no id is sent to login
+            // rather than getting 400.
+            if (id == null)
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
+            }
+            Blog blog = db.Blogs.Find(id);
+            if (blog == null)
+            {
+                return HttpNotFound();
+            }
+            blog.IsActive = true;
+            blog.UpdatedAt = GetCurrentTime();
+            // Marking the entry Modified saves every column, not only the two changed above.
+            db.Entry(blog).State = System.Data.Entity.EntityState.Modified;
+            db.SaveChanges();
+            TempData["blogActivation"] = "success";
+            // ActiveFlag = true is passed through to Index along with the TempData flag, which
+            // holds for the next request.
+            return RedirectToAction("Index", new { ActiveFlag = true });
+        }
+    }
+}

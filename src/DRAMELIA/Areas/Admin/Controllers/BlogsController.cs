@@ -1,0 +1,132 @@
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.EntityFramework;
+using Microsoft.AspNet.Identity.Owin;
+using DRAMELIA.Models;
+using DRAMELIA.Models.Admin;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class BlogsController : Controller
+    {
+        // GET: Blogs
+        public ActionResult Index(bool status)
+        {
+            ApplicationUser login_user = getLoginUser();
+            if (login_user != null)
+            {
+                // Admins get every menu flag without any permission check.
+                if (login_user.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = login_user.DisplayName;
+                    ViewBag.Image = login_user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (login_user.LoginType == userType.staff)
+                {
+                    // Inactive staff are logged out before any menu flag is set, so they never see
+                    // a management menu.
+                    if (!login_user.IsActive)
+                    {
+                        return RedirectToAction("LogOut", "Account", new { name = "" });
+                    }
+                    ViewBag.DisplayName = login_user.DisplayName;
+                    ViewBag.Image = login_user.ImageUrl;
+                    // A menu the staff member lacks permission for is left unset rather than set
+                    // to false, so the view gets null for it.
+                    if (login_user.AdManagement)
+                    {
+                        ViewBag.AdManagement = true;
+                    }
+                    if (login_user.BlogsManagement)
+                    {
+                        ViewBag.BlogsManagement = true;
+                    }
+                    if (login_user.CategoryManagement)
+                    {
+                        ViewBag.CategoryManagement = true;
+                    }
+                    if (login_user.CustomerManagement)
+                    {
+                        ViewBag.CustomerManagement = true;
+                    }
+                    if (login_user.OfferManagement)
+                    {
+                        ViewBag.OfferManagement = true;
+                    }
+                    if (login_user.PackageManagement)
+                    {
+                        ViewBag.PackageManagement = true;
+                    }
+                    if (login_user.StaffManagement)
+                    {
+                        ViewBag.StaffManagement = true;
+                    }
+                    if (login_user.VendorManagement)
+                    {
+                        ViewBag.VendorManagement = true;
+                    }
+                }
+                else
+                {
+                    // Any login type other than admin or staff is sent to the public home page.
+                    return RedirectToAction("Index", "Home", new { name = "" });
+                }
+            }
+            else
+            {
+                // With no signed-in user, the request goes to login before status is used.
+                return RedirectToAction("Login", "Account", new { name = "" });
+            }
+            // The same status flag picks both the page title and the filter on the list below.
+            if (status)
+            {
+                ViewBag.Title = "Active";
+            }
+            else
+            {
+                ViewBag.Title = "Expire";
+            }
+            // Each notice is copied to ViewBag and then removed from TempData, so it shows on this
+            // render only and not again on a later request.
+            if (TempData["createblog"] != null)
+            {
+                ViewBag.CreateBlog = TempData["createblog"].ToString();
+                TempData.Remove("createblog");
+            }
+            if (TempData["editblog"] != null)
+            {
+                ViewBag.EditBlog = TempData["editblog"].ToString();
+                TempData.Remove("editblog");
+            }
+            if (TempData["expireblog"] != null)
+            {
+                ViewBag.ExpireBlog = TempData["expireblog"].ToString();
+                TempData.Remove("expireblog");
+            }
+            if (TempData["blogActivation"] != null)
+            {
+                ViewBag.blogActivation = TempData["blogActivation"].ToString();
+                TempData.Remove("blogActivation");
+            }
+            // Only the signed-in user's own posts whose IsActive matches status are listed.
+            // login_user is never null here, because every other branch has already returned a
+            // redirect.
+            return View(db.Blogs.Where(b => b.IsActive == status && b.UserId == login_user.Id).ToList());
+        }
+    }
+}

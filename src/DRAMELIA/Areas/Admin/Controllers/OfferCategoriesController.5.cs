@@ -1,0 +1,101 @@
+using System;
+using System.Data;
+using System.Data.Entity;
+using System.Net;
+using System.Web;
+using System.Web.Mvc;
+using DRAMELIA.Models;
+using DRAMELIA.Models.Offer;
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class OfferCategoriesController : Controller
+    {
+        // GET: Admin/OfferCategories/UnBlockCategory/5
+        public ActionResult UnBlockCategory(int? id)
+        {
+            var user = getLoginUser();
+
+            if (user != null)
+            {
+                if (user.LoginType == DRAMELIA.Models.userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (user.LoginType == DRAMELIA.Models.userType.staff)
+                {
+                    if (!user.IsActive)
+                    {
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+
+                    if (user.AdManagement)
+                        ViewBag.AdManagement = true;
+
+                    if (user.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+
+                    if (user.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+
+                    if (user.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+
+                    if (user.OfferManagement)
+                        ViewBag.OfferManagement = true;
+
+                    if (user.PackageManagement)
+                        ViewBag.PackageManagement = true;
+
+                    if (user.StaffManagement)
+                        ViewBag.StaffManagement = true;
+
+                    if (user.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index","Home", new { area = "" });
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+
+            if (id == null)
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
+            }
+
+            OfferCategory offerCategory = db.OfferCategories.Find(id);
+
+            if (offerCategory == null)
+            {
+                return HttpNotFound();
+            }
+
+            offerCategory.IsActive = true;
+            offerCategory.UpdatedAt = GetCurrentTime();
+            db.Entry(offerCategory).State = EntityState.Modified;
+            db.SaveChanges();
+
+            return RedirectToAction("Index", new { success = true });
+        }
+    }
+}

@@ -1,0 +1,28 @@
+using Microsoft.AspNet.Identity;
+using DRAMELIA.DAL;
+using DRAMELIA.Models.Notification;
+using DRAMELIA.Models.Offer;
+using System.Collections.Generic;
+using System.Data.Entity;
+using System.Linq;
+using System.Web;
+using System.Web.Hosting;
+using System.Web.Mvc;
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class OfferController : Controller
+    {
+        /// <summary>
+        /// Nullable so a request without the id still binds, to null, instead of failing model
+        /// binding.
+        /// </summary>
+        public ActionResult FillCategories(int? SubCategoryId)
+        {
+            ICollection<OfferCategory> offerCategories = new List<OfferCategory>();
+            // AllowGet is required because MVC refuses to return JSON to a GET request by default.
+            return Json(offerCategories.Where(m => m.SubCategoryId == SubCategoryId), JsonRequestBehavior.AllowGet);
+        }
+
+    }
+}

@@ -1,0 +1,99 @@
+using System;
+using System.Net;
+using System.Web;
+using System.Web.Mvc;
+using DRAMELIA.Models;
+using DRAMELIA.Models.Offer;
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class OfferController : Controller
+    {
+        // GET: Admin/Offer/Delete/5
+        public ActionResult Delete(int? id)
+        {
+            ApplicationUser lu = getLoginUser();
+            if (lu != null)
+            {
+                if (lu.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = lu.DisplayName;
+                    ViewBag.Image = lu.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (lu.LoginType == userType.staff)
+                {
+                    if (lu.IsActive == false)
+                    {
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    else
+                    {
+                        ViewBag.DisplayName = lu.DisplayName;
+                        ViewBag.Image = lu.ImageUrl;
+                        if (lu.AdManagement)
+                        {
+                            ViewBag.AdManagement = true;
+                        }
+                        if (lu.BlogsManagement)
+                        {
+                            ViewBag.BlogsManagement = true;
+                        }
+                        if (lu.CategoryManagement)
+                        {
+                            ViewBag.CategoryManagement = true;
+                        }
+                        if (lu.CustomerManagement)
+                        {
+                            ViewBag.CustomerManagement = true;
+                        }
+                        if (lu.OfferManagement)
+                        {
+                            ViewBag.OfferManagement = true;
+                        }
+                        if (lu.PackageManagement)
+                        {
+                            ViewBag.PackageManagement = true;
+                        }
+                        if (lu.StaffManagement)
+                        {
+                            ViewBag.StaffManagement = true;
+                        }
+                        if (lu.VendorManagement)
+                        {
+                            ViewBag.VendorManagement = true;
+                        }
+                    }
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (id == null)
+            {
+                return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
+            }
+            Offers offers = db.Offers.Find(id);
+            if (offers == null)
+            {
+                return HttpNotFound();
+            }
+            return View(offers);
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using DBContext;
+using Newtonsoft.Json.Linq;
+using DRAMELIA.Models;
+using System;
+using System.Data.Entity;
+using System.Web;
+using System.Web.Mvc;
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class PackagesController : Controller
+    {
+        /// <summary>
+        /// Builds the page for creating a package; only administrators and active staff reach the
+        /// view, every other caller is redirected.
+        /// </summary>
+        public ActionResult Create()
+        {
+            ApplicationUser Person = getLoginUser();
+            if (Person != null)
+            {
+                if (Person.LoginType == userType.admin)
+                {
+                    // Only administrators get a LoginType value; for staff the view sees it as
+                    // null.
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = Person.DisplayName;
+                    ViewBag.Image = Person.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (Person.LoginType == userType.staff)
+                {
+                    // Inactive staff are signed out rather than shown the page, so a deactivated
+                    // account cannot keep using an existing session.
+                    if (Person.IsActive == false)
+                    {
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    ViewBag.DisplayName = Person.DisplayName;
+                    ViewBag.Image = Person.ImageUrl;
+
+
+                    // Only granted sections are set; an ungranted section is left unset on
+                    // ViewBag, so the view reads it as null, not false.
+                    if (Person.AdManagement == true)
+                    {
+                        ViewBag.AdManagement = true;
+                    }
+
+
+                    if (Person.BlogsManagement == true)
+                    {
+                        ViewBag.BlogsManagement = true;
+                    }
+
+                    if (Person.CategoryManagement == true)
+                    {
+                        ViewBag.CategoryManagement = true;
+                    }
+
+                    if (Person.CustomerManagement == true)
+                    {
+                        ViewBag.CustomerManagement = true;
+                    }
+
+                    // Staff never get InvoiceManagement or OfferRequestManagement here, even
+                    // though administrators get both.
+                    if (Person.OfferManagement == true)
+                    {
+                        ViewBag.OfferManagement = true;
+                    }
+
+                    if (Person.PackageManagement == true)
+                    {
+                        ViewBag.PackageManagement = true;
+                    }
+
+                    if (Person.StaffManagement == true)
+                    {
+                        ViewBag.StaffManagement = true;
+                    }
+
+                    if (Person.VendorManagement == true)
+                    {
+                        ViewBag.VendorManagement = true;
+                    }
+                }
+                else
+                {
+                    // Signed-in users who are neither admin nor staff are sent to the public home
+                    // page.
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+            {
+                // An empty area value sends the redirect to the root Account controller instead of
+                // one inside the Admin area.
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            return View();
+        }
+    }
+}

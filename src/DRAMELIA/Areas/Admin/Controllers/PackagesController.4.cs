@@ -1,0 +1,93 @@
+using DRAMELIA.Models;
+using DRAMELIA.Models.Category;
+using DRAMELIA.Models.Package;
+using System;
+using System.Data;
+using System.Data.Entity;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Security;
+using DRAMELIA.Models.Offer;
+
+namespace DRAMELIA.Areas.Admin.Controllers
+{
+    public partial class PackagesController : Controller
+    {
+        [HttpPost]
+        [ValidateInput(false)]
+        [ValidateAntiForgeryToken]
+        public ActionResult Edit([Bind(Include = "Id,Name,Price,UnitPrice,IsActive,Description,IsLimited,MaxOfferLimit,AdLimit,MaxAdLimit,CreatedAt,UpdatedAt,ShowToAll,Days,UserId")] Packages packages)
+        {
+            ApplicationUser u = getLoginUser();
+            if (u != null)
+            {
+                if (u.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = u.DisplayName;
+                    ViewBag.Image = u.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (u.LoginType == userType.staff)
+                {
+                    if (!u.IsActive)
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    ViewBag.DisplayName = u.DisplayName;
+                    ViewBag.Image = u.ImageUrl;
+                    if (u.AdManagement)
+                        ViewBag.AdManagement = true;
+                    if (u.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+                    if (u.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+                    if (u.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+                    if (u.OfferManagement)
+                        ViewBag.OfferManagement = true;
+                    if (u.PackageManagement)
+                        ViewBag.PackageManagement = true;
+                    if (u.StaffManagement)
+                        ViewBag.StaffManagement = true;
+                    if (u.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (ModelState.IsValid)
+            {
+                packages.UpdatedAt = GetCurrentTime();
+                if(!packages.IsLimited)
+                {
+                    packages.MaxOfferLimit = 100;
+                }
+                if (!packages.AdLimit)
+                {
+                    packages.MaxAdLimit = 100;
+                }
+                
+                db.Entry(packages).State = System.Data.Entity.EntityState.Modified;
+                db.SaveChanges();
+                TempData["editpackage"] = "success";
+                return RedirectToAction("Index", new { action = true });
+            }
+
+            return View(packages);
+        }
+    }
+}

@@ -1,0 +1,27 @@
+namespace DRAMELIA.Migrations
+{
+    using System.CodeDom.Compiler;
+    using System.Data.Entity.Migrations.Infrastructure;
+    using System.Resources;
+
+    [GeneratedCode("EntityFramework.Migrations", "6.2.0-61023")]
+    public sealed partial class sosslidertexts : IMigrationMetadata
+    {
+        private readonly ResourceManager Resources = new ResourceManager(typeof(sosslidertexts));
+
+        string IMigrationMetadata.Id
+        {
+            get { return "202003260608301_sos-slider-texts"; }
+        }
+
+        string IMigrationMetadata.Source
+        {
+            get { return null; }
+        }
+
+        string IMigrationMetadata.Target
+        {
+            get { return Resources.GetString("Target"); }
+        }
+    }
+}

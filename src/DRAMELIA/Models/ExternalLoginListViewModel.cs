@@ -1,0 +1,11 @@
+namespace DRAMELIA.Models
+{
+	public class ExternalLoginListViewModel
+	{
+		public string ReturnUrl
+		{
+			get;
+			set;
+		}
+	}
+}

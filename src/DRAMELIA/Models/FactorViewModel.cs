@@ -1,0 +1,11 @@
+namespace DRAMELIA.Models
+{
+	public class FactorViewModel
+	{
+		public string Purpose
+		{
+			get;
+			set;
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using System;
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.Owin;
+using Microsoft.Owin;
+using Microsoft.Owin.Security.Cookies;
+using Owin;
+using DRAMELIA.Models;
+
+namespace DRAMELIA
+{
+	public class Startup
+	{
+		public void ConfigureAuth(IAppBuilder app)
+		{
+			app.CreatePerOwinContext(ApplicationDbContext.Create);
+			app.CreatePerOwinContext<ApplicationUserManager>(ApplicationUserManager.Create);
+			app.CreatePerOwinContext<ApplicationSignInManager>(ApplicationSignInManager.Create);
+			app.UseCookieAuthentication(new CookieAuthenticationOptions
+			{
+				AuthenticationType = "ApplicationCookie",
+				LoginPath = new PathString("/Account/Login"),
+				Provider = new CookieAuthenticationProvider
+				{
+					OnValidateIdentity = SecurityStampValidator.OnValidateIdentity<ApplicationUserManager, ApplicationUser>(TimeSpan.FromMinutes(30.0), (ApplicationUserManager manager, ApplicationUser user) => user.GenerateUserIdentityAsync(manager))
+				}
+			});
+			app.UseExternalSignInCookie("ExternalCookie");
+			app.UseTwoFactorSignInCookie("TwoFactorCookie", TimeSpan.FromMinutes(5.0));
+			app.UseTwoFactorRememberBrowserCookie("TwoFactorRememberBrowser");
+		}
+		public void Configuration(IAppBuilder app)
+		{
+			ConfigureAuth(app);
+			app.MapSignalR();
+		}
+	}
+}

@@ -1,0 +1,148 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Web.Security;
+using ValnoVel.Services;
+using DRAMELIA.Models;
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.Owin;
+using System.Data.Entity.Validation;
+using SendGrid;
+using DRAMELIA.ViewModels;
+using DRAMELIA.Models.Offer;
+using DRAMELIA.Models.Admin;
+using System.Net.Http;
+using System.Net.Http.Headers;
+
+namespace ValnoVel.Controllers
+{
+    public partial class HomeController : Controller
+    {
+        #region Approve customer Request
+        public ActionResult ApproveCustomerRequest(int? id)
+        {
+            ApplicationUser user = getLoginUser();
+            if (user != null)
+            {
+                if (!user.IsActive)
+                    return RedirectToAction("LogOut", "Account");
+                else
+                {
+                    ViewBag.IsLogin = "LoggedIN";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.ImageAddress = user.ImageUrl;
+                    if (user.LoginType == userType.vendor)
+                    {
+                        ViewBag.LoginType = "Vendor";
+                        ViewBag.UserId = user.Id;
+                    }
+                    else if (user.LoginType == userType.customer)
+                    {
+                        ViewBag.LoginType = "Customer";
+                    }
+                    else if (user.LoginType == userType.vendorEmployee)
+                    {
+                        ViewBag.LoginType = "vendorEmployee";
+                        ViewBag.UserId = user.CreatedBy;
+                    }
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account");
+
+            string code = Guid.NewGuid().ToString();
+            var ofdata = db.OfferMetas.Find(id);
+            ofdata.UpdatedAt = GetCurrentTime();
+            ofdata.IsActive = OfferMeta.Status.approved;
+            ofdata.Paid = true;
+            ofdata.Token = code;
+            db.Entry(ofdata).State = System.Data.Entity.EntityState.Modified;
+            db.SaveChanges();
+            TempData["approveCustomerRequest"] = "success";
+            return RedirectToAction("CustomerRequest", new { status = OfferMeta.Status.approved });
+        }
+        #endregion
+
+        #region Reject customer Request
+        public ActionResult RejectCustomerRequest(int? id)
+        {
+            ApplicationUser user = getLoginUser();
+            if (user != null)
+            {
+                if (!user.IsActive)
+                    return RedirectToAction("LogOut", "Account");
+                else
+                {
+                    ViewBag.IsLogin = "LoggedIN";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.ImageAddress = user.ImageUrl;
+                    if (user.LoginType == userType.vendor)
+                    {
+                        ViewBag.LoginType = "Vendor";
+                        ViewBag.UserId = user.Id;
+                    }
+                    else if (user.LoginType == userType.customer)
+                    {
+                        ViewBag.LoginType = "Customer";
+                    }
+                    else if (user.LoginType == userType.vendorEmployee)
+                    {
+                        ViewBag.LoginType = "vendorEmployee";
+                        ViewBag.UserId = user.CreatedBy;
+                    }
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account");
+
+            var ofdata = db.OfferMetas.Find(id);
+            ofdata.UpdatedAt = GetCurrentTime();
+            ofdata.IsActive = OfferMeta.Status.rejected;
+            ofdata.Paid = false;
+            db.Entry(ofdata).State = System.Data.Entity.EntityState.Modified;
+            db.SaveChanges();
+            var qtyback = db.Offers.Find(ofdata.OfferId);
+            qtyback.ItemLeft = qtyback.ItemLeft + ofdata.Quantity;
+            db.Entry(qtyback).State = System.Data.Entity.EntityState.Modified;
+            db.SaveChanges();
+
+            TempData["rejectCustomerRequest"] = "success";
+            return RedirectToAction("CustomerRequest", new { status = OfferMeta.Status.rejected });
+        }
+        #endregion
+
+
+        /*--------- Popup Dialog Box Partial view for User OffersController Dashboard Popup of offers-------------------*/     
+        public ActionResult PartialPackageRequest()
+        {
+            return PartialView("PartialPackageRequest");
+        }
+
+        public ActionResult PartialRating(int? id)
+        {
+            var offer = db.Offers.Find(id);
+            var VendorRating = db.VendorRatings.Where(p => p.VendorId == offer.UserId);
+            int totalRating = 0;
+            int count = 0;
+            foreach (var item in VendorRating)
+            {
+                if (item.Rating != null)
+                {
+                    count++;
+                    totalRating = totalRating + item.Rating.Value;
+                }
+            }
+            if (count != 0)
+            {
+                decimal emp = ((decimal)totalRating / count);
+                decimal ss = Math.Round(emp, 1);
+                ViewBag.Rating = ss;
+            }
+            else
+                ViewBag.NotRated = "Not Rated";
+
+            return PartialView();
+        }
+    }
+}

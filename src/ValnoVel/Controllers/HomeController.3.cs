@@ -1,0 +1,83 @@
+using System.Web;
+using System.Web.Mvc;
+using DRAMELIA.Models;
+using Microsoft.AspNet.Identity.Owin;
+using System.Drawing.Imaging;
+using System.Data.Entity;
+using System.Net.Mail;
+using System.Device.Location;
+using Microsoft.AspNet.Identity;
+
+namespace ValnoVel.Controllers
+{
+    public partial class HomeController : Controller
+    {
+        [HttpPost]
+        public ActionResult Shop(string minimum, string maximum)
+        {
+            
+            ApplicationUser lUs = getLoginUser();
+            if(lUs != null)
+            {
+                ViewBag.IsLogin = "LoggedIN";
+                ViewBag.DisplayName = lUs.DisplayName;
+                ViewBag.ImageAddress = lUs.ImageUrl;
+                // A user of any other type stays logged in but gets no LoginType or UserId.
+                if (lUs.LoginType == userType.vendor)
+                {
+                    ViewBag.LoginType = "Vendor";
+                    ViewBag.UserId = lUs.Id;
+                }
+                else if (lUs.LoginType == userType.customer)
+                {
+                    ViewBag.LoginType = "Customer";
+                }
+                else if (lUs.LoginType == userType.vendorEmployee)
+                {
+                    ViewBag.LoginType = "vendorEmployee";
+                    // Staff carry the owning vendor's id in UserId, so vendor and employee views
+                    // key on the same vendor.
+                    ViewBag.UserId = lUs.CreatedBy;
+                }
+            }
+            // Interpolation turns a missing form field into an empty string rather than null, so
+            // s1 and s2 are always present in the redirect.
+            minimum = $"{Request.Form["minimum"]}";
+            maximum = $"{Request.Form["maximum"]}";
+            // Id 3 marks a price-range search for the Shop GET action, which reads s1 as minimum
+            // and s2 as maximum.
+            return RedirectToAction("Shop", new { id = 3, s1 = minimum, s2 = maximum });
+        }
+
+        [HttpPost]
+        public ActionResult VendorSearch(string vendorid)
+        {
+            ApplicationUser lUs = getLoginUser();
+            if (lUs != null)
+            {
+                ViewBag.IsLogin = "LoggedIN";
+                ViewBag.DisplayName = lUs.DisplayName;
+                ViewBag.ImageAddress = lUs.ImageUrl;
+                if (lUs.LoginType == userType.vendor)
+                {
+                    ViewBag.LoginType = "Vendor";
+                    ViewBag.UserId = lUs.Id;
+                }
+                else if (lUs.LoginType == userType.customer)
+                {
+                    ViewBag.LoginType = "Customer";
+                }
+                else if (lUs.LoginType == userType.vendorEmployee)
+                {
+                    ViewBag.LoginType = "vendorEmployee";
+                    ViewBag.UserId = lUs.CreatedBy;
+                }
+            }
+            // The vendor comes from the "sub.Id" form field, which the vendorid parameter name
+            // cannot bind to.
+            vendorid = $"{Request.Form["sub.Id"]}";
+            // Id 4 marks a vendor search, with the vendor id in s1.
+            return RedirectToAction("Shop", new { id = 4, s1 = vendorid });
+        }     
+}
+}

@@ -1,0 +1,143 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Data.Entity;
+using DRAMELIA;
+using DRAMELIA.Models;
+using DRAMELIA.Models.Tour;
+using Microsoft.AspNet.Identity.EntityFramework;
+using static ValnoVel.Controllers.OfferController;
+using DRAMELIA.Models.CountryData;
+using static DRAMELIA.Models.Magazine.DestinationArticle;
+using System.Transactions;
+using DRAMELIA.Models.Offer;
+using DRAMELIA.Models.Admin;
+
+namespace ValnoVel.Controllers
+{
+    public partial class HomeController : Controller
+    {
+        public ActionResult Checkout(Cart carts)
+        {
+            ApplicationUser user = getLoginUser();
+            if (user != null)
+            {
+                if (!user.IsActive)
+                {
+                    return RedirectToAction("LogOut", "Account");
+                }
+                ViewBag.IsLogin = "LoggedIN";
+                ViewBag.DisplayName = user.DisplayName;
+                ViewBag.ImageAddress = user.ImageUrl;
+
+                if (user.LoginType == userType.vendor)
+                {
+                    ViewBag.LoginType = "Vendor";
+                    ViewBag.UserId = user.Id;
+                }
+                else if (user.LoginType == userType.customer)
+                {
+                    ViewBag.LoginType = "Customer";
+                }
+                else if (user.LoginType == userType.vendorEmployee)
+                {
+                    ViewBag.LoginType = "vendorEmployee";
+                    ViewBag.UserId = user.CreatedBy;
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account");
+            }
+
+            List<Cart> cart = db.Carts.Include(c => c.OfferObject).Where(u => u.UserId == user.Id).ToList();
+
+            foreach (var item in cart)
+            {
+                DRAMELIA.Models.Offer.OfferMeta add = new DRAMELIA.Models.Offer.OfferMeta
+                {
+                    OfferId = item.OfferId,
+                    UserId = item.UserId,
+                    Quantity = item.Quantity,
+                    CreatedAt = GetCurrentTime()
+                };
+                db.OfferMetas.Add(add);
+
+                carts = db.Carts.Find(item.Id);
+                string id = item.UserId;
+                db.Carts.Remove(carts);
+                DRAMELIA.Models.Admin.Notifications create = new DRAMELIA.Models.Admin.Notifications
+                {
+                    Notification = DRAMELIA.Models.Admin.Notifications.NotificationType.offer_request,
+                    Type = DRAMELIA.Models.Admin.Notifications.Notifiable.admin,
+                    CreatedAt = GetCurrentTime(),
+                    Url = "/Admin/OfferMetas?status=2",
+                    User = id
+                };
+                db.Notifications.Add(create);
+                db.SaveChanges();
+                string url = "/Admin/Admin/ReadNotification?id=" + create.Id + "&url=" + create.Url;
+                string notification = "Customer Requested For Offer";
+                var count = db.Notifications.Where(p => p.ReadAt == null);
+                int type = 8;
+                NotificationHub.SendNotification(notification, url, count.Count().ToString(), type);
+
+            }
+            db.SaveChanges();
+            return RedirectToAction("OrderStatus", "Home", new {  status = DRAMELIA.Models.Offer.OfferMeta.Status.pending });
+
+        }
+
+        public ActionResult OrderStatus(DRAMELIA.Models.Offer.OfferMeta.Status status)
+        {
+            ApplicationUser user = getLoginUser();
+            if (user != null)
+            {
+                if (!user.IsActive)
+                {
+                    return RedirectToAction("LogOut", "Account");
+                }
+                ViewBag.IsLogin = "LoggedIN";
+                ViewBag.DisplayName = user.DisplayName;
+                ViewBag.ImageAddress = user.ImageUrl;
+
+                if (user.LoginType == userType.vendor)
+                {
+                    ViewBag.LoginType = "Vendor";
+                    ViewBag.UserId = user.Id;
+                }
+                else if (user.LoginType == userType.customer)
+                {
+                    ViewBag.LoginType = "Customer";
+                }
+                else if (user.LoginType == userType.vendorEmployee)
+                {
+                    ViewBag.LoginType = "vendorEmployee";
+                    ViewBag.UserId = user.CreatedBy;
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account");
+            }
+
+            ViewBag.Status = status;
+            if (TempData["itemId"] != null)
+            {
+                ViewBag.ItemId = TempData["itemId"].ToString();
+                TempData.Remove("itemId");
+            }
+            if (TempData["cancelItemId"] != null)
+            {
+                ViewBag.cancelItemId = TempData["cancelItemId"].ToString();
+                TempData.Remove("cancelItemId");
+            }
+
+            var order_data = db.OfferMetas.Include(o => o.OfferObject).Where(s => (s.IsActive == status && s.UserId == user.Id));
+
+            return View(order_data.ToList());
+        }
+    }
+}

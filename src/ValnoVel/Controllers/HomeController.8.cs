@@ -1,0 +1,137 @@
+using System;
+using System.Linq;
+using System.Web;
+using System.Web.Mvc;
+using System.Net.Mail;
+using System.Web.Security;
+using System.Data.Entity.Validation;
+using System.Data.Entity.Migrations;
+using System.ServiceModel;
+using Microsoft.AspNet.Identity.Owin;
+using Microsoft.Owin.Security;
+using System.Net.Http;
+using System.Net.Http.Formatting;
+using System.Data;
+
+using DRAMELIA;
+using DRAMELIA.Models;
+using DRAMELIA.Models.Admin;
+using DRAMELIA.Models.Offer;
+using DRAMELIA.Models.Order;
+using DRAMELIA.Models.Vendor;
+using DRAMELIA.Models.EventLocation;
+using DRAMELIA.Models.Payment;
+using System.Xml.Serialization;
+using Ionic.Zlib;
+using System.Data.Entity.SqlServer;
+using System.Data.Entity;
+
+using Microsoft.AspNet.Identity.EntityFramework;
+using DRAMELIA.Models.Blog;
+using System.Net.Http.Headers;
+using DRAMELIA.Models.easyUpload;
+using Rotativa;
+using System.Web.Script.Serialization;
+using Newtonsoft.Json.Linq;
+
+namespace ValnoVel.Controllers
+{
+    public partial class HomeController : Controller
+    {
+        public ActionResult RequestDetail(int? id)
+        {
+            var userLogin = getLoginUser();
+            if (userLogin != null)
+            {
+                if (!userLogin.IsActive)
+                {
+                    return RedirectToAction("LogOut", "Account");
+                }else
+                {
+                    ViewBag.IsLogin = "LoggedIN";
+                    ViewBag.DisplayName = userLogin.DisplayName;
+                    ViewBag.ImageAddress = userLogin.ImageUrl;
+                    if (userLogin.LoginType == userType.vendor)
+                    {
+                        ViewBag.LoginType = "Vendor";
+                        ViewBag.UserId = userLogin.Id;
+                    }
+                    else if (userLogin.LoginType == userType.customer)
+                    {
+                        ViewBag.LoginType = "Customer";
+                    }
+                    else if (userLogin.LoginType == userType.vendorEmployee)
+                    {
+                        ViewBag.LoginType = "vendorEmployee";
+                        ViewBag.UserId = userLogin.CreatedBy;
+                    }
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login","Account");
+            }
+            var orders = db.OfferMetas.Find(id);
+            ViewBag.Id = id;
+            return View(orders);
+        }
+        public ActionResult CancelRequest(int id)
+        {
+            var userLogin = getLoginUser();
+            if (userLogin != null)
+            {
+                if (!userLogin.IsActive)
+                {
+                    return RedirectToAction("LogOut", "Account");
+                }
+                else
+                {
+                    ViewBag.IsLogin = "LoggedIN";
+                    ViewBag.DisplayName = userLogin.DisplayName;
+                    ViewBag.ImageAddress = userLogin.ImageUrl;
+                    if (userLogin.LoginType == userType.vendor)
+                    {
+                        ViewBag.LoginType = "Vendor";
+                        ViewBag.UserId = userLogin.Id;
+                    }
+                    else if (userLogin.LoginType == userType.customer)
+                    {
+                        ViewBag.LoginType = "Customer";
+                    }
+                    else if (userLogin.LoginType == userType.vendorEmployee)
+                    {
+                        ViewBag.LoginType = "vendorEmployee";
+                        ViewBag.UserId = userLogin.CreatedBy;
+                    }
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account");
+            }
+            var orders = db.OfferMetas.Find(id);
+            orders.IsActive = OfferMeta.Status.rejected;
+            db.Entry(orders).State = EntityState.Modified;
+            db.SaveChanges();
+            var offer = db.Offers.Find(orders.OfferId);
+            offer.ItemLeft = offer.ItemLeft + orders.Quantity;
+            db.Entry(offer).State = EntityState.Modified;
+            db.SaveChanges();
+            Notifications notification = new Notifications()
+            {
+                Notification = Notifications.NotificationType.offer_request_cancel,
+                Type = Notifications.Notifiable.admin,
+                CreatedAt = GetCurrentTime(),
+                Url = "/Admin/OfferMetas?status=2",
+                UserId = userLogin.Id
+            };
+            db.Notifications.Add(notification);
+            db.SaveChanges();
+            var url = "/Admin/Admin/ReadNotification?id=" + notification.Id + "&url=" + notification.Url;
+            var shortDisc = "Customer Cancel his offer request";
+            var UnReadNotiCount = db.Notifications.Where(p => p.ReadAt == null).Count().ToString();
+            NotificationHub.SendNotification(shortDisc, url, UnReadNotiCount, 8);
+            return RedirectToAction("OrderStatus", "Home", new { status = OfferMeta.Status.rejected });
+        }
+    }
+}

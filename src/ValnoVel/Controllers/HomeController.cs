@@ -1,0 +1,61 @@
+using Microsoft.AspNet.Identity;
+using Microsoft.AspNet.Identity.Owin;
+using Microsoft.Owin.Security;
+using ValnoVel.Helper;
+using DRAMELIA.Filters;
+using DRAMELIA.Helper;
+using DRAMELIA.Models;
+using System;
+using System.Data.Entity.Validation;
+using System.Linq;
+using System.Web;
+using System.Web.Helpers;
+using System.Web.Mvc;
+
+
+namespace ValnoVel.Controllers
+{
+    public partial class HomeController : Controller
+    {
+        ApplicationDbContext db = new ApplicationDbContext();
+        /// <summary>
+        /// Anonymous visitors get no login ViewBag entries, so the view must handle IsLogin being
+        /// unset.
+        /// </summary>
+        public ActionResult Index()
+        {
+            var apppuser = getLoginUser();
+            if (apppuser != null)
+            {
+
+                ViewBag.IsLogin = "LoggedIN";
+
+                ViewBag.DisplayName = apppuser.DisplayName;
+                ViewBag.ImageAddress = apppuser.ImageUrl;
+                if (apppuser.LoginType == userType.vendor)
+                {
+                    ViewBag.LoginType = "Vendor";
+
+
+                    ViewBag.UserId = apppuser.Id;
+                }
+                else if (apppuser.LoginType == userType.customer)
+                {
+                    ViewBag.LoginType = "Customer";
+                }
+                else if (apppuser.LoginType == userType.vendorEmployee)
+                {
+                    ViewBag.LoginType = "vendorEmployee";
+                    // For employees UserId is their CreatedBy, treated as the owning vendor's id,
+                    // so vendor and staff pages key on the same vendor.
+                    ViewBag.UserId = apppuser.CreatedBy;
+                }
+
+            }
+            // Ordering runs in memory after ToList, so every active blog is loaded first; IsActive
+            // == true also skips null flags.
+            var blogs = db.Blogs.Where(p => p.IsActive == true).ToList().OrderByDescending(p => p.CreatedAt);
+            return View(blogs);
+        }
+    }
+}
