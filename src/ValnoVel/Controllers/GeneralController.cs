@@ -310,5 +310,13 @@ namespace ValnoVel.Controllers
 				return null;
 		}
 
+		protected override void Dispose(bool disposing)
+		{
+			if (disposing)
+			{
+				db.Dispose();
+			}
+			base.Dispose(disposing);
+		}
 	}
 }

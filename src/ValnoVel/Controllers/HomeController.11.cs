@@ -13,7 +13,6 @@ namespace ValnoVel.Controllers
 {
     public partial class HomeController : Controller
     {
-        ApplicationDbContext db = new ApplicationDbContext();
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult PackageRequest([Bind(Include = "Id,Title,IsLimited,MaxOfferLimit,AdLimit,MaxAdLimit,Days,UserId")] PackageRequest packageRequest)

@@ -8,9 +8,10 @@ using System.Linq;
 using System.Security.Cryptography;
 using System.Web;
 using System.Web.Mvc;
+using PagedList;
 using static DRAMELIA.Models.TourCategoryModel;
 
-namespace ValnoVel.Controllers
+namespace ValnoVel.Areas.Tours.Controllers
 {
     public partial class HomeController : Controller
     {
@@ -103,7 +104,7 @@ namespace ValnoVel.Controllers
                 int pageIndex = (page ?? 1);
                 ViewBag.FeaturedTours = db.FeaturedTours.OrderBy(ft => ft.Order).Take(3).ToList();
                 ViewBag.SpecialTours = db.SpecialTours.ToList();
-                ViewBag.PageTitle = "Search Results For: " +((MinPrice == null) ? "0" : MinPrice);
+                ViewBag.PageTitle = "Search Results For: " +((MinPrice == null) ? "0" : MinPrice.ToString());
                 if (MaxPrice != null) ViewBag.PageTitle += " ~ " + MaxPrice;
                 ViewBag.ActivePage = "Home";
                 ViewBag.Error = TempData["Error"];
@@ -472,7 +473,7 @@ namespace ValnoVel.Controllers
                 if (PaymentMethod == "Stripe")
                 {
                     // Return To The Hotel Booking Payment Page
-                    return View("HotelBookingPayment", new Tuple<List<StripePaymentKey>, ToursPackages, Hotel, int?, string, int?, int?, string, string, string, string, decimal?>(keys, tour, hotel, RoomsCount, PaymentMethod, TotalPeople, Child, null, CheckInDate, CheckOutDate, InvoiceEmail, GrandTotal));
+                    return View("HotelBookingPayment", new Tuple<List<StripePaymentKey>, ToursPackages, Hotel, int?, string, int?, int?, Tuple<string, string, string, string, decimal?>>(keys, tour, hotel, RoomsCount, PaymentMethod, TotalPeople, Child, new Tuple<string, string, string, string, decimal?>(null, CheckInDate, CheckOutDate, InvoiceEmail, GrandTotal)));
                 }
 
                 // Save The Hotel Booking In The DataBase

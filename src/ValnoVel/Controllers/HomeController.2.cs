@@ -1,21 +1,5 @@
-using AddingCart.Models;
-using DRAMELIA.ApplicationClass;
-using DRAMELIA.Models.Authentication;
-using DRAMELIA.Models.Browse_Category;
-using DRAMELIA.Models.Classes;
-using DRAMELIA.Models.Contact;
-using DRAMELIA.Models.Invoice;
-using DRAMELIA.Models.Leverage1;
 using DRAMELIA.Models.Offer;
-using DRAMELIA.Models.Product;
-using DRAMELIA.Models.SearchColleges;
-using DRAMELIA.Models.Search_Average_Gmat;
-using DRAMELIA.Models.Search_Average_IELTS;
-using DRAMELIA.Models.Search_Average_SAT;
-using DRAMELIA.Models.SubscribeNotification;
-using DRAMELIA.Models.Vendor;
 using DRAMELIA.Models;
-using DRAMELIA.Models.SearchCollege;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -23,20 +7,8 @@ using System.Data.Entity;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
-using static DRAMELIA.ApplicationClass.SMSApi;
-using DRAMELIA.Models.Category;
-using DRAMELIA.Models.Service;
 using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.AspNet.Identity;
-using DRAMELIA.Models.Image;
-using DRAMELIA.Models.PageModels;
-using DRAMELIA.Models.Vendor.Pos;
-using DRAMELIA.Models.StoreName;
-using DRAMELIA.Models.Cities;
-using DRAMELIA.Models.CategoryImage;
-using DRAMELIA.Models.CollegeListWithAverageCriteria;
-using DRAMELIA.Models.Vendor.VendorEmployee;
-using DRAMELIA.Models.department;
 
 namespace ValnoVel.Controllers
 {

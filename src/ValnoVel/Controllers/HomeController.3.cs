@@ -5,7 +5,6 @@ using Microsoft.AspNet.Identity.Owin;
 using System.Drawing.Imaging;
 using System.Data.Entity;
 using System.Net.Mail;
-using System.Device.Location;
 using Microsoft.AspNet.Identity;
 
 namespace ValnoVel.Controllers

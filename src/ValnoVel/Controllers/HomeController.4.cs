@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Web;
 using System.Web.Mvc;
-using System.Web.Optimization;
 using DRAMELIA.Models;
 
 namespace ValnoVel.Controllers

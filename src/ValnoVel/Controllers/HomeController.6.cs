@@ -5,22 +5,12 @@ using System.Security.Cryptography;
 using System.Web.Mvc;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security.Cookies;
-using ValnoVel.PayPal;
-using ValnoVel.myResources;
-using DRAMELIA.Areas.Admin.ViewModel.VendorVM;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Offer;
 using Rotativa;
-using ValnoVel.Repo;
-using static ValnoVel.myResources.MyResource;
-using Rotativa.Options;
-using ValnoVel.Repo.ViewModel;
-using ValnoVel.Models;
-using DRAMELIA.Areas.Admin.ViewModel.offer;
 using System.Xml.Serialization;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
-using DRAMELIA.Response;
 namespace ValnoVel.Controllers
 {
     public partial class HomeController : Controller

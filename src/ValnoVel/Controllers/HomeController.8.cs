@@ -10,29 +10,19 @@ using System.ServiceModel;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
 using System.Net.Http;
-using System.Net.Http.Formatting;
 using System.Data;
 
 using DRAMELIA;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Admin;
 using DRAMELIA.Models.Offer;
-using DRAMELIA.Models.Order;
-using DRAMELIA.Models.Vendor;
-using DRAMELIA.Models.EventLocation;
-using DRAMELIA.Models.Payment;
 using System.Xml.Serialization;
-using Ionic.Zlib;
-using System.Data.Entity.SqlServer;
 using System.Data.Entity;
 
 using Microsoft.AspNet.Identity.EntityFramework;
-using DRAMELIA.Models.Blog;
 using System.Net.Http.Headers;
-using DRAMELIA.Models.easyUpload;
 using Rotativa;
 using System.Web.Script.Serialization;
-using Newtonsoft.Json.Linq;
 
 namespace ValnoVel.Controllers
 {

@@ -10,13 +10,11 @@ using Microsoft.Owin.Security;
 using Microsoft.AspNet.Identity.EntityFramework;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Admin;
-using ValnoVel.Models;
-using ValnoVel.Common;
 using System.Data;
 using System.Data.OleDb;
 using System.Web.UI;
 using System.Web.Mvc.Html;
-using static DRAMELIA.Models.Offer;
+using DRAMELIA.Models.Offer;
 
 namespace ValnoVel.Controllers
 {

@@ -1,9 +1,6 @@
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
-using ValnoVel.Helper;
-using DRAMELIA.Filters;
-using DRAMELIA.Helper;
 using DRAMELIA.Models;
 using System;
 using System.Data.Entity.Validation;
@@ -18,6 +15,36 @@ namespace ValnoVel.Controllers
     public partial class HomeController : Controller
     {
         ApplicationDbContext db = new ApplicationDbContext();
+
+        ApplicationUser getLoginUser()
+        {
+            string userId = User.Identity.GetUserId();
+            if (userId != null)
+            {
+                ApplicationUser user = db.Users.Find(userId);
+                return user;
+            }
+            else
+                return null;
+        }
+
+        //get time with proper zone
+        protected DateTime GetCurrentTime()
+        {
+            DateTime serverTime = DateTime.Now; // gives you current Time in server timeZone
+            DateTime pakTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(serverTime, TimeZoneInfo.Local.Id, "Pakistan Standard Time"); // convert it to Pakistan Standard time
+            return pakTime;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
         /// <summary>
         /// Anonymous visitors get no login ViewBag entries, so the view must handle IsLogin being
         /// unset.

@@ -1,6 +1,5 @@
 using Rotativa;
 using DRAMELIA.Areas.Admin.ViewModel;
-using DRAMELIA.HelpingClass;
 using DRAMELIA.Models;
 using System;
 using System.Threading.Tasks;
@@ -17,7 +16,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var loginuser = getLoginUser();
             if (loginuser != null)
             {
-                if (loginuser.LoginType == userType.superAdmin)
+                if (loginuser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = loginuser.DisplayName;

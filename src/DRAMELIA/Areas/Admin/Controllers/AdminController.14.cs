@@ -1,5 +1,3 @@
-using DRAMELIA.Areas.Admin.Models;
-using DRAMELIA.Attributes;
 using DRAMELIA.Models;
 using System;
 using System.Collections.Generic;

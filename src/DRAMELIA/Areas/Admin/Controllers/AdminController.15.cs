@@ -7,7 +7,6 @@ using System.Web.Mvc;
 using DRAMELIA.Models;
 using Microsoft.AspNet.Identity.Owin;
 using Rotativa;
-using Rotativa.Options;
 namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class AdminController : Controller

@@ -1,8 +1,6 @@
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using Rotativa;
-using DRAMELIA.BAL;
-using DRAMELIA.CustomAuthentication;
 using DRAMELIA.Models;
 using System;
 using System.Data.Entity;

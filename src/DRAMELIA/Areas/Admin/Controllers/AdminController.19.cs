@@ -2,7 +2,6 @@ using System.Web;
 using System.Web.Mvc;
 using System.Data.Entity;
 using DRAMELIA.Models;
-using DRAMELIA.Classes;
 using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
@@ -10,12 +9,21 @@ using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
 using System.Data.SqlClient;
-using DRAMELIA.BLL.Services;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class AdminController : Controller
     {
+        public ApplicationUserManager UserManager
+        {
+            get { return HttpContext.GetOwinContext().GetUserManager<ApplicationUserManager>(); }
+        }
+
+        public ApplicationSignInManager SignInManager
+        {
+            get { return HttpContext.GetOwinContext().Get<ApplicationSignInManager>(); }
+        }
+
         ApplicationUser getLoginUser()
         {
             // Returns null when the request has no authenticated identity, so callers must handle
@@ -39,6 +47,15 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 // validation summary rather than beside a field.
                 ModelState.AddModelError("", error);
             }
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
     }

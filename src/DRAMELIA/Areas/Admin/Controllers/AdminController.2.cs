@@ -22,7 +22,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var user = getLoginUser();
             if (user != null)
             {
-                if (user.LoginType == DRAMELIA.Models.userType.Admin)
+                if (user.LoginType == DRAMELIA.Models.userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = user.DisplayName;

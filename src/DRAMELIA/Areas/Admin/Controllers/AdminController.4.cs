@@ -10,10 +10,7 @@ using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.Owin.Security;
 using System.Security.Claims;
 using System.Web.Routing;
-using DRAMELIA.Models.VM;
-using DRAMELIA.Helpers;
 using DRAMELIA.Areas.Admin.ViewModel;
-using DRAMELIA.Areas.Vendor.ViewModel;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {

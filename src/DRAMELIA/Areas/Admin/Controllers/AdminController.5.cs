@@ -1,6 +1,5 @@
 using Microsoft.AspNet.Identity.EntityFramework;
 using DRAMELIA.Areas.Admin.ViewModel;
-using DRAMELIA.DB;
 using DRAMELIA.Models;
 using System;
 using System.Web;
@@ -13,7 +12,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class AdminController : Controller
     {
-        private ApplicationDbContext db;
+        private ApplicationDbContext db = new ApplicationDbContext();
 
         // GET: Admin/Admin/DecreaseLevelVender/5
         public ActionResult DecreaseLevelVender(string id)

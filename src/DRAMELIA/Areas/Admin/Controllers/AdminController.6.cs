@@ -1,6 +1,5 @@
 using DRAMELIA.Models;
 using DRAMELIA.Models.Admin;
-using DRAMELIA.Models.Client;
 using DRAMELIA.Models.Offer;
 using DRAMELIA.Models.Package;
 using System;
@@ -13,10 +12,9 @@ using System.Web.Mvc;
 using Rotativa;
 namespace DRAMELIA.Areas.Admin.Controllers
 {
-    public class AdminController : Controller
+    public partial class AdminController : Controller
     {
 
-        private ApplicationDbContext db;
         // GET: Admin/Admin/ExpireVender/
         public ActionResult ExpireVender(string id)
         {

@@ -7,13 +7,10 @@ using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
 using DRAMELIA.Models;
-using DRAMELIA.Models.BusinessLogic;
 using System.Security.Policy;
-using static DRAMELIA.Models.ViewModels;
 using Microsoft.AspNet.Identity.EntityFramework;
 using System.Data.Entity;
 using System.Net.Mail;
-using DRAMELIA.Models.BusinessLogic;
 using System.Data.Entity.Validation;
 
 namespace DRAMELIA.Areas.Admin.Controllers

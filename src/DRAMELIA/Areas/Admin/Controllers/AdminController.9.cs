@@ -23,7 +23,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var user = getLoginUser();
             if (user != null)
             {
-                if (user.LoginType == userType.Admin)
+                if (user.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = user.DisplayName;

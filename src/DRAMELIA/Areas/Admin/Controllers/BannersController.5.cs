@@ -11,14 +11,22 @@ using System.Web.Helpers;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.AspNet.SignalR;
 using DRAMELIA.Hubs;
-using System.Data.Entity.SqlServer;
 using Rotativa;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class BannersController : Controller
     {
-        private ApplicationDbContext db = new ApplicationDbContext();
+        private ApplicationUser getLoginUser()
+        {
+            string currentuserId = User.Identity.GetUserId();
+            if (currentuserId != null)
+            {
+                ApplicationUser user = db.Users.Find(currentuserId);
+                return user;
+            }
+            return null;
+        }
 
         public ActionResult ActiveBanner(int? id)
         {
@@ -26,7 +34,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             if (loginUser != null)
             {
-                if (loginUser.LoginType == userType.administrator)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = loginUser.DisplayName;

@@ -1,4 +1,3 @@
-using DRAMELIA.Areas.Admin.Models.Log;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Admin;
 using System;

@@ -1,10 +1,8 @@
-using DRAMELIA.Helper;
 using System;
 using System.Web;
 using System.Web.Mvc;
 using DRAMELIA.Models.Admin;
 using DRAMELIA.Models;
-using DRAMELIA.Areas.Admin.ViewModels;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {

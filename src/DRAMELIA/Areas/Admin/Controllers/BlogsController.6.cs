@@ -5,7 +5,6 @@ using System.Web;
 using System.Web.Mvc;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Admin;
-using DRAMELIA.Models.Staff;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {

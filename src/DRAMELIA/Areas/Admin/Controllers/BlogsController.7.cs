@@ -19,7 +19,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var LoginUser = getLoginUser();
             if (LoginUser != null)
             {
-                if (LoginUser.LoginType == userType.Admin)
+                if (LoginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = LoginUser.DisplayName;

@@ -5,6 +5,7 @@ using DRAMELIA.Models;
 using DRAMELIA.Models.Admin;
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Web;
 using System.Web.Mvc;
@@ -127,6 +128,97 @@ namespace DRAMELIA.Areas.Admin.Controllers
             // login_user is never null here, because every other branch has already returned a
             // redirect.
             return View(db.Blogs.Where(b => b.IsActive == status && b.UserId == login_user.Id).ToList());
+        }
+
+        private ApplicationDbContext db = new ApplicationDbContext();
+
+        private string UploadUserImage(HttpPostedFileBase file, bool isFirst, int id)
+        {
+            if (isFirst)
+            {
+                string _FileName = Path.GetFileNameWithoutExtension(file.FileName);
+
+                string _Extension = Path.GetExtension(file.FileName);
+
+                _FileName = _FileName +  DateTime.Now.ToString("yymmssfff") + _Extension;
+
+                string _path = "/img/Blog/" + _FileName;
+
+                _FileName = Path.Combine(Server.MapPath("/img/Blog/"), _FileName);
+
+                file.SaveAs(_FileName);
+
+                return _path;
+            }
+
+            else
+            {
+                Blog checkfirst = db.Blogs.Find(id);
+
+                RemoveFileFromServer(checkfirst.Thumbnail);
+
+                string _FileName = Path.GetFileNameWithoutExtension(file.FileName);
+
+                string _Extension = Path.GetExtension(file.FileName);
+
+                _FileName = _FileName +  DateTime.Now.ToString("yymmssfff") + _Extension;
+
+                string _path = "/img/Blog/" + _FileName;
+
+                _FileName = Path.Combine(Server.MapPath("/img/Blog/"), _FileName);
+
+                file.SaveAs(_FileName);
+
+                return _path;
+            }
+        }
+        private bool RemoveFileFromServer(string path)
+        {
+            if (path != null)
+            {
+                string fullPath = Request.MapPath(path);
+                if (!System.IO.File.Exists(fullPath))
+                {
+                    return false;
+                }
+                try
+                {
+
+                    System.IO.File.Delete(fullPath);
+                    return true;
+                }
+                catch (Exception)
+                {
+                    return false;
+                }
+            }
+            return false;
+        }
+
+        protected DateTime GetCurrentTime()
+        {
+            DateTime serverTime = DateTime.Now; // gives you current Time in server timeZone
+            DateTime pstTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(serverTime, TimeZoneInfo.Local.Id, "Pakistan Standard Time");
+            return pstTime;
+        }
+        private ApplicationUser getLoginUser()
+        {
+            string currentuserId = User.Identity.GetUserId();
+            if (currentuserId != null)
+            {
+                ApplicationUser user = db.Users.Find(currentuserId);
+                return user;
+            }
+            return null;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var user = getLoginUser();
             if (user != null)
             {
-                if (user.LoginType == userType.Admin)
+                if (user.LoginType == userType.admin)
                 {
                     // Only administrators get LoginType set and also see the invoice and offer
                     // request menus, which staff never receive here.

@@ -1,5 +1,3 @@
-using DRAMELIA.Areas.Admin.Controllers.Common;
-using DRAMELIA.Areas.Admin.Models.Offer;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Offer;
 using System;

@@ -8,7 +8,6 @@ using System.Net;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Offer;
 using System.Security.Cryptography;
-using DRAMELIA.Models.ViewModels;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {

@@ -7,9 +7,7 @@ using DRAMELIA.Models;
 using System.IO;
 using System.Security.Policy;
 using System.Web.UI.WebControls;
-using DRAMELIA.Helper;
 using Microsoft.AspNet.Identity;
-using DRAMELIA.Models.Admin.Faq;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {

@@ -1,6 +1,5 @@
 using DRAMELIA.Models;
 using DRAMELIA.Models.Offer;
-using DRAMELIA.Models.ViewModels;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

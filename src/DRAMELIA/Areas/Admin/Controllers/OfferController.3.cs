@@ -1,6 +1,4 @@
 using Microsoft.AspNet.Identity;
-using DRAMELIA.DAL;
-using DRAMELIA.Models.Notification;
 using DRAMELIA.Models.Offer;
 using System.Collections.Generic;
 using System.Data.Entity;

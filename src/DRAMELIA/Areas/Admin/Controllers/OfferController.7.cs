@@ -100,6 +100,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
             TempData["offerBlock"] = "success";
             return RedirectToAction("Index", new { isActive = false });
         }
+        private ApplicationDbContext db = new ApplicationDbContext();
+
         protected DateTime GetCurrentTime()
         {
             DateTime serverTime = DateTime.Now; // gives you current Time in server timeZone

@@ -1,10 +1,7 @@
 using Microsoft.AspNet.Identity;
-using DRAMELIA.Areas.Admin.Models.ClassModel.Offer;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Offer;
 using DRAMELIA.Models.Package;
-using DRAMELIA.Models.User;
-using DRAMELIA.util;
 using System;
 using System.Collections.Generic;
 using System.Data.Entity;

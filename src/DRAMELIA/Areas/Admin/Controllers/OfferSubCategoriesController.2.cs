@@ -7,7 +7,6 @@ using System.Web.Mvc;
 using Rotativa;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Offer;
-using DRAMELIA.Services;
 using Microsoft.AspNet.Identity;
 
 namespace DRAMELIA.Areas.Admin.Controllers

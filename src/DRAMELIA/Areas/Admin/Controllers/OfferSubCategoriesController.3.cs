@@ -70,7 +70,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 if (offerSubCategory.ImageFile != null)
                 {
-                    offerSubCategory.Thumbnail = UploadUserImage(offerSubCategory.ImageFile, true);
+                    offerSubCategory.Thumbnail = UploadUserImage(offerSubCategory.ImageFile, true, 0);
                 }
                 offerSubCategory.UpdatedAt = GetCurrentTime();
                 db.Entry(offerSubCategory).State = EntityState.Modified;

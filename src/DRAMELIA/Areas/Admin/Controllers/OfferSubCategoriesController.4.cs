@@ -7,7 +7,6 @@ using System.Web.Mvc;
 using DRAMELIA.Models.Offer;
 using Microsoft.AspNet.Identity;
 using DRAMELIA.Models;
-using DRAMELIA.Models.General;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {
@@ -18,7 +17,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var user = getLoginUser();
             if (user != null)
             {
-                if (user.LoginType == userType.Admin)
+                if (user.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = user.DisplayName;

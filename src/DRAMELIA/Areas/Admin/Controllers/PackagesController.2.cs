@@ -1,5 +1,3 @@
-using DBContext;
-using Newtonsoft.Json.Linq;
 using DRAMELIA.Models;
 using System;
 using System.Data.Entity;

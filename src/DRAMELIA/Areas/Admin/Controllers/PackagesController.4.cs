@@ -1,5 +1,4 @@
 using DRAMELIA.Models;
-using DRAMELIA.Models.Category;
 using DRAMELIA.Models.Package;
 using System;
 using System.Data;

@@ -118,5 +118,33 @@ namespace DRAMELIA.Areas.Admin.Controllers
             }
             return View(packages);
         }
+
+        private ApplicationDbContext db = new ApplicationDbContext();
+
+        protected DateTime GetCurrentTime()
+        {
+            DateTime serverTime = DateTime.Now; // gives you current Time in server timeZone
+            DateTime pstTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(serverTime, TimeZoneInfo.Local.Id, "Pakistan Standard Time");
+            return pstTime;
+        }
+        private ApplicationUser getLoginUser()
+        {
+            string currentuserId = User.Identity.GetUserId();
+            if (currentuserId != null)
+            {
+                ApplicationUser user = db.Users.Find(currentuserId);
+                return user;
+            }
+            return null;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing)
+            {
+                db.Dispose();
+            }
+            base.Dispose(disposing);
+        }
     }
 }

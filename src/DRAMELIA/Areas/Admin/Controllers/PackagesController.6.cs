@@ -13,7 +13,7 @@ namespace DRAMELIA.Areas.Admin.Controllers {
         public ActionResult DeleteConfirmed(int id) {
             ApplicationUser loginUser = this.getLoginUser();
             if (loginUser != null) {
-                if (loginUser.LoginType == userType.Admin) {
+                if (loginUser.LoginType == userType.admin) {
                     dynamic viewBag = base.ViewBag;
                     viewBag.LoginType = "Admin";
                     viewBag = base.ViewBag;

@@ -20,7 +20,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var login_user = getLoginUser();
             if (login_user != null)
             {
-                if (login_user.LoginType == userType.Admin)
+                if (login_user.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = login_user.DisplayName;

@@ -1,7 +1,5 @@
 using DRAMELIA.Models;
 using DRAMELIA.Models.Package;
-using DRAMELIA.Models.Package.ViewModels;
-using DRAMELIA.Models.Utilities;
 using System;
 using System.Web;
 using System.Web.Mvc;
@@ -19,8 +17,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
             if (loginuser != null)
             {
 
-                // A superadmin sees every admin area and is the only user given LoginType "Admin".
-                if (loginuser.LoginType == userType.superadmin)
+                // An admin sees every admin area and is the only user given LoginType "Admin".
+                if (loginuser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = loginuser.DisplayName;
@@ -89,7 +87,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    // Signed-in users who are neither superadmin nor staff go to the public home
+                    // Signed-in users who are neither admin nor staff go to the public home
                     // page.
                     return RedirectToAction("Index", "Home", new { ReturnUrl = "" });
                 }

@@ -2,25 +2,13 @@ using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.EntityFramework;
 using Microsoft.AspNet.Identity.Owin;
 using DRAMELIA.Areas.Admin.ViewModel;
-using DRAMELIA.Helper;
 using DRAMELIA.Models;
-using DRAMELIA.Models.Account;
-using DRAMELIA.Models.BasicData;
-using DRAMELIA.Models.Blog;
-using DRAMELIA.Models.Enums;
-using DRAMELIA.Models.Ex;
-using DRAMELIA.Models.Home;
 using DRAMELIA.Models.Package;
 using System;
 using System.Data.Entity;
 using System.Linq;
 using System.Web.Mvc;
-using DRAMELIA.Models.NotClasses;
-using DRAMELIA.Models.Offers;
-using DRAMELIA.RazorConverter;
 using Rotativa;
-using Rotativa.Options;
-using DRAMELIA.Areas.Admin.ViewClasses;
 using System.Web.UI.WebControls;
 
 namespace DRAMELIA.Areas.Admin.Controllers

@@ -1,7 +1,5 @@
-using DRAMELIA.customClasses;
 using DRAMELIA.Models;
 using DRAMELIA.Models.Package;
-using DRAMELIA.Models.Staff;
 using System;
 using System.Data.Entity;
 using System.Linq;
@@ -25,7 +23,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             ApplicationUser u = getLoginUser();
             if (u != null)
             {
-                if (u.LoginType == userType.admins)
+                if (u.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = u.DisplayName;

@@ -1,9 +1,7 @@
 using System.Web;
 using System.Web.Mvc;
 using DRAMELIA.Models;
-using DRAMELIA.Models.Common;
 using DRAMELIA.Models.Package;
-using DRAMELIA.Role;
 using Microsoft.AspNet.Identity;
 using IdentityRole = Microsoft.AspNet.Identity.EntityFramework.IdentityRole;
 using Microsoft.AspNet.Identity.EntityFramework;

@@ -1,5 +1,4 @@
 using DRAMELIA.Models;
-using DRAMELIA.Models.Blog;
 using DRAMELIA.Models.Package;
 using System;
 using System.Collections.Generic;
@@ -20,7 +19,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             if (LoginUser != null)
             {
-                if (LoginUser.LoginType == userType.Admin)
+                if (LoginUser.LoginType == userType.admin)
                 {
                     // Only administrators get LoginType set, and they see every menu section.
                     ViewBag.LoginType = "Admin";

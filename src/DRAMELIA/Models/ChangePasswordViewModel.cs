@@ -1,0 +1,16 @@
+using System.ComponentModel.DataAnnotations;
+
+namespace DRAMELIA.Models
+{
+    public class ChangePasswordViewModel
+    {
+        [Required]
+        [DataType(DataType.Password)]
+        public string OldPassword { get; set; }
+
+        [Required]
+        [StringLength(100, MinimumLength = 6)]
+        [DataType(DataType.Password)]
+        public string NewPassword { get; set; }
+    }
+}
