@@ -14,20 +14,20 @@ namespace DRAMELIA.Tests
     {
         public static readonly string Url = Environment.GetEnvironmentVariable("SITE_URL") ?? "http://127.0.0.1:8081";
         static readonly string Port = Environment.GetEnvironmentVariable("PG_PORT") ?? "5434";
-        static readonly Lazy<bool> Ready = new Lazy<bool>(WaitForSite);
+        static readonly Lazy<bool> Ready = new Lazy<bool>(() => WaitFor("/"));
+        static readonly Lazy<bool> ToursReady = new Lazy<bool>(() => WaitFor("/Tours/Home/Index"));
 
         public static string Unique(string prefix) => prefix + Guid.NewGuid().ToString("N").Substring(0, 10);
 
-        static bool WaitForSite()
+        // The home page makes the marketplace database, the tours page the tours database.
+        static bool WaitFor(string path)
         {
             using var client = new HttpClient { Timeout = TimeSpan.FromMinutes(5) };
             for (int i = 0; i < 60; i++)
             {
                 try
                 {
-                    // The home page makes the marketplace database, the tours page the tours database.
-                    if (client.GetAsync(Url + "/").Result.IsSuccessStatusCode
-                        && client.GetAsync(Url + "/Tours/Home/Index").Result.IsSuccessStatusCode) return true;
+                    if (client.GetAsync(Url + path).Result.IsSuccessStatusCode) return true;
                 }
                 catch (Exception) { }
                 Thread.Sleep(2000);
@@ -37,7 +37,7 @@ namespace DRAMELIA.Tests
 
         public static NpgsqlConnection Db(string name = "dramelia")
         {
-            _ = Ready.Value;
+            _ = name == "valnovel" ? ToursReady.Value : Ready.Value;
             var con = new NpgsqlConnection($"Host=127.0.0.1;Port={Port};Database={name};Username=postgres");
             con.Open();
             return con;
@@ -84,6 +84,13 @@ namespace DRAMELIA.Tests
                 id, userName, userName + "@test.example", HashPassword("Secret1!"), Guid.NewGuid().ToString(), loginType,
                 "Name " + userName, active, createdBy, flags);
             return id;
+        }
+
+        public static string AddUserName(int loginType, bool active = true, string createdBy = null, bool flags = false)
+        {
+            var name = Unique("user");
+            AddUser(name, loginType, active, createdBy, flags);
+            return name;
         }
 
         public static Browser SignIn(string userName)
