@@ -90,7 +90,7 @@ namespace ValnoVel.Controllers
             // Pushed live to connected clients after the request and the notification are both
             // stored.
             NotificationHub.SendNotification(header, url, noteCount.ToString(), logintype);
-            return RedirectToAction("Myaccount", "Home");
+            return RedirectToAction("MyAccount", "Home");
         }
 
 

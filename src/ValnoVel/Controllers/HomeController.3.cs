@@ -40,12 +40,11 @@ namespace ValnoVel.Controllers
                 }
             }
             // Interpolation turns a missing form field into an empty string rather than null, so
-            // s1 and s2 are always present in the redirect.
+            // minimumPrice and maximumPrice are always present in the redirect.
             minimum = $"{Request.Form["minimum"]}";
             maximum = $"{Request.Form["maximum"]}";
-            // Id 3 marks a price-range search for the Shop GET action, which reads s1 as minimum
-            // and s2 as maximum.
-            return RedirectToAction("Shop", new { id = 3, s1 = minimum, s2 = maximum });
+            // Filter 3 marks a price-range search for the Shop GET action.
+            return RedirectToAction("Shop", new { filter = 3, minimumPrice = minimum, maximumPrice = maximum });
         }
 
         [HttpPost]
@@ -75,8 +74,8 @@ namespace ValnoVel.Controllers
             // The vendor comes from the "sub.Id" form field, which the vendorid parameter name
             // cannot bind to.
             vendorid = $"{Request.Form["sub.Id"]}";
-            // Id 4 marks a vendor search, with the vendor id in s1.
-            return RedirectToAction("Shop", new { id = 4, s1 = vendorid });
+            // Filter 4 marks a vendor search, with the vendor id in vendorId.
+            return RedirectToAction("Shop", new { filter = 4, vendorId = vendorid });
         }     
 }
 }

@@ -37,10 +37,10 @@ namespace ValnoVel.Controllers
                     ViewBag.UserId = user.CreatedBy;
                 }
             }
-            // Format turns a missing form field into an empty string instead of null, so search_p
-            // is always a string.
+            // Format turns a missing form field into an empty string instead of null, so
+            // search_product is always a string.
             string name = string.Format("{0}", Request.Form["search_product"]);
-            return RedirectToAction("Shop", new { sort_product_num = 7, search_p = name });
+            return RedirectToAction("Shop", new { filter = 7, search_product = name });
         }
 
         public ActionResult MyAccount()
