@@ -34,7 +34,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.SaveChanges();
             TempData["reactivatemessage"] = "success";
             // The message lasts only until this redirected request reads it.
-            return RedirectToAction(nameof(ViewVender), new { IsActive = false });
+            return RedirectToAction(nameof(ViewVender), new { active = false });
         }
     }
 }

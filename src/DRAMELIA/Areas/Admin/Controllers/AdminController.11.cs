@@ -19,9 +19,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 if (login_user.LoginType == userType.admin)
                 {
-                    // Only admins get the Admin marker, and every management section is shown for
+                    // Only admins get LoginType, and every management section is shown for
                     // them regardless of their individual permission fields.
-                    ViewBag.Admin = "Admin";
+                    ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
                     ViewBag.AdManagement = true;

@@ -9,6 +9,60 @@ namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class AdminController : Controller
     {
+        public ActionResult CreateStaff()
+        {
+            var loginuser = getLoginUser();
+            if (loginuser != null)
+            {
+                if (loginuser.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = loginuser.DisplayName;
+                    ViewBag.Image = loginuser.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (loginuser.LoginType == userType.staff)
+                {
+                    if (loginuser.IsActive == false)
+                    {
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    else
+                    {
+                        ViewBag.DisplayName = loginuser.DisplayName;
+                        ViewBag.Image = loginuser.ImageUrl;
+                        if (loginuser.AdManagement == true) { ViewBag.AdManagement = true; }
+                        if (loginuser.BlogsManagement == true) { ViewBag.BlogsManagement = true; }
+                        if (loginuser.CategoryManagement == true) { ViewBag.CategoryManagement = true; }
+                        if (loginuser.CustomerManagement == true) { ViewBag.CustomerManagement = true; }
+                        if (loginuser.OfferManagement == true) { ViewBag.OfferManagement = true; }
+                        if (loginuser.PackageManagement == true) { ViewBag.PackageManagement = true; }
+                        if (loginuser.StaffManagement == true) { ViewBag.StaffManagement = true; }
+                        if (loginuser.VendorManagement == true) { ViewBag.VendorManagement = true; }
+                    }
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            ViewBag.ImageAddress = loginuser.ImageUrl;
+            return View();
+        }
+
         [HttpPost]
         [ValidateAntiForgeryToken]
         public async Task<ActionResult> CreateStaff(StaffVM model)
@@ -108,7 +162,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (result.Succeeded)
                     {
                         TempData["createstaff"] = "success";
-                        return RedirectToAction("ViewStaff", new { create = true });
+                        return RedirectToAction("ViewStaff", new { active = true });
                     }
                     else
                     {

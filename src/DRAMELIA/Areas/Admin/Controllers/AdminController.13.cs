@@ -47,7 +47,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
 
             TempData["expirestaff"] = "success";
-            return RedirectToAction("ViewStaff", new { isActive = false });
+            return RedirectToAction("ViewStaff", new { active = false });
         }
 
         public ActionResult ReactivateStaff(string id)
@@ -62,7 +62,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             
             TempData["reactivatestaff"] = "success";
 
-            return RedirectToAction("ViewStaff", new { isActive = true });
+            return RedirectToAction("ViewStaff", new { active = true });
         }
 
 

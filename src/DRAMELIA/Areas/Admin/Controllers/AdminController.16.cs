@@ -36,7 +36,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             }
             db.SaveChanges();
             TempData["blockcustomer"] = "success";
-            return RedirectToAction("ViewCustomer", new { newTrip = false });
+            return RedirectToAction("ViewCustomer", new { active = false });
         }
         public ActionResult ReactivateCustomer(string id)
         {
@@ -46,7 +46,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(user).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             TempData["reactivatecustomer"] = "success";
-            return RedirectToAction("ViewCustomer", new { newTrip = false });
+            return RedirectToAction("ViewCustomer", new { active = false });
         }
         private string UploadUserImage(HttpPostedFileBase file, bool isFirst, int id)
         {
@@ -114,7 +114,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 return Redirect(url);
             }
-            return RedirectToAction("ViewCustomer", new { newTrip = false });
+            return RedirectToAction("ViewCustomer", new { active = false });
         }
     }
 }

@@ -46,11 +46,11 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // keep browsing with its session.
                     if (!user.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account", new { msg = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     if (!user.VendorManagement)
                     {
-                        return RedirectToAction("Index", "Home", new { msg = "" });
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
@@ -76,12 +76,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { msg = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { msg = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             // Reached only by admin or permitted staff, so user is non-null here.
             ViewBag.ImageAddress = user.ImageUrl;

@@ -113,7 +113,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 if (result.Succeeded)
                 {
                     TempData["message"] = "success";                    
-                    return RedirectToAction("ViewVender", new { IsCome = true });
+                    return RedirectToAction("ViewVender", new { active = true });
                 }
                 AddErrors(result);
             }

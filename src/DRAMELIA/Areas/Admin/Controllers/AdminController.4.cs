@@ -42,7 +42,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (!loginUser.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account", new { Id = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = loginUser.DisplayName;
                     ViewBag.Image = loginUser.ImageUrl;
@@ -65,12 +65,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { Id = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { Id = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
 
             var user = db.Users.Find(id);
@@ -83,7 +83,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             TempData["levelmessage"] = "success";
 
-            return RedirectToAction("ViewVender", new { Box = true });
+            return RedirectToAction("ViewVender", new { active = true });
         }
     }
 }

@@ -98,7 +98,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(user).State = EntityState.Modified;
             db.SaveChanges();
             TempData["decreaselevel"] = "success";
-            return RedirectToAction("ViewVender", new { isSuccess = true });
+            return RedirectToAction("ViewVender", new { active = true });
         }
     }
 }

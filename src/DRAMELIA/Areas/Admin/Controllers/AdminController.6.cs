@@ -74,7 +74,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             this.db.SaveChanges();
             TempData["expiremessage"] = "success";
-            return RedirectToAction("ViewVender", new { NotActive = false });
+            return RedirectToAction("ViewVender", new { active = true });
         }
     }
 }

@@ -41,7 +41,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // name and menus never reach the page.
                     if (!user.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account", new { id = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
@@ -85,12 +85,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     // Signed-in users who are neither admin nor staff are sent to the public home
                     // page instead of the login page.
-                    return RedirectToAction("Index", "Home", new { id = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { id = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             // Ordering by Id descending puts the newest notifications first on the assumption that
             // Id grows with insertion order; the whole table is loaded with no paging.

@@ -1,0 +1,397 @@
+using Xunit;
+
+namespace DRAMELIA.Tests
+{
+    // Admin area, people: vendors, staff, customers, own account, notifications, package requests.
+    public class AdminPeopleTests
+    {
+        const string A = "/Admin/Admin/";
+
+        static (string id, Browser b) Admin()
+        {
+            var name = Site.Unique("admin");
+            var id = Site.AddUser(name, 0);
+            return (id, Site.SignIn(name));
+        }
+
+        static object Col(string table, object id, string col) =>
+            Site.Scalar($"SELECT \"{col}\" FROM \"dbo\".\"{table}\" WHERE \"Id\" = @p0", id);
+
+        static void Set(string userId, string col, object value) =>
+            Site.Scalar($"UPDATE \"dbo\".\"AspNetUsers\" SET \"{col}\" = @p1 WHERE \"Id\" = @p0", userId, value);
+
+        // A chat between two users with one message; returns the chat's Id.
+        static object Chat(string u1, string u2)
+        {
+            var c = Site.Insert("Chats", new { User1 = u1, User2 = u2, CreatedAt = DateTime.Now });
+            Site.Insert("Messages", new { ChatId = c, SenderId = u1, ReceiverId = u2, CreatedAt = DateTime.Now, Message = "hi" });
+            return c;
+        }
+
+        static void AssertChatGone(object chat)
+        {
+            Assert.Null(Col("Chats", chat, "Id"));
+            Assert.Equal(0L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Messages\" WHERE \"ChatId\" = @p0", chat));
+        }
+
+        static object UserCol(string userName, string col) =>
+            Site.Scalar($"SELECT \"{col}\" FROM \"dbo\".\"AspNetUsers\" WHERE \"UserName\" = @p0", userName);
+
+        static (string, string)[] Person(string name, string password = "Secret1!") => new[] { ("Username", name),
+            ("Email", name + "@x.example"), ("DisplayName", "Shown " + name), ("Address", "12345678901234567890 street"),
+            ("Phone", "0123456789"), ("Password", password) };
+
+        [Fact]
+        public void CreateVenderMakesVendorWithPicture()
+        {
+            var (admin, b) = Admin();
+            var form = b.Get(A + "CreateVender");
+            Assert.Contains("enctype=\"multipart/form-data\"", form);
+            var name = Site.Unique("ven");
+            b.PostFile(A + "CreateVender", form, "pic.png", Person(name));
+            Assert.Equal(A + "ViewVender?active=True", b.Location);
+            Assert.Contains("Vendor created.", b.Get(b.Location));
+            Assert.Equal(1, UserCol(name, "LoginType"));
+            Assert.Equal(0, UserCol(name, "Level"));
+            Assert.Equal(true, UserCol(name, "IsActive"));
+            Assert.Equal(admin, UserCol(name, "CreatedBy"));
+            var img = (string)UserCol(name, "ImageUrl");
+            Assert.StartsWith("/img/User/pic", img);
+            b.Get(img);
+            Assert.Equal(200, (int)b.Last.StatusCode);
+        }
+
+        [Fact]
+        public void CreateVenderShowsValidatorRefusals()
+        {
+            var (_, b) = Admin();
+            var taken = Site.AddUserName(2);
+            var form = b.Get(A + "CreateVender");
+            var name = Site.Unique("ven");
+            var page = b.Post(A + "CreateVender", form, Person(name, "secret1"));
+            Assert.Contains("Passwords must have at least one non letter or digit character.", page);
+            Assert.Contains("Passwords must have at least one uppercase (&#39;A&#39;-&#39;Z&#39;).", page);
+            page = b.Post(A + "CreateVender", form, ("Username", taken), ("Email", taken + "@test.example"), ("Password", "Secret1!"));
+            Assert.Contains($"Name {taken} is already taken.", page);
+            Assert.Contains($"Email &#39;{taken}@test.example&#39; is already taken.", page);
+            Assert.Null(UserCol(name, "Id"));
+            Assert.Equal(1L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"AspNetUsers\" WHERE \"UserName\" = @p0", taken));
+        }
+
+        [Fact]
+        public void ViewVenderListsMyVendorsByActivity()
+        {
+            var me = Site.Unique("admin");
+            var admin = Site.AddUser(me, 0);
+            var b = Site.SignIn(me);
+            string on = Site.AddUserName(1, createdBy: admin), off = Site.AddUserName(1, false, admin), other = Site.AddUserName(1);
+            var page = b.Get(A + "ViewVender?active=true");
+            Assert.Contains($"Name {me} Admin", page);
+            Assert.Contains(on, page);
+            Assert.DoesNotContain(off, page);
+            Assert.DoesNotContain(other, page);
+            page = b.Get(A + "ViewVender?active=false");
+            Assert.Contains(off, page);
+            Assert.DoesNotContain(on, page);
+        }
+
+        [Fact]
+        public void EditVenderRaisesToStarWithOneShotMessage()
+        {
+            var (admin, b) = Admin();
+            var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
+            b.Get(A + "EditVender/" + v);
+            Assert.Equal(A + "ViewVender?active=True", b.Location);
+            Assert.Equal(1, Col("AspNetUsers", v, "Level"));
+            var list = b.Location;
+            Assert.Contains("Vendor raised to star.", b.Get(list));
+            Assert.DoesNotContain("Vendor raised to star.", b.Get(list));
+        }
+
+        [Fact]
+        public void DecreaseLevelVenderSetsOrdinary()
+        {
+            var (admin, b) = Admin();
+            var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
+            Set(v, "Level", 1);
+            b.Get(A + "DecreaseLevelVender/" + v);
+            Assert.Equal(A + "ViewVender?active=True", b.Location);
+            Assert.Equal(0, Col("AspNetUsers", v, "Level"));
+            Assert.Contains("Vendor set back to ordinary.", b.Get(b.Location));
+        }
+
+        [Fact]
+        public void ExpireVenderDeactivatesVendorOffersAdsPackagesAndRemovesChats()
+        {
+            var (admin, b) = Admin();
+            var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
+            var sub = Site.Insert("OfferSubCategories", new { Name = "s", IsActive = true, CreatedAt = DateTime.Now });
+            var cat = Site.Insert("OfferCategories", new { Name = "c", SubCategoryId = sub, IsActive = true, CreatedAt = DateTime.Now });
+            var offer = Site.Insert("Offers", new { Name = "o", SalePrice = 1, UnitPrice = 2, IsActive = true, IsVerified = true,
+                CategoryId = cat, item = 1, ItemLeft = 1, UserId = v, CreatedAt = DateTime.Now });
+            var ad = Site.Insert("Ads", new { Title = "a", AdCategory = 0, IsActive = true, UserId = v, CreatedAt = DateTime.Now });
+            var pkg = Site.Insert("Packages", new { Name = "p", Price = 1, IsActive = true, IsLimited = false, AdLimit = false,
+                ShowToAll = true, CreatedAt = DateTime.Now });
+            var vp = Site.Insert("VendorPackages", new { IsPaid = true, Status = 1, UserId = v, PackageId = pkg });
+            var chat = Chat(Site.AddUser(Site.Unique("cus"), 2), v);
+            b.Get(A + "ExpireVender/" + v);
+            Assert.Equal(A + "ViewVender?active=True", b.Location);
+            Assert.Contains("Vendor deactivated.", b.Get(b.Location));
+            Assert.Equal(false, Col("AspNetUsers", v, "IsActive"));
+            Assert.Equal(false, Col("Offers", offer, "IsActive"));
+            Assert.Equal(false, Col("Ads", ad, "IsActive"));
+            Assert.Equal(2, Col("VendorPackages", vp, "Status"));
+            AssertChatGone(chat);
+        }
+
+        [Fact]
+        public void ReactivateVenderActivatesVendor()
+        {
+            var (admin, b) = Admin();
+            var v = Site.AddUser(Site.Unique("ven"), 1, false, admin);
+            b.Get(A + "ReactivateVender/" + v);
+            Assert.Equal(A + "ViewVender?active=False", b.Location);
+            Assert.Equal(true, Col("AspNetUsers", v, "IsActive"));
+            Assert.Contains("Vendor reactivated.", b.Get(b.Location));
+        }
+
+        [Fact]
+        public void CreateStaffMakesStaffWithTickedSections()
+        {
+            var (admin, b) = Admin();
+            var form = b.Get(A + "CreateStaff");
+            Assert.DoesNotContain("checked", form);
+            var name = Site.Unique("staff");
+            b.PostFile(A + "CreateStaff", form, "me.png", Person(name).Concat(new[] { ("BlogsManagement", "true"), ("CustomerManagement", "true") }).ToArray());
+            Assert.Equal(A + "ViewStaff?active=True", b.Location);
+            var page = b.Get(b.Location);
+            Assert.Contains("Staff member created.", page);
+            Assert.Contains(name, page);
+            Assert.Equal(3, UserCol(name, "LoginType"));
+            Assert.Equal(true, UserCol(name, "BlogsManagement"));
+            Assert.Equal(true, UserCol(name, "CustomerManagement"));
+            Assert.Equal(false, UserCol(name, "AdManagement"));
+            Assert.Equal(admin, UserCol(name, "CreatedBy"));
+            Assert.StartsWith("/img/User/me", (string)UserCol(name, "ImageUrl"));
+        }
+
+        [Fact]
+        public void CreateStaffWithNoSectionIsRefused()
+        {
+            var (_, b) = Admin();
+            var name = Site.Unique("staff");
+            var page = b.Post(A + "CreateStaff", b.Get(A + "CreateStaff"), Person(name));
+            Assert.Contains("Atleast one field is required", page);
+            Assert.Null(UserCol(name, "Id"));
+        }
+
+        [Fact]
+        public void ViewStaffListsMyStaffByActivity()
+        {
+            var (admin, b) = Admin();
+            string on = Site.AddUserName(3, createdBy: admin), off = Site.AddUserName(3, false, admin), other = Site.AddUserName(3);
+            var page = b.Get(A + "ViewStaff?active=true");
+            Assert.Contains(on, page);
+            Assert.DoesNotContain(off, page);
+            Assert.DoesNotContain(other, page);
+            Assert.Contains(off, b.Get(A + "ViewStaff?active=false"));
+        }
+
+        [Fact]
+        public void ExpireStaffDeactivatesAndRemovesChats()
+        {
+            var (admin, b) = Admin();
+            var s = Site.AddUser(Site.Unique("staff"), 3, createdBy: admin);
+            var chat = Chat(s, admin);
+            b.Get(A + "ExpireStaff/" + s);
+            Assert.Equal(A + "ViewStaff?active=False", b.Location);
+            Assert.Equal(false, Col("AspNetUsers", s, "IsActive"));
+            AssertChatGone(chat);
+            Assert.Contains("Staff member deactivated.", b.Get(b.Location));
+        }
+
+        [Fact]
+        public void ReactivateStaffActivates()
+        {
+            var (admin, b) = Admin();
+            var s = Site.AddUser(Site.Unique("staff"), 3, false, admin);
+            b.Get(A + "ReactivateStaff/" + s);
+            Assert.Equal(A + "ViewStaff?active=True", b.Location);
+            Assert.Equal(true, Col("AspNetUsers", s, "IsActive"));
+            Assert.Contains("Staff member reactivated.", b.Get(b.Location));
+        }
+
+        [Fact]
+        public void ViewCustomerListsAllCustomersByActivity()
+        {
+            var (_, b) = Admin();
+            string on = Site.AddUserName(2), off = Site.AddUserName(2, false);
+            var page = b.Get(A + "ViewCustomer?active=true");
+            Assert.Contains(on, page);
+            Assert.DoesNotContain(off, page);
+            page = b.Get(A + "ViewCustomer?active=false");
+            Assert.Contains(off, page);
+            Assert.DoesNotContain(on, page);
+        }
+
+        [Fact]
+        public void BlockCustomerDeactivatesAndRemovesChats()
+        {
+            var (_, b) = Admin();
+            var c = Site.AddUser(Site.Unique("cus"), 2);
+            var chat = Chat(Site.AddUser(Site.Unique("ven"), 1), c);
+            b.Get(A + "BlockCustomer/" + c);
+            Assert.Equal(A + "ViewCustomer?active=False", b.Location);
+            Assert.Equal(false, Col("AspNetUsers", c, "IsActive"));
+            AssertChatGone(chat);
+            Assert.Contains("Customer blocked.", b.Get(b.Location));
+        }
+
+        [Fact]
+        public void ReactivateCustomerActivates()
+        {
+            var (_, b) = Admin();
+            var c = Site.AddUser(Site.Unique("cus"), 2, false);
+            b.Get(A + "ReactivateCustomer/" + c);
+            Assert.Equal(A + "ViewCustomer?active=False", b.Location);
+            Assert.Equal(true, Col("AspNetUsers", c, "IsActive"));
+            Assert.Contains("Customer reactivated.", b.Get(b.Location));
+        }
+
+        [Fact]
+        public void MyProfileShowsOwnAccount()
+        {
+            var (admin, b) = Admin();
+            Set(admin, "Address", "My own street 12345");
+            var page = b.Get(A + "MyProfile");
+            Assert.Contains("My own street 12345", page);
+            Assert.Contains(Col("AspNetUsers", admin, "Email").ToString(), page);
+        }
+
+        [Fact]
+        public void EditProfileSavesFieldsAndPicture()
+        {
+            var (admin, b) = Admin();
+            var form = b.Get(A + "EditProfile");
+            Assert.Contains(Col("AspNetUsers", admin, "Email").ToString(), form);
+            var page = b.Post(A + "EditProfile", form, ("Address", "short"));
+            Assert.Contains("The address should have 20 to 100 characters", page);
+            b.PostFile(A + "EditProfile", form, "face.png", ("DisplayName", "New Name"), ("Address", "A new street of 20 chars"),
+                ("Email", "new@x.example"), ("Phone", "0987654321"));
+            Assert.Equal(A + "MyProfile", b.Location);
+            Assert.Equal("New Name", Col("AspNetUsers", admin, "DisplayName"));
+            Assert.Equal("A new street of 20 chars", Col("AspNetUsers", admin, "Address"));
+            Assert.Equal("new@x.example", Col("AspNetUsers", admin, "Email"));
+            Assert.Equal("0987654321", Col("AspNetUsers", admin, "PhoneNumber"));
+            Assert.StartsWith("/img/User/face", (string)Col("AspNetUsers", admin, "ImageUrl"));
+            b.Post(A + "EditProfile", form, ("DisplayName", "New Name"));
+            Assert.Equal("", Col("AspNetUsers", admin, "ImageUrl"));
+        }
+
+        [Fact]
+        public void ChangePasswordChecksOldAndNewPassword()
+        {
+            var name = Site.Unique("admin");
+            Site.AddUser(name, 0);
+            var b = Site.SignIn(name);
+            var form = b.Get(A + "ChangePassword");
+            Assert.Contains("Incorrect password.", b.Post(A + "ChangePassword", form, ("OldPassword", "Wrong1!"), ("NewPassword", "Better2@")));
+            Assert.Contains("Passwords must have at least one uppercase", b.Post(A + "ChangePassword", form, ("OldPassword", "Secret1!"), ("NewPassword", "better2@")));
+            b.Post(A + "ChangePassword", form, ("OldPassword", "Secret1!"), ("NewPassword", "Better2@"));
+            Assert.Equal("/Admin/Admin", b.Location);
+            b.Get(A + "Index");
+            Assert.Equal(200, (int)b.Last.StatusCode);
+            var c = new Browser();
+            c.Post("/Account/Login", c.Get("/Account/Login"), ("UserName", name), ("Password", "Better2@"));
+            Assert.Equal("/Admin/Admin", c.Location);
+        }
+
+        [Fact]
+        public void HomeIsAnEmptyPageForAnyone()
+        {
+            var b = new Browser();
+            var page = b.Get(A + "Home");
+            Assert.Equal(200, (int)b.Last.StatusCode);
+            Assert.Contains("<title>Home - Admin</title>", page);
+        }
+
+        static object Notify(string url, DateTime? readAt = null) =>
+            Site.Insert("Notifications", new { Notification = 3, Type = 0, Url = url, ReadAt = readAt, CreatedAt = DateTime.Now });
+
+        [Fact]
+        public void PartialNotificationShowsUnreadOnly()
+        {
+            var (_, b) = Admin();
+            var unread = Notify("/Admin/PackageRequests");
+            var read = Notify("/Admin/PackageRequests", DateTime.Now);
+            var page = b.Get(A + "PartialNotification");
+            Assert.Contains($"ReadNotification?id={unread}&url=%2fAdmin%2fPackageRequests\">Vendor Requested For Custom Package", page);
+            Assert.DoesNotContain($"ReadNotification?id={read}&", page);
+            Assert.Contains($"ReadNotification?id={unread}&", b.Get(A + "Index"));
+        }
+
+        [Fact]
+        public void ReadNotificationMarksReadAndFollowsLocalUrl()
+        {
+            var b = new Browser();
+            var n = Notify("/Admin/PackageRequests");
+            b.Get($"{A}ReadNotification?id={n}&url=%2fAdmin%2fPackageRequests");
+            Assert.Equal("/Admin/PackageRequests", b.Location);
+            Assert.NotNull(Col("Notifications", n, "ReadAt"));
+            b.Get($"{A}ReadNotification?id={Notify("x")}&url=http%3a%2f%2fexample.com%2f");
+            Assert.Equal(A + "ViewCustomer?active=False", b.Location);
+        }
+
+        [Fact]
+        public void NotificationsIndexListsAll()
+        {
+            var (_, b) = Admin();
+            var read = Notify("/Admin/PackageRequests", DateTime.Now);
+            Assert.Contains($"ReadNotification?id={read}&", b.Get("/Admin/Notifications/Index"));
+        }
+
+        [Fact]
+        public void PackageRequestsIndexListsRequests()
+        {
+            var (_, b) = Admin();
+            var vendor = Site.Unique("ven");
+            var title = Site.Unique("req");
+            Site.Insert("PackageRequests", new { Title = title, IsLimited = true, MaxOfferLimit = 7, AdLimit = false, Days = 30,
+                UserId = Site.AddUser(vendor, 1), CreatedAt = DateTime.Now });
+            var page = b.Get("/Admin/PackageRequests/Index");
+            Assert.Contains(title, page);
+            Assert.Contains(vendor, page);
+        }
+
+        [Fact]
+        public void StaffSeesOnlyTheMenuOfTheirFlags()
+        {
+            var name = Site.Unique("staff");
+            Set(Site.AddUser(name, 3), "BlogsManagement", true);
+            var b = Site.SignIn(name);
+            var page = b.Get(A + "MyProfile");
+            Assert.Contains("/Admin/Blogs/Index?status=true", page);
+            Assert.DoesNotContain("/Admin/Admin/ViewVender", page);
+            Assert.DoesNotContain("/Admin/VendorPackages/Index", page);
+            Assert.DoesNotContain("/Admin/OfferMetas/Index", page);
+            b.Get(A + "CreateVender");
+            Assert.Equal("/", b.Location);
+        }
+
+        [Fact]
+        public void InactiveStaffIsSignedOut()
+        {
+            var name = Site.Unique("staff");
+            var s = Site.AddUser(name, 3, flags: true);
+            var b = Site.SignIn(name);
+            b.Get(A + "ViewStaff?active=true");
+            Assert.Equal(200, (int)b.Last.StatusCode);
+            Set(s, "IsActive", false);
+            b.Get(A + "ViewStaff?active=true");
+            Assert.Equal("/Account/LogOut", b.Location);
+            b.Get(b.Location);
+            b.Get(A + "MyProfile");
+            Assert.Equal("/Account/Login", b.Location);
+        }
+    }
+}
