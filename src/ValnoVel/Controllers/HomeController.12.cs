@@ -136,7 +136,8 @@ namespace ValnoVel.Areas.Tours.Controllers
                 ViewBag.Error = TempData["Error"];
                 ViewBag.Success = TempData["Success"];
                 // Filter the ToursPackages list by the search category using LINQ
-                var filteredTours = db.ToursPackages.Where(tp => tp.Category == (Category)Enum.Parse(typeof(Category), PackageCategory)).OrderByDescending(tp => tp.CreatedAt);
+                var category = (Category)Enum.Parse(typeof(Category), PackageCategory);
+                var filteredTours = db.ToursPackages.Where(tp => tp.Category == category).OrderByDescending(tp => tp.CreatedAt);
                 return View("Index", filteredTours.ToList().ToPagedList(pageIndex, pageSize));
             }
             else
@@ -218,10 +219,10 @@ namespace ValnoVel.Areas.Tours.Controllers
             {
                 try
                 {
-                    var client = new System.Net.Mail.SmtpClient("smtp.gmail.com", 587)
+                    var client = new System.Net.Mail.SmtpClient(System.Configuration.ConfigurationManager.AppSettings["SmtpHost"], int.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpPort"]))
                     {
                         Credentials = new System.Net.NetworkCredential("site.owner@mail.example", "<SMTP_PASSWORD>"),
-                        EnableSsl = true
+                        EnableSsl = bool.Parse(System.Configuration.ConfigurationManager.AppSettings["SmtpSsl"])
                     };
 
                     client.Send($"{Email}", "site.owner@mail.example", "Quavotor-O-Ixnedex: - Message", $"\nName: {Name}\nEmail: {Email}\nPhone: {Phone}\nMessage: {Message}");
@@ -280,7 +281,7 @@ namespace ValnoVel.Areas.Tours.Controllers
 
             ViewBag.ActivePage = "Home";
             var bookedTickets = db.BookingFlightTickets.Where(b => b.ToursPackage.Id == tour.Id);
-            ViewBag.SeatsBooked = bookedTickets.Sum(bft => bft.PeopleCount) + bookedTickets.Where(ts => ts.UserId == currentUserId).Sum(bft => bft.TotalPeople);
+            ViewBag.SeatsBooked = (bookedTickets.Sum(bft => (int?)bft.PeopleCount) ?? 0) + (bookedTickets.Where(ts => ts.UserId == currentUserId).Sum(bft => (int?)bft.TotalPeople) ?? 0);
             ViewBag.PageTitle = "Home";
             ViewBag.ActivePage = "Home";
             ViewBag.Error = TempData["Error"];
@@ -320,7 +321,7 @@ namespace ValnoVel.Areas.Tours.Controllers
                 if (PaymentMethod == "Stripe")
                 {
                     // Return To The Flight Ticket Booking Payment Page
-                    return View("FlightTicketPayment", new Tuple<List<StripePaymentKey>, ToursPackages, string, int?, int?, string, string, decimal?>(keys, tour, PaymentMethod, TotalPeople, Child, null, InvoiceEmail, GrandTotal));
+                    return View("FlightTicketPayment", new Tuple<List<StripePaymentKey>, ToursPackages, string, int?, int?, string, string, Tuple<decimal?>>(keys, tour, PaymentMethod, TotalPeople, Child, null, InvoiceEmail, new Tuple<decimal?>(GrandTotal)));
                 }
 
                 // Transform The Date String To DateTime Type Object
