@@ -218,7 +218,7 @@ namespace DRAMELIA.Tests
         }
 
         [Fact]
-        public void ContactSendsTheMailThroughTheConfiguredServer()
+        public async Task ContactSendsTheMailThroughTheConfiguredServer()
         {
             var name = Site.Unique("visitor");
             var b = new Browser();
@@ -232,9 +232,9 @@ namespace DRAMELIA.Tests
                 b.Post("/Tours/Home/Contact", null, form);
                 Assert.Equal("/Tours/Home/Contact", b.Location);
                 Assert.Contains("Message Sent Successfully", b.Get(b.Location));
-                Assert.True(mail.Wait(30000));
-                Assert.Contains("RCPT TO:<site.owner@mail.example>", mail.Result);
-                Assert.Contains("Name: " + name, mail.Result);
+                var sent = await mail.WaitAsync(TimeSpan.FromSeconds(30));
+                Assert.Contains("RCPT TO:<site.owner@mail.example>", sent);
+                Assert.Contains("Name: " + name, sent);
             }
             finally { listener.Stop(); }
             b.Post("/Tours/Home/Contact", null, form);
