@@ -37,12 +37,12 @@ namespace DRAMELIA.Controllers
                 else if (user.LoginType == userType.customer)
                 {
                     ViewBag.LoginType = "Customer";
-                    RedirectToAction("Shop", "Home");
+                    return RedirectToAction("Shop", "Home");
                 }
                 else if (user.LoginType == userType.vendorEmployee)
                     ViewBag.LoginType = "vendorEmployee";
                 else
-                    RedirectToAction("Shop", "Home");
+                    return RedirectToAction("Shop", "Home");
                 ViewBag.UserId = user.Id;
 
             }

@@ -1,0 +1,266 @@
+using System.Text.Json;
+using Xunit;
+
+namespace DRAMELIA.Tests
+{
+    public class VendorTests
+    {
+        const string Text = "An ad description of twenty characters or more";
+
+        // A new package and the owner's VendorPackages row of it (status 1 = approved); returns the row's Id.
+        static int Package(string owner, int status = 1, int? adLeft = null, string assignBy = null, int price = 100, string name = "pack")
+        {
+            var pack = Site.Insert("Packages", new { Name = name, Price = price, IsActive = true, IsLimited = false, AdLimit = false, ShowToAll = true, CreatedAt = DateTime.Now });
+            return (int)Site.Insert("VendorPackages", new { UserId = owner, PackageId = (int)pack, Status = status, IsPaid = true, AdLeft = adLeft, AssignBy = assignBy, TotalBill = price });
+        }
+
+        static (string Name, string Id) User(int type, string createdBy = null)
+        {
+            var name = Site.Unique("user");
+            return (name, Site.AddUser(name, type, createdBy: createdBy));
+        }
+
+        static int Ad(string owner, int? invoice = null, bool active = true, string title = "ad") =>
+            (int)Site.Insert("Ads", new { Title = title, UserId = owner, InvoiceId = invoice, IsActive = active, AdCategory = 0, CreatedAt = DateTime.Now });
+
+        static long Count(string sql, params object[] args) => (long)Site.Scalar("SELECT count(*) FROM " + sql, args);
+
+        static object PackageValue(int id, string column) => Site.Scalar($"SELECT \"{column}\" FROM \"dbo\".\"VendorPackages\" WHERE \"Id\" = @p0", id);
+
+        static long Notified(string user, int kind, string url) =>
+            Count("\"dbo\".\"Notifications\" WHERE \"User\" = @p0 AND \"Notification\" = @p1 AND \"Url\" = @p2 AND \"Type\" = 0", user, kind, url);
+
+        static JsonElement Poll(Browser b, long? since = null) =>
+            JsonDocument.Parse(b.Get("/signalr/poll" + (since == null ? "" : "?since=" + since))).RootElement;
+
+        // Publishes an ad through the form; returns the answer.
+        static string Publish(Browser b, string title, string description = Text) =>
+            b.PostFile("/AdManagement/Create", b.Get("/AdManagement/Create"), "pic.png", ("Title", title), ("Description", description));
+
+        [Fact]
+        public void AdIndexListsOwnActiveAdsAndSendsOthersToTheShop()
+        {
+            var v = User(1);
+            Package(v.Id);
+            string on = Site.Unique("ad"), off = Site.Unique("ad");
+            Ad(v.Id, title: on);
+            Ad(v.Id, active: false, title: off);
+            var page = Site.SignIn(v.Name).Get("/AdManagement");
+            Assert.Contains(on, page);
+            Assert.DoesNotContain(off, page);
+            foreach (var type in new[] { 0, 2, 3 })
+            {
+                var b = Site.SignIn(Site.AddUserName(type));
+                b.Get("/AdManagement/Index");
+                Assert.Equal("/Home/Shop", b.Location);
+            }
+        }
+
+        [Fact]
+        public void CreateAdPublishesItAgainstTheApprovedPackage()
+        {
+            var v = User(1);
+            var pkg = Package(v.Id, adLeft: 2);
+            var title = Site.Unique("ad");
+            var b = Site.SignIn(v.Name);
+            Publish(b, title);
+            Assert.Equal("/AdManagement", b.Location);
+            var thumb = (string)Site.Scalar("SELECT \"Thumbnail\" FROM \"dbo\".\"Ads\" WHERE \"Title\" = @p0 AND \"UserId\" = @p1 AND \"InvoiceId\" = @p2 AND \"IsActive\"", title, v.Id, pkg);
+            Assert.Matches("^/img/Ads/pic[0-9]{9}\\.png$", thumb);
+            b.Get(thumb);
+            Assert.Equal(System.Net.HttpStatusCode.OK, b.Last.StatusCode);
+            Assert.Equal(1, PackageValue(pkg, "AdLeft"));
+            Assert.Equal(1L, Notified(v.Id, 7, "/Admin/Ads?status=true"));
+            var page = b.Get("/AdManagement");
+            Assert.Contains("Your ad has been published", page);
+            Assert.Contains(title, page);
+        }
+
+        [Fact]
+        public void NoAdWithoutAnApprovedPackageWithAdsLeft()
+        {
+            var none = Site.SignIn(User(1).Name);
+            none.Get("/AdManagement/Create");
+            Assert.Equal("/AdManagement", none.Location);
+            none.Get("/AdManagement");
+            Assert.Equal("/Home/MyAccount", none.Location);
+
+            var pending = User(1);
+            var pkg = Package(pending.Id);
+            var title = Site.Unique("ad");
+            var p = Site.SignIn(pending.Name);
+            var form = p.Get("/AdManagement/Create");
+            Site.Scalar("UPDATE \"dbo\".\"VendorPackages\" SET \"Status\" = 0 WHERE \"Id\" = @p0", pkg);
+            p.PostFile("/AdManagement/Create", form, "pic.png", ("Title", title), ("Description", Text));
+            Assert.Equal("/AdManagement", p.Location);
+            Assert.Equal(0L, Count("\"dbo\".\"Ads\" WHERE \"Title\" = @p0", title));
+
+            var used = User(1);
+            Package(used.Id, adLeft: 0);
+            var b = Site.SignIn(used.Name);
+            b.Get("/AdManagement/Create");
+            Assert.Equal("/AdManagement", b.Location);
+            Assert.Contains("You cannot upload more ads", b.Get("/AdManagement"));
+
+            var shortText = User(1);
+            Package(shortText.Id);
+            var page = Publish(Site.SignIn(shortText.Name), title, "too short");
+            Assert.Contains("The Description must be atleast 20 characters.", page);
+            Assert.Equal(0L, Count("\"dbo\".\"Ads\" WHERE \"Title\" = @p0", title));
+        }
+
+        [Fact]
+        public void EmployeeActsForTheVendorWhoCreatedThem()
+        {
+            var v = User(1);
+            var e = User(4, v.Id);
+            var pkg = Package(v.Id, adLeft: 1);
+            var vendorAd = Site.Unique("ad");
+            Ad(v.Id, title: vendorAd);
+            Assert.Contains(vendorAd, Site.SignIn(e.Name).Get("/AdManagement"));
+            var title = Site.Unique("ad");
+            var b = Site.SignIn(e.Name);
+            Publish(b, title);
+            Assert.Equal(1L, Count("\"dbo\".\"Ads\" WHERE \"Title\" = @p0 AND \"UserId\" = @p1 AND \"InvoiceId\" = @p2", title, v.Id, pkg));
+            Assert.Equal(0, PackageValue(pkg, "AdLeft"));
+            Assert.Equal(1L, Notified(e.Id, 7, "/Admin/Ads?status=true"));
+            b.Get($"/PackageInvoice/FreezePackage/{pkg}");
+            Assert.Equal(7, PackageValue(pkg, "Status"));
+            Assert.Contains($"<td>{pkg}</td>", b.Get("/PackageInvoice/Index?status=freeze_request"));
+            var pack = (int)Site.Insert("Packages", new { Name = "p", Price = 5, IsActive = true, IsLimited = false, AdLimit = false, ShowToAll = true, CreatedAt = DateTime.Now });
+            b.Get($"/PackageInvoice/Add/{pack}?price=5");
+            Assert.Equal(1L, Count("\"dbo\".\"VendorPackages\" WHERE \"PackageId\" = @p0 AND \"UserId\" = @p1", pack, v.Id));
+        }
+
+        [Fact]
+        public void PackageIndexListsEveryPackageWithItsRequestLink()
+        {
+            var name = Site.Unique("pack");
+            var id = Site.Insert("Packages", new { Name = name, Price = 777, IsActive = false, IsLimited = false, AdLimit = false, ShowToAll = false, CreatedAt = DateTime.Now });
+            var page = new Browser().Get("/Package");
+            Assert.Contains(name, page);
+            Assert.Contains($"/PackageInvoice/Add/{id}?price=777", page);
+        }
+
+        [Fact]
+        public void AddRequestsAPackageAndNotifiesAdmins()
+        {
+            var v = User(1);
+            var name = Site.Unique("pack");
+            var pack = (int)Site.Insert("Packages", new { Name = name, Price = 321, IsActive = true, IsLimited = false, AdLimit = false, ShowToAll = true, CreatedAt = DateTime.Now });
+            var b = Site.SignIn(v.Name);
+            Assert.Contains("You have no package yet", b.Get("/PackageInvoice/Index?status=pending"));
+            b.Get($"/PackageInvoice/Add/{pack}?price=321");
+            Assert.Equal("/Package", b.Location);
+            Assert.Equal(1L, Count("\"dbo\".\"VendorPackages\" WHERE \"PackageId\" = @p0 AND \"UserId\" = @p1 AND \"TotalBill\" = 321 AND \"Status\" = 0 AND NOT \"IsPaid\"", pack, v.Id));
+            Assert.Equal(1L, Notified(v.Id, 2, "/Admin/VendorPackages?status=0"));
+            b.Get("/Package");
+            var page = b.Get("/PackageInvoice/Index?status=pending");
+            Assert.Contains("Your package request has been sent", page);
+            Assert.Contains(name, page);
+            Assert.DoesNotContain(name, b.Get("/PackageInvoice/Index?status=approved"));
+        }
+
+        [Theory]
+        [InlineData("DeactivatePackage", 1, 4, 6, "deactivation request has been sent")]
+        [InlineData("FreezePackage", 1, 7, 4, "freeze request has been sent")]
+        [InlineData("CancelFreezePackage", 7, 1, 10, "freeze request has been cancelled")]
+        [InlineData("ActivatePackage", 5, 6, 5, "activation request has been sent")]
+        [InlineData("CancelActivatePackage", 6, 5, 10, "activation request has been cancelled")]
+        [InlineData("ExpirePackage", 1, 2, 10, "package has been cancelled")]
+        public void PackageRequestChangesTheStatusAndNotifiesAdmins(string action, int from, int to, int kind, string message)
+        {
+            var v = User(1);
+            var pkg = Package(v.Id, from);
+            var ad = Ad(v.Id, pkg);
+            var b = Site.SignIn(v.Name);
+            b.Get($"/PackageInvoice/{action}/{pkg}");
+            Assert.Equal("/Package", b.Location);
+            Assert.Equal(to, PackageValue(pkg, "Status"));
+            Assert.Equal(action != "DeactivatePackage", Site.Scalar("SELECT \"IsActive\" FROM \"dbo\".\"Ads\" WHERE \"Id\" = @p0", ad));
+            Assert.Equal(1L, Notified(v.Id, kind, "/Admin/VendorPackages?status=" + to));
+            var page = b.Get($"/PackageInvoice/Index?status={to}");
+            Assert.Contains(message, page);
+            Assert.Contains($"<td>{pkg}</td>", page);
+        }
+
+        [Fact]
+        public void PackageRequestsNeedTheOwnerAndOneActivationAtATime()
+        {
+            var v = User(1);
+            var other = Package(User(1).Id);
+            var b = Site.SignIn(v.Name);
+            b.Get($"/PackageInvoice/FreezePackage/{other}");
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, b.Last.StatusCode);
+            Assert.Equal(1, PackageValue(other, "Status"));
+
+            Package(v.Id, 6);
+            var frozen = Package(v.Id, 5);
+            b.Get($"/PackageInvoice/ActivatePackage/{frozen}");
+            Assert.Equal("/Package", b.Location);
+            Assert.Equal(5, PackageValue(frozen, "Status"));
+            Assert.Equal(0L, Count("\"dbo\".\"Notifications\" WHERE \"User\" = @p0", v.Id));
+            Assert.Contains("You already have an activation request pending", b.Get("/PackageInvoice/Index?status=freeze"));
+        }
+
+        [Fact]
+        public void InvoiceShowsTheFirstApprovedPackage()
+        {
+            var admin = User(0);
+            var v = User(1);
+            var name = Site.Unique("pack");
+            var pkg = Package(v.Id, assignBy: admin.Id, price: 4321, name: name);
+            var page = Site.SignIn(v.Name).Get($"/PackageInvoice/Invoice/{pkg}");
+            Assert.Contains($"Invoice {pkg}", page);
+            Assert.Contains(name, page);
+            Assert.Contains("<td id=\"TotalBill\">4321</td>", page);
+            Assert.Contains($"<td id=\"AssignBy\">{admin.Name}</td>", page);
+        }
+
+        [Fact]
+        public void ExportReportIsThePdfOfTheInvoice()
+        {
+            var v = User(1);
+            var b = Site.SignIn(v.Name);
+            b.Get("/PackageInvoice/ExportReport");
+            Assert.Equal("/PackageInvoice?status=2", b.Location);
+            Package(v.Id, assignBy: User(0).Id);
+            var pdf = b.Get("/PackageInvoice/ExportReport");
+            Assert.Equal("application/pdf", b.Last.Content.Headers.ContentType.MediaType);
+            Assert.StartsWith("%PDF", pdf);
+            Assert.Contains("filename=Report.pdf", b.Last.Content.Headers.GetValues("Content-Disposition").First());
+        }
+
+        [Fact]
+        public void PublishedAdReachesTheAdminPagesLive()
+        {
+            var admin = Site.SignIn(User(0).Name);
+            var page = admin.Get("/Admin/Admin/Index");
+            Assert.Contains("/signalr/poll", page);
+            Assert.Contains("id=\"notification-count\"", page);
+            var last = Poll(admin).GetProperty("last").GetInt64();
+            var v = User(1);
+            Package(v.Id);
+            Publish(Site.SignIn(v.Name), Site.Unique("ad"));
+            var id = Site.Scalar("SELECT max(\"Id\") FROM \"dbo\".\"Notifications\" WHERE \"User\" = @p0", v.Id);
+            var unread = Count("\"dbo\".\"Notifications\" WHERE \"ReadAt\" IS NULL");
+            var m = Poll(admin, last).GetProperty("messages").EnumerateArray().Single();
+            Assert.Equal("notificationHub onNewNotification", m.GetProperty("hub").GetString() + " " + m.GetProperty("method").GetString());
+            Assert.Equal($"[\"Vendor Published New Ad\",\"/Admin/Admin/ReadNotification?id={id}&url=/Admin/Ads?status=true\",\"{unread}\",7]",
+                m.GetProperty("args").GetRawText());
+        }
+
+        [Fact]
+        public void ChatHubSendMessageReachesAnotherPage()
+        {
+            var reader = new Browser();
+            var last = Poll(reader).GetProperty("last").GetInt64();
+            var text = Site.Unique("hello");
+            var sent = new Browser().Post("/signalr/send", null, ("hub", "chatHub"), ("method", "SendMessage"), ("args", $"[\"a\",\"b\",\"{text}\",\"10:00\"]"));
+            Assert.Equal("{\"result\":null}", sent);
+            var m = Poll(reader, last).GetProperty("messages").EnumerateArray().Single();
+            Assert.Equal("chatHub onNewMessage", m.GetProperty("hub").GetString() + " " + m.GetProperty("method").GetString());
+            Assert.Equal($"[\"a\",\"b\",\"{text}\",\"10:00\"]", m.GetProperty("args").GetRawText());
+        }
+    }
+}
