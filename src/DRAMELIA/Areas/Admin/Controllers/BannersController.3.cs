@@ -35,7 +35,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if(user.IsActive == false)
                     {
-                        return RedirectToAction("LogOut","Account", new { msg=""});
+                        return RedirectToAction("LogOut","Account", new { area = "" });
                     }
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
@@ -75,12 +75,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { msg = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { msg = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
                 if (id == null)
             {

@@ -94,7 +94,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Entry(banner).State = EntityState.Modified;
                 db.SaveChanges();
                 TempData["bannerupdated"] = "success";
-                return RedirectToAction("Index", new { activity = true });
+                return RedirectToAction("Index", new { active = true });
             }
             return View(banner);
         }

@@ -55,7 +55,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
                     if (loginUser.IsActive == false)
                     {
-                        return RedirectToAction("LogOut", "Account", new { returnUrl = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = loginUser.DisplayName;
                     ViewBag.Image = loginUser.ImageUrl;
@@ -94,12 +94,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { returnUrl = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { returnUrl = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
 
             if (id == null)
@@ -117,7 +117,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(banner).State = EntityState.Modified;
             db.SaveChanges();
             TempData["bannerActivation"] = "success";
-            return RedirectToAction("Index", new { @status = true });
+            return RedirectToAction("Index", new { active = true });
         }
     }
 }

@@ -91,7 +91,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Blogs.Add(blog);
                 db.SaveChanges();
                 TempData["createblog"] = "success";
-                return RedirectToAction("Index", new { success = true });
+                return RedirectToAction("Index", new { status = true });
             }
 
             return View(blog);

@@ -39,7 +39,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // session.
                     if (!admir.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account", new { returnUrl = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     else
                     {
@@ -89,12 +89,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 else
                 {
                     // Signed-in users who are neither admin nor staff go to the public home page.
-                    return RedirectToAction("Index", "Home", new { returnUrl = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { returnUrl = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
 
             // A missing id is a bad request (400), while an id with no post is not found (404).

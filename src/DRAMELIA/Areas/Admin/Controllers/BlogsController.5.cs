@@ -66,7 +66,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Entry(blog).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();   
                 TempData["editblog"] = "success";
-                return RedirectToAction("Index", new { blog = true });
+                return RedirectToAction("Index", new { status = true });
             }
             return View(blog);
         }

@@ -92,7 +92,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             // Read once by the next request to show the expiry message.
             TempData["expireblog"] = "success";
             // Returns to the active posts list, where this blog no longer appears.
-            return RedirectToAction("Index",new { ActiveBlogs=true});
+            return RedirectToAction("Index",new { status = true });
         }
     }
 }

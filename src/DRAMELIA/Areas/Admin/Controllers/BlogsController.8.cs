@@ -45,12 +45,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // session ends.
                     if (!staffUser.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account", new { ActiveFlag = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     // The test is != true, so a null right counts as no right.
                     if (staffUser.BlogsManagement != true)
                     {
-                        return RedirectToAction("Index", "Home", new { ActiveFlag = "" });
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = staffUser.DisplayName;
                     ViewBag.Image = staffUser.ImageUrl;
@@ -90,12 +90,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 else
                 {
                     // A user who is neither admin nor staff, such as a customer, is sent home.
-                    return RedirectToAction("Index", "Home", new { ActiveFlag = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { ActiveFlag = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             // The user checks run before the id checks, so a guest with no id is sent to login
             // rather than getting 400.
@@ -114,9 +114,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(blog).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             TempData["blogActivation"] = "success";
-            // ActiveFlag = true is passed through to Index along with the TempData flag, which
+            // status = true is passed through to Index along with the TempData flag, which
             // holds for the next request.
-            return RedirectToAction("Index", new { ActiveFlag = true });
+            return RedirectToAction("Index", new { status = true });
         }
     }
 }

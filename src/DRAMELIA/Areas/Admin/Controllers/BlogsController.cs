@@ -43,7 +43,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // a management menu.
                     if (!login_user.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account", new { name = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
@@ -85,13 +85,13 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 else
                 {
                     // Any login type other than admin or staff is sent to the public home page.
-                    return RedirectToAction("Index", "Home", new { name = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
                 // With no signed-in user, the request goes to login before status is used.
-                return RedirectToAction("Login", "Account", new { name = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             // The same status flag picks both the page title and the filter on the list below.
             if (status)

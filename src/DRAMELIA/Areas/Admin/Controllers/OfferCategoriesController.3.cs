@@ -94,7 +94,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Entry(offerCategory).State = EntityState.Modified;
                 db.SaveChanges();
                 TempData["editcategory"] = "success";
-                return RedirectToAction("Index", new { success = true });
+                return RedirectToAction("Index", new { status = true });
             }
             ViewBag.SubCategoryId = new SelectList(db.OfferSubCategories, "Id", "Name", offerCategory.SubCategoryId);
             return View(offerCategory);

@@ -100,7 +100,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             offerCategory.UpdatedAt = GetCurrentTime();
             db.Entry(offerCategory).State = EntityState.Modified;
             db.SaveChanges();
-            return RedirectToAction("Index", new { IsActive = false });
+            return RedirectToAction("Index", new { status = false });
         }
     }
 }

@@ -95,7 +95,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(offerCategory).State = EntityState.Modified;
             db.SaveChanges();
 
-            return RedirectToAction("Index", new { success = true });
+            return RedirectToAction("Index", new { status = true });
         }
     }
 }

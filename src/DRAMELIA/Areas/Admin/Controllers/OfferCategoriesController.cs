@@ -85,9 +85,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    // Any login type other than 0 or staff is sent to the admin home instead of
+                    // Any login type other than 0 or staff is sent to the public home page instead of
                     // seeing this list.
-                    return RedirectToAction("Index", "Home", new { area = "Admin" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else

@@ -17,7 +17,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
         /// </summary>
         public ActionResult FillCategories(int? SubCategoryId)
         {
-            ICollection<OfferCategory> offerCategories = new List<OfferCategory>();
+            var offerCategories = db.OfferCategories.Select(m => new { m.Id, m.Name, m.SubCategoryId }).ToList();
             // AllowGet is required because MVC refuses to return JSON to a GET request by default.
             return Json(offerCategories.Where(m => m.SubCategoryId == SubCategoryId), JsonRequestBehavior.AllowGet);
         }

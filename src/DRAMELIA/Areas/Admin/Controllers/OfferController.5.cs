@@ -23,7 +23,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [HttpPost]
         [ValidateAntiForgeryToken]
         public ActionResult Edit(
-       [Bind(Include = "Id,Name,Description,SalePrice,UnitPrice,IsActive,IsVerified,CategoryId,Thumbnail,CreatedAt,UpdatedAt,item")] Offers offers)
+       [Bind(Include = "Id,Name,Description,SalePrice,UnitPrice,IsActive,IsVerified,CategoryId,Thumbnail,CreatedAt,UpdatedAt,item,ExpiryDate,ItemLeft,InvoiceId,UserId")] Offers offers)
         {
             #region Signal R
             var whoLogin = getLoginUser();
@@ -107,7 +107,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Entry(offers).State = EntityState.Modified;
                 db.SaveChanges();
                 TempData["editoffer"] = "success";
-                return RedirectToAction("Index");
+                return RedirectToAction("Index", new { active = true });
             }
             ViewBag.CategoryId = new SelectList(db.OfferCategories, "Id", "Name", offers.CategoryId);
             return View(offers);

@@ -98,7 +98,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(offer).State = EntityState.Modified;
             db.SaveChanges();
             TempData["offerBlock"] = "success";
-            return RedirectToAction("Index", new { isActive = false });
+            return RedirectToAction("Index", new { active = false });
         }
         private ApplicationDbContext db = new ApplicationDbContext();
 

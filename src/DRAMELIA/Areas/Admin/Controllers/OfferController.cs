@@ -43,7 +43,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // deactivation takes effect on the next request.
                     if (!user.IsActive)
                     {
-                        return RedirectToAction("LogOut","Account",new { message=""});
+                        return RedirectToAction("LogOut","Account",new { area = "" });
                     }
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
@@ -87,12 +87,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new {message="" });
+                    return RedirectToAction("Index", "Home", new {area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account",new { message=""});
+                return RedirectToAction("Login", "Account",new { area = "" });
             }
 
             // TempData holds the message for one following request; removing it after copying

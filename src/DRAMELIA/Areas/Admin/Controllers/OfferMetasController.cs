@@ -50,7 +50,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (login_user.IsActive == false)
                     {
 
-                        return RedirectToAction("LogOut", "Account", new { message = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
 
                     ViewBag.DisplayName = login_user.DisplayName;
@@ -99,12 +99,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { message = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { message = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
 
             ViewBag.Status = status;
@@ -185,7 +185,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (login_user.IsActive == false)
                     {
 
-                        return RedirectToAction("LogOut", "Account", new { message = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
 
                     ViewBag.DisplayName = login_user.DisplayName;
@@ -234,12 +234,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { message = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { message = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
 
            

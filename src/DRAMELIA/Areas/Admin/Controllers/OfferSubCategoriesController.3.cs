@@ -39,7 +39,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 else if (user.LoginType == userType.staff)
                 {
                     if (user.IsActive == false)
-                        return RedirectToAction("LogOut", "Account", new { id = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)
@@ -61,11 +61,11 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { id = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
-                return RedirectToAction("Login", "Account", new { id = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             if (ModelState.IsValid)
             {
                 if (offerSubCategory.ImageFile != null)
@@ -76,7 +76,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Entry(offerSubCategory).State = EntityState.Modified;
                 db.SaveChanges();
                 TempData["editsubcategory"] = "success";
-                return RedirectToAction("Index", new { allSubCategories = true });
+                return RedirectToAction("Index", new { status = true });
             }
             return View(offerSubCategory);
         }

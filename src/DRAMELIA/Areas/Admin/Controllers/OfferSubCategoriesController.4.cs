@@ -36,7 +36,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 else if (user.LoginType == userType.staff)
                 {
                     if (!user.IsActive)
-                        return RedirectToAction("LogOut", "Account", new { notify = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement) { ViewBag.AdManagement = true; }
@@ -48,11 +48,11 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (user.StaffManagement) { ViewBag.StaffManagement = true; }
                     if (user.VendorManagement) { ViewBag.VendorManagement = true; }
                 }
-                else { return RedirectToAction("Index", "Home", new { notify = "" }); }
+                else { return RedirectToAction("Index", "Home", new { area = "" }); }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { notify = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             if (id == null)
             {
@@ -67,7 +67,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             OfferSubCategory.UpdatedAt = GetCurrentTime();
             db.Entry(OfferSubCategory).State = EntityState.Modified;
             db.SaveChanges();
-            return RedirectToAction("Index", new { IsActive = false });
+            return RedirectToAction("Index", new { status = false });
         }
     }
 }

@@ -23,7 +23,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // gets a rendered page.
                     if (!userID.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account", new { path = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = userID.DisplayName;
                     ViewBag.Image = userID.ImageUrl;
@@ -85,12 +85,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { path = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { path = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             return View();
         }

@@ -16,7 +16,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 if (loginUser.LoginType == userType.admin)
                 {
-                    ViewBag.Admin = "Admin";
+                    ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = loginUser.DisplayName;
                     ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;

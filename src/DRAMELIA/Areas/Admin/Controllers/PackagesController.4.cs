@@ -83,7 +83,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Entry(packages).State = System.Data.Entity.EntityState.Modified;
                 db.SaveChanges();
                 TempData["editpackage"] = "success";
-                return RedirectToAction("Index", new { action = true });
+                return RedirectToAction("Index", new { status = true });
             }
 
             return View(packages);

@@ -48,7 +48,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     #region Staff
                     if(AppUser.IsActive == false)
                     {
-                        return RedirectToAction("LogOut", "Account", new { returnUrl = ""});
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
 
                     ViewBag.DisplayName = AppUser.DisplayName;
@@ -98,12 +98,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
                 else
                 {
-                    return RedirectToAction("Index", "Home", new { returnUrl ="" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { returnUrl = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             #endregion Login User
 

@@ -93,7 +93,7 @@ namespace DRAMELIA.Areas.Admin.Controllers {
             this.db.Entry<Packages>(packages).State = EntityState.Modified;
             this.db.SaveChanges();
             base.TempData["expirepackage"] = "success";
-            return base.RedirectToAction("Index", new { flag = true });
+            return base.RedirectToAction("Index", new { status = true });
         }
     }
 }

@@ -41,7 +41,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // An inactive staff account is logged out before any menu flags are set.
                     if (login_user.IsActive == false)
                     {
-                        return RedirectToAction("LogOut", "Account", new { id = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
@@ -68,12 +68,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 else
                 {
                     // Any login type other than Admin or staff is sent to the public home page.
-                    return RedirectToAction("Index", "Home", new { id = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { id = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             if (status == true)
                 ViewBag.Title = "Active";

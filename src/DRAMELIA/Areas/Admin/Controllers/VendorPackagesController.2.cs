@@ -40,7 +40,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // Inactive staff are signed out before any view data is set.
                     if (loginuser.IsActive == false)
                     {
-                        return RedirectToAction("LogOut", "Account", new { ReturnUrl = "" });
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = loginuser.DisplayName;
                     ViewBag.Image = loginuser.ImageUrl;
@@ -89,12 +89,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     // Signed-in users who are neither admin nor staff go to the public home
                     // page.
-                    return RedirectToAction("Index", "Home", new { ReturnUrl = "" });
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account", new { ReturnUrl = "" });
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
 
 

@@ -43,7 +43,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     // An inactive staff account is logged out before any report data is loaded.
                     if (!user.IsActive)
                     {
-                        return RedirectToAction("LogOut", "Account");
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
@@ -60,12 +60,12 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    return RedirectToAction("Index", "Home");
+                    return RedirectToAction("Index", "Home", new { area = "" });
                 }
             }
             else
             {
-                return RedirectToAction("Login", "Account");
+                return RedirectToAction("Login", "Account", new { area = "" });
             }
             // The range keeps AssignDate between f (lower bound) and d (upper bound), both
             // inclusive. If either is null, the lifted comparison is false, so the list comes back
