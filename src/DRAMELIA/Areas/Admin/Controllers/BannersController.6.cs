@@ -107,5 +107,67 @@ namespace DRAMELIA.Areas.Admin.Controllers
             // Renders the confirmation page only; nothing is deleted by this GET action.
             return View(banner);
         }
+
+        [HttpPost, ActionName("Delete")]
+        [ValidateAntiForgeryToken]
+        public ActionResult DeleteConfirmed(int id)
+        {
+            var user = getLoginUser();
+            if (user != null)
+            {
+                if (user.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (user.LoginType == userType.staff)
+                {
+                    if (user.IsActive == false)
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    if (user.AdManagement)
+                        ViewBag.AdManagement = true;
+                    if (user.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+                    if (user.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+                    if (user.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+                    if (user.OfferManagement)
+                        ViewBag.OfferManagement = true;
+                    if (user.PackageManagement)
+                        ViewBag.PackageManagement = true;
+                    if (user.StaffManagement)
+                        ViewBag.StaffManagement = true;
+                    if (user.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account", new { area = "" });
+            Banner banner = db.Banners.Find(id);
+            banner.IsActive = false;
+            banner.UpdatedAt = GetCurrentTime();
+            db.Entry(banner).State = EntityState.Modified;
+            db.SaveChanges();
+            TempData["bannerDeactivation"] = "success";
+            return RedirectToAction("Index", new { active = true });
+        }
     }
 }

@@ -2,6 +2,7 @@ using DRAMELIA.Models;
 using System;
 using System.Web;
 using System.Web.Mvc;
+using DRAMELIA.Models.Offer;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {
@@ -104,6 +105,73 @@ namespace DRAMELIA.Areas.Admin.Controllers
             ViewBag.CategoryId = new SelectList(db.OfferCategories, "Id", "Name");
 
             return View();
+        }
+
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public ActionResult Create([Bind(Include = "Name,Description,SalePrice,UnitPrice,IsActive,IsVerified,CategoryId,Thumbnail,item")] Offers offers)
+        {
+            var user = getLoginUser();
+            if (user != null)
+            {
+                if (user.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (user.LoginType == userType.staff)
+                {
+                    if (user.IsActive == false)
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    if (user.AdManagement)
+                        ViewBag.AdManagement = true;
+                    if (user.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+                    if (user.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+                    if (user.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+                    if (user.OfferManagement)
+                        ViewBag.OfferManagement = true;
+                    if (user.PackageManagement)
+                        ViewBag.PackageManagement = true;
+                    if (user.StaffManagement)
+                        ViewBag.StaffManagement = true;
+                    if (user.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account", new { area = "" });
+            if (ModelState.IsValid)
+            {
+                offers.ItemLeft = offers.item;
+                offers.UserId = user.Id;
+                offers.CreatedAt = GetCurrentTime();
+                db.Offers.Add(offers);
+                db.SaveChanges();
+                return RedirectToAction("Index", new { active = true });
+            }
+            ViewBag.SubCategoryId = new SelectList(db.OfferSubCategories, "Id", "Name");
+            ViewBag.CategoryId = new SelectList(db.OfferCategories, "Id", "Name");
+            return View(offers);
         }
     }
 }

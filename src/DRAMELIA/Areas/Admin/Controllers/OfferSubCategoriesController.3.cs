@@ -80,5 +80,66 @@ namespace DRAMELIA.Areas.Admin.Controllers
             }
             return View(offerSubCategory);
         }
+
+        // GET: Admin/OfferSubCategories?status=true
+        public ActionResult Index(bool status)
+        {
+            var login_user = getLoginUser();
+            if (login_user != null)
+            {
+                if (login_user.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = login_user.DisplayName;
+                    ViewBag.Image = login_user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (login_user.LoginType == userType.staff)
+                {
+                    if (login_user.IsActive == false)
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    ViewBag.DisplayName = login_user.DisplayName;
+                    ViewBag.Image = login_user.ImageUrl;
+                    if (login_user.AdManagement)
+                        ViewBag.AdManagement = true;
+                    if (login_user.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+                    if (login_user.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+                    if (login_user.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+                    if (login_user.OfferManagement)
+                        ViewBag.OfferManagement = true;
+                    if (login_user.PackageManagement)
+                        ViewBag.PackageManagement = true;
+                    if (login_user.StaffManagement)
+                        ViewBag.StaffManagement = true;
+                    if (login_user.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account", new { area = "" });
+            if (TempData["editsubcategory"] != null)
+            {
+                ViewBag.EditSubCategory = TempData["editsubcategory"].ToString();
+                TempData.Remove("editsubcategory");
+            }
+            ViewBag.Status = status;
+            return View(db.OfferSubCategories.Where(s => s.UserId == login_user.Id && s.IsActive == status).ToList());
+        }
     }
 }

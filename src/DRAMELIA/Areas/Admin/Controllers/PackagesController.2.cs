@@ -3,6 +3,7 @@ using System;
 using System.Data.Entity;
 using System.Web;
 using System.Web.Mvc;
+using DRAMELIA.Models.Package;
 
 namespace DRAMELIA.Areas.Admin.Controllers
 {
@@ -106,6 +107,80 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 return RedirectToAction("Login", "Account", new { area = "" });
             }
             return View();
+        }
+
+        [HttpPost]
+        [ValidateInput(false)]
+        [ValidateAntiForgeryToken]
+        public ActionResult Create([Bind(Include = "Name,Price,IsActive,IsLimited,MaxOfferLimit,AdLimit,MaxAdLimit,ShowToAll,Days")] Packages packages)
+        {
+            var user = getLoginUser();
+            if (user != null)
+            {
+                if (user.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (user.LoginType == userType.staff)
+                {
+                    if (user.IsActive == false)
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    if (user.AdManagement)
+                        ViewBag.AdManagement = true;
+                    if (user.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+                    if (user.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+                    if (user.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+                    if (user.OfferManagement)
+                        ViewBag.OfferManagement = true;
+                    if (user.PackageManagement)
+                        ViewBag.PackageManagement = true;
+                    if (user.StaffManagement)
+                        ViewBag.StaffManagement = true;
+                    if (user.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account", new { area = "" });
+            if (ModelState.IsValid)
+            {
+                packages.UserId = user.Id;
+                packages.CreatedAt = GetCurrentTime();
+                if (!packages.IsLimited)
+                {
+                    packages.MaxOfferLimit = 100;
+                }
+                if (!packages.AdLimit)
+                {
+                    packages.MaxAdLimit = 100;
+                }
+                db.Packages.Add(packages);
+                db.SaveChanges();
+                TempData["createpackage"] = "success";
+                return RedirectToAction("Index", new { status = true });
+            }
+            return View(packages);
         }
     }
 }

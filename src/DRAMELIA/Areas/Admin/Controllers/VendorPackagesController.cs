@@ -130,5 +130,135 @@ namespace DRAMELIA.Areas.Admin.Controllers
             return View();
         }
         #endregion
+
+        [HttpPost]
+        [ValidateAntiForgeryToken]
+        public ActionResult Create([Bind(Include = "UserId,PackageId")] VendorPackages vendorPackages)
+        {
+            var user = getLoginUser();
+            if (user != null)
+            {
+                if (user.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (user.LoginType == userType.staff)
+                {
+                    if (user.IsActive == false)
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    if (user.AdManagement)
+                        ViewBag.AdManagement = true;
+                    if (user.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+                    if (user.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+                    if (user.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+                    if (user.OfferManagement)
+                        ViewBag.OfferManagement = true;
+                    if (user.PackageManagement)
+                        ViewBag.PackageManagement = true;
+                    if (user.StaffManagement)
+                        ViewBag.StaffManagement = true;
+                    if (user.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account", new { area = "" });
+            if (ModelState.IsValid)
+            {
+                Packages package = db.Packages.Find(vendorPackages.PackageId);
+                vendorPackages.AssignBy = user.Id;
+                vendorPackages.AssignDate = DateTime.Today;
+                vendorPackages.ExpireDate = package.Days == null ? (DateTime?)null : DateTime.Today.AddDays(package.Days.Value);
+                vendorPackages.TotalBill = package.Price;
+                vendorPackages.Status = VendorPackages.InvoiceStatus.approved;
+                vendorPackages.IsPaid = true;
+                vendorPackages.OfferLeft = package.MaxOfferLimit;
+                vendorPackages.AdLeft = package.MaxAdLimit;
+                vendorPackages.InvoiceValidity = package.Days;
+                db.VendorPackages.Add(vendorPackages);
+                db.SaveChanges();
+                return RedirectToAction("Index", new { status = VendorPackages.InvoiceStatus.approved });
+            }
+            ViewBag.PackageId = db.Packages.Where(p => p.IsActive == true).ToList().Select(p => new SelectListItem { Text = p.Name, Value = p.Id.ToString() }).ToList();
+            ViewBag.UserId = db.Users.Where(u => u.LoginType == userType.vendor && u.IsActive == true).ToList().Select(u => new SelectListItem { Text = u.UserName, Value = u.Id }).ToList();
+            return View(vendorPackages);
+        }
+
+        // GET: Admin/VendorPackages?status=pending
+        public ActionResult Index(VendorPackages.InvoiceStatus status)
+        {
+            var user = getLoginUser();
+            if (user != null)
+            {
+                if (user.LoginType == userType.admin)
+                {
+                    ViewBag.LoginType = "Admin";
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    ViewBag.AdManagement = true;
+                    ViewBag.BlogsManagement = true;
+                    ViewBag.CategoryManagement = true;
+                    ViewBag.CustomerManagement = true;
+                    ViewBag.InvoiceManagement = true;
+                    ViewBag.OfferManagement = true;
+                    ViewBag.OfferRequestManagement = true;
+                    ViewBag.PackageManagement = true;
+                    ViewBag.StaffManagement = true;
+                    ViewBag.VendorManagement = true;
+                }
+                else if (user.LoginType == userType.staff)
+                {
+                    if (user.IsActive == false)
+                        return RedirectToAction("LogOut", "Account", new { area = "" });
+                    ViewBag.DisplayName = user.DisplayName;
+                    ViewBag.Image = user.ImageUrl;
+                    if (user.AdManagement)
+                        ViewBag.AdManagement = true;
+                    if (user.BlogsManagement)
+                        ViewBag.BlogsManagement = true;
+                    if (user.CategoryManagement)
+                        ViewBag.CategoryManagement = true;
+                    if (user.CustomerManagement)
+                        ViewBag.CustomerManagement = true;
+                    if (user.OfferManagement)
+                        ViewBag.OfferManagement = true;
+                    if (user.PackageManagement)
+                        ViewBag.PackageManagement = true;
+                    if (user.StaffManagement)
+                        ViewBag.StaffManagement = true;
+                    if (user.VendorManagement)
+                        ViewBag.VendorManagement = true;
+                }
+                else
+                {
+                    return RedirectToAction("Index", "Home", new { area = "" });
+                }
+            }
+            else
+                return RedirectToAction("Login", "Account", new { area = "" });
+            ViewBag.Status = status;
+            return View(db.VendorPackages.Where(p => p.Status == status).ToList());
+        }
     }
 }
