@@ -531,12 +531,12 @@ namespace DRAMELIA.Tests
         }
 
         [Fact]
-        public void DownloadPdfIsAPdf()
+        public async Task DownloadPdfIsAPdf()
         {
             var id = VendorPackage(Site.AddUser(Site.Unique("ven"), 1), 1);
-            var r = b.Client.GetAsync($"/Admin/VendorPackages/DownloadPdf/{id}").Result;
+            var r = await b.Client.GetAsync($"/Admin/VendorPackages/DownloadPdf/{id}");
             Assert.Equal("application/pdf", r.Content.Headers.ContentType.MediaType);
-            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(r.Content.ReadAsByteArrayAsync().Result, 0, 4));
+            Assert.Equal("%PDF", System.Text.Encoding.ASCII.GetString(await r.Content.ReadAsByteArrayAsync(), 0, 4));
             Assert.Equal("Report.pdf", r.Content.Headers.ContentDisposition.FileName);
         }
 
