@@ -18,8 +18,6 @@ namespace DRAMELIA.Tests
         }
 
         static DateTime Now => DateTime.Now;
-        static object Col(string table, string col, object id) =>
-            Site.Scalar($"SELECT \"{col}\" FROM \"dbo\".\"{table}\" WHERE \"Id\" = @p0", id);
 
         // The fields a browser would send from the page's form: inputs (checked boxes only), textareas, selected options.
         static (string, string)[] Form(string page, params (string, string)[] changes)
@@ -103,10 +101,10 @@ namespace DRAMELIA.Tests
             var page = b.Get($"/Admin/Banners/Edit/{id}");
             b.Post("/Admin/Banners/Edit", page, Form(page, ("Title", name)));
             Assert.Contains("Banner updated.", b.Get(b.Location));
-            Assert.Equal(name, Col("Banners", "Title", id));
-            Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9), Col("Banners", "CreatedAt", id));
-            Assert.Equal(me, Col("Banners", "UserId", id));
-            Assert.NotNull(Col("Banners", "UpdatedAt", id) as DateTime?);
+            Assert.Equal(name, Site.Col("Banners", "Title", id));
+            Assert.Equal(new DateTime(2020, 5, 6, 7, 8, 9), Site.Col("Banners", "CreatedAt", id));
+            Assert.Equal(me, Site.Col("Banners", "UserId", id));
+            Assert.NotNull(Site.Col("Banners", "UpdatedAt", id) as DateTime?);
             b.Get("/Admin/Banners/Edit/0");
             Assert.Equal(HttpStatusCode.NotFound, b.Last.StatusCode);
         }
@@ -116,7 +114,7 @@ namespace DRAMELIA.Tests
         {
             var id = Site.Insert("Banners", new { Title = name, IsActive = false, UserId = me, CreatedAt = Now });
             b.Get($"/Admin/Banners/ActiveBanner/{id}");
-            Assert.Equal(true, Col("Banners", "IsActive", id));
+            Assert.Equal(true, Site.Col("Banners", "IsActive", id));
             Assert.Contains("Banner activated.", b.Get(b.Location));
         }
 
@@ -127,7 +125,7 @@ namespace DRAMELIA.Tests
             var page = b.Get($"/Admin/Banners/Delete/{id}");
             Assert.Contains(name, page);
             b.Post($"/Admin/Banners/Delete/{id}", page);
-            Assert.Equal(false, Col("Banners", "IsActive", id));
+            Assert.Equal(false, Site.Col("Banners", "IsActive", id));
             Assert.Contains("Banner deactivated.", b.Get(b.Location));
         }
 
@@ -155,8 +153,8 @@ namespace DRAMELIA.Tests
             Assert.Equal("/Admin/Blogs?status=True", b.Location);
             Assert.Contains("Blog added.", b.Get(b.Location));
             var id = Site.Scalar("SELECT \"Id\" FROM \"dbo\".\"Blogs\" WHERE \"Title\" = @p0 AND \"UserId\" = @p1 AND \"IsActive\"", name, me);
-            Assert.StartsWith("/img/Blog/p", (string)Col("Blogs", "Thumbnail", id));
-            Assert.Equal("<p>A description in <b>HTML</b></p>", Col("Blogs", "Description", id));
+            Assert.StartsWith("/img/Blog/p", (string)Site.Col("Blogs", "Thumbnail", id));
+            Assert.Equal("<p>A description in <b>HTML</b></p>", Site.Col("Blogs", "Description", id));
         }
 
         [Fact]
@@ -166,9 +164,9 @@ namespace DRAMELIA.Tests
             var page = b.Get($"/Admin/Blogs/Edit/{id}");
             b.PostFile("/Admin/Blogs/Edit", page, "q.png", Form(page, ("Title", name)));
             Assert.Contains("Blog updated.", b.Get(b.Location));
-            Assert.Equal(name, Col("Blogs", "Title", id));
-            Assert.Equal(new DateTime(2021, 1, 2), Col("Blogs", "CreatedAt", id));
-            Assert.StartsWith("/img/Blog/q", (string)Col("Blogs", "Thumbnail", id));
+            Assert.Equal(name, Site.Col("Blogs", "Title", id));
+            Assert.Equal(new DateTime(2021, 1, 2), Site.Col("Blogs", "CreatedAt", id));
+            Assert.StartsWith("/img/Blog/q", (string)Site.Col("Blogs", "Thumbnail", id));
         }
 
         [Fact]
@@ -176,7 +174,7 @@ namespace DRAMELIA.Tests
         {
             var id = Site.Insert("Blogs", new { Title = name, Description = "twenty characters at least", IsActive = true, UserId = me, CreatedAt = Now });
             b.Post($"/Admin/Blogs/Delete/{id}", b.Get($"/Admin/Blogs/Delete/{id}"));
-            Assert.Equal(false, Col("Blogs", "IsActive", id));
+            Assert.Equal(false, Site.Col("Blogs", "IsActive", id));
             Assert.Contains("Blog expired.", b.Get(b.Location));
         }
 
@@ -185,16 +183,16 @@ namespace DRAMELIA.Tests
         {
             var id = Site.Insert("Blogs", new { Title = name, Description = "twenty characters at least", IsActive = false, UserId = me, CreatedAt = Now });
             b.Get($"/Admin/Blogs/ActiveBlog/{id}");
-            Assert.Equal(true, Col("Blogs", "IsActive", id));
+            Assert.Equal(true, Site.Col("Blogs", "IsActive", id));
             Assert.Contains("Blog activated.", b.Get(b.Location));
         }
 
         [Fact]
         public void SubCategoriesIndexListsMineByStatus()
         {
-            var on = Col("OfferSubCategories", "Name", Sub());
-            var off = Col("OfferSubCategories", "Name", Sub(false));
-            var other = Col("OfferSubCategories", "Name", Sub(true, Site.AddUser(Site.Unique("a"), 0)));
+            var on = Site.Col("OfferSubCategories", "Name", Sub());
+            var off = Site.Col("OfferSubCategories", "Name", Sub(false));
+            var other = Site.Col("OfferSubCategories", "Name", Sub(true, Site.AddUser(Site.Unique("a"), 0)));
             var page = b.Get("/Admin/OfferSubCategories/Index?status=true");
             Assert.Contains((string)on, page);
             Assert.DoesNotContain((string)off, page);
@@ -223,9 +221,9 @@ namespace DRAMELIA.Tests
             var page = b.Get($"/Admin/OfferSubCategories/Edit/{id}");
             b.PostFile("/Admin/OfferSubCategories/Edit", page, "e.png", Form(page, ("Name", name)));
             Assert.Contains("Sub-category updated.", b.Get(b.Location));
-            Assert.Equal(name, Col("OfferSubCategories", "Name", id));
-            Assert.Equal(me, Col("OfferSubCategories", "UserId", id));
-            Assert.StartsWith("/img/subcategory/e", (string)Col("OfferSubCategories", "Thumbnail", id));
+            Assert.Equal(name, Site.Col("OfferSubCategories", "Name", id));
+            Assert.Equal(me, Site.Col("OfferSubCategories", "UserId", id));
+            Assert.StartsWith("/img/subcategory/e", (string)Site.Col("OfferSubCategories", "Thumbnail", id));
         }
 
         [Fact]
@@ -234,14 +232,14 @@ namespace DRAMELIA.Tests
             var id = Sub();
             b.Get($"/Admin/OfferSubCategories/BlockCategory/{id}");
             Assert.Equal("/Admin/OfferSubCategories?status=False", b.Location);
-            Assert.Equal(false, Col("OfferSubCategories", "IsActive", id));
+            Assert.Equal(false, Site.Col("OfferSubCategories", "IsActive", id));
         }
 
         [Fact]
         public void CategoriesIndexListsMineByStatus()
         {
-            var on = (string)Col("OfferCategories", "Name", Cat(Sub()));
-            var off = (string)Col("OfferCategories", "Name", Cat(Sub(), false));
+            var on = (string)Site.Col("OfferCategories", "Name", Cat(Sub()));
+            var off = (string)Site.Col("OfferCategories", "Name", Cat(Sub(), false));
             var page = b.Get("/Admin/OfferCategories/Index?status=true");
             Assert.Contains(on, page);
             Assert.DoesNotContain(off, page);
@@ -260,8 +258,8 @@ namespace DRAMELIA.Tests
             b.PostFile("/Admin/OfferCategories/Create", form, "c.png", fields);
             Assert.Contains("Category added.", b.Get(b.Location));
             var id = Site.Scalar("SELECT \"Id\" FROM \"dbo\".\"OfferCategories\" WHERE \"Name\" = @p0 AND \"UserId\" = @p1", name, me);
-            Assert.Equal(sub, Col("OfferCategories", "SubCategoryId", id));
-            Assert.StartsWith("/img/category/c", (string)Col("OfferCategories", "Thumbnail", id));
+            Assert.Equal(sub, Site.Col("OfferCategories", "SubCategoryId", id));
+            Assert.StartsWith("/img/category/c", (string)Site.Col("OfferCategories", "Thumbnail", id));
         }
 
         [Fact]
@@ -272,9 +270,9 @@ namespace DRAMELIA.Tests
             var page = b.Get($"/Admin/OfferCategories/Edit/{id}");
             b.PostFile("/Admin/OfferCategories/Edit", page, "e.png", Form(page, ("Name", name), ("SubCategoryId", sub2.ToString())));
             Assert.Contains("Category updated.", b.Get(b.Location));
-            Assert.Equal(name, Col("OfferCategories", "Name", id));
-            Assert.Equal(sub2, Col("OfferCategories", "SubCategoryId", id));
-            Assert.Equal(me, Col("OfferCategories", "UserId", id));
+            Assert.Equal(name, Site.Col("OfferCategories", "Name", id));
+            Assert.Equal(sub2, Site.Col("OfferCategories", "SubCategoryId", id));
+            Assert.Equal(me, Site.Col("OfferCategories", "UserId", id));
         }
 
         [Fact]
@@ -283,7 +281,7 @@ namespace DRAMELIA.Tests
             var id = Cat(Sub());
             b.Get($"/Admin/OfferCategories/BlockCategory/{id}");
             Assert.Equal("/Admin/OfferCategories?status=False", b.Location);
-            Assert.Equal(false, Col("OfferCategories", "IsActive", id));
+            Assert.Equal(false, Site.Col("OfferCategories", "IsActive", id));
         }
 
         [Fact]
@@ -292,7 +290,7 @@ namespace DRAMELIA.Tests
             var id = Cat(Sub(), false);
             b.Get($"/Admin/OfferCategories/UnBlockCategory/{id}");
             Assert.Equal("/Admin/OfferCategories?status=True", b.Location);
-            Assert.Equal(true, Col("OfferCategories", "IsActive", id));
+            Assert.Equal(true, Site.Col("OfferCategories", "IsActive", id));
         }
 
         [Fact]
@@ -315,16 +313,16 @@ namespace DRAMELIA.Tests
                 ("SalePrice", "100"), ("UnitPrice", "150"), ("item", "7"), ("CategoryId", cat.ToString())));
             Assert.Equal("/Admin/Offer?active=True", b.Location);
             var id = Site.Scalar("SELECT \"Id\" FROM \"dbo\".\"Offers\" WHERE \"Name\" = @p0 AND \"UserId\" = @p1 AND \"IsActive\"", name, me);
-            Assert.Equal(7, Col("Offers", "ItemLeft", id));
-            Assert.Equal(cat, Col("Offers", "CategoryId", id));
+            Assert.Equal(7, Site.Col("Offers", "ItemLeft", id));
+            Assert.Equal(cat, Site.Col("Offers", "CategoryId", id));
         }
 
         [Fact]
         public void FillCategoriesAnswersTheSubCategorysCategories()
         {
             var sub = Sub();
-            var mine = (string)Col("OfferCategories", "Name", Cat(sub));
-            var other = (string)Col("OfferCategories", "Name", Cat(Sub()));
+            var mine = (string)Site.Col("OfferCategories", "Name", Cat(sub));
+            var other = (string)Site.Col("OfferCategories", "Name", Cat(Sub()));
             var json = new Browser().Get($"/Admin/Offer/FillCategories?SubCategoryId={sub}");
             Assert.Contains($"\"Name\":\"{mine}\",\"SubCategoryId\":{sub}", json);
             Assert.DoesNotContain(other, json);
@@ -338,15 +336,15 @@ namespace DRAMELIA.Tests
             var page = b.Get($"/Admin/Offer/Edit/{id}");
             var refused = b.Post("/Admin/Offer/Edit", page, Form(page, ("Name", "x"), ("UnitPrice", "100")));
             Assert.Contains("UnitPrice must be greater than SalePrice.", refused);
-            Assert.Equal(name, Col("Offers", "Name", id));
+            Assert.Equal(name, Site.Col("Offers", "Name", id));
             b.Post("/Admin/Offer/Edit", page, Form(page, ("Name", name + "x"), ("UnitPrice", "101")));
             Assert.Equal("/Admin/Offer?active=True", b.Location);
-            Assert.Equal(name + "x", Col("Offers", "Name", id));
-            Assert.Equal(101, Col("Offers", "UnitPrice", id));
-            Assert.Equal(3, Col("Offers", "ItemLeft", id));
-            Assert.Equal(9, Col("Offers", "InvoiceId", id));
-            Assert.Equal(me, Col("Offers", "UserId", id));
-            Assert.Equal(new DateOnly(2030, 1, 2), Col("Offers", "ExpiryDate", id));
+            Assert.Equal(name + "x", Site.Col("Offers", "Name", id));
+            Assert.Equal(101, Site.Col("Offers", "UnitPrice", id));
+            Assert.Equal(3, Site.Col("Offers", "ItemLeft", id));
+            Assert.Equal(9, Site.Col("Offers", "InvoiceId", id));
+            Assert.Equal(me, Site.Col("Offers", "UserId", id));
+            Assert.Equal(new DateOnly(2030, 1, 2), Site.Col("Offers", "ExpiryDate", id));
         }
 
         [Fact]
@@ -355,7 +353,7 @@ namespace DRAMELIA.Tests
             var id = Offer();
             b.Post($"/Admin/Offer/Delete/{id}", b.Get($"/Admin/Offer/Delete/{id}"));
             Assert.Equal("/Admin/Offer?active=True", b.Location);
-            Assert.Equal(false, Col("Offers", "IsActive", id));
+            Assert.Equal(false, Site.Col("Offers", "IsActive", id));
             Assert.Contains("Offer blocked.", b.Get(b.Location));
         }
 
@@ -364,7 +362,7 @@ namespace DRAMELIA.Tests
         {
             var id = Offer();
             b.Get($"/Admin/Offer/Block/{id}");
-            Assert.Equal(false, Col("Offers", "IsActive", id));
+            Assert.Equal(false, Site.Col("Offers", "IsActive", id));
             var page = b.Get(b.Location);
             Assert.Contains("Offer blocked.", page);
             Assert.Contains(name, page);
@@ -384,7 +382,7 @@ namespace DRAMELIA.Tests
         {
             var id = Meta(Offer(), 2);
             b.Get($"/Admin/OfferMetas/ApprovePayment/{id}");
-            Assert.Equal(1, Col("OfferMetas", "IsActive", id));
+            Assert.Equal(1, Site.Col("OfferMetas", "IsActive", id));
             var page = b.Get(b.Location);
             Assert.Contains("Request approved.", page);
             Assert.Contains($"<td>#{id}</td>", page);
@@ -396,8 +394,8 @@ namespace DRAMELIA.Tests
             var offer = Offer(left: 5);
             var id = Meta(offer, 2, qty: 2);
             b.Get($"/Admin/OfferMetas/RejectPayment/{id}");
-            Assert.Equal(3, Col("OfferMetas", "IsActive", id));
-            Assert.Equal(7, Col("Offers", "ItemLeft", offer));
+            Assert.Equal(3, Site.Col("OfferMetas", "IsActive", id));
+            Assert.Equal(7, Site.Col("Offers", "ItemLeft", offer));
             Assert.Contains("Request rejected.", b.Get(b.Location));
         }
 
@@ -428,8 +426,8 @@ namespace DRAMELIA.Tests
             b.Post("/Admin/Packages/Create", form, Form(form, ("Name", name), ("Price", "300"), ("Days", "10"), ("AdLimit", "true"), ("MaxAdLimit", "5")));
             Assert.Contains("Package added.", b.Get(b.Location));
             var id = Site.Scalar("SELECT \"Id\" FROM \"dbo\".\"Packages\" WHERE \"Name\" = @p0 AND \"UserId\" = @p1 AND \"IsActive\"", name, me);
-            Assert.Equal(100, Col("Packages", "MaxOfferLimit", id));
-            Assert.Equal(5, Col("Packages", "MaxAdLimit", id));
+            Assert.Equal(100, Site.Col("Packages", "MaxOfferLimit", id));
+            Assert.Equal(5, Site.Col("Packages", "MaxAdLimit", id));
         }
 
         [Fact]
@@ -440,10 +438,10 @@ namespace DRAMELIA.Tests
             var fields = Form(page, ("Price", "700")).Where(f => f.Item1 != "IsLimited" && f.Item1 != "AdLimit").ToList();
             b.Post("/Admin/Packages/Edit", page, fields.Concat(new[] { ("IsLimited", "false"), ("AdLimit", "false") }).ToArray());
             Assert.Contains("Package updated.", b.Get(b.Location));
-            Assert.Equal(700, Col("Packages", "Price", id));
-            Assert.Equal(100, Col("Packages", "MaxOfferLimit", id));
-            Assert.Equal(100, Col("Packages", "MaxAdLimit", id));
-            Assert.Equal(me, Col("Packages", "UserId", id));
+            Assert.Equal(700, Site.Col("Packages", "Price", id));
+            Assert.Equal(100, Site.Col("Packages", "MaxOfferLimit", id));
+            Assert.Equal(100, Site.Col("Packages", "MaxAdLimit", id));
+            Assert.Equal(me, Site.Col("Packages", "UserId", id));
         }
 
         [Fact]
@@ -451,7 +449,7 @@ namespace DRAMELIA.Tests
         {
             var id = Package();
             b.Post($"/Admin/Packages/Delete/{id}", b.Get($"/Admin/Packages/Delete/{id}"));
-            Assert.Equal(false, Col("Packages", "IsActive", id));
+            Assert.Equal(false, Site.Col("Packages", "IsActive", id));
             Assert.Contains("Package blocked.", b.Get(b.Location));
         }
 
@@ -467,10 +465,10 @@ namespace DRAMELIA.Tests
             Assert.Equal("/Admin/VendorPackages?status=approved", b.Location);
             Assert.Contains(vendorName, b.Get(b.Location));
             var id = Site.Scalar("SELECT \"Id\" FROM \"dbo\".\"VendorPackages\" WHERE \"UserId\" = @p0 AND \"PackageId\" = @p1", vendor, package);
-            Assert.Equal(me, Col("VendorPackages", "AssignBy", id));
-            Assert.Equal(DateOnly.FromDateTime(DateTime.Today), Col("VendorPackages", "AssignDate", id));
-            Assert.Equal(DateOnly.FromDateTime(DateTime.Today.AddDays(30)), Col("VendorPackages", "ExpireDate", id));
-            Assert.Equal(new object[] { 500, 1, true, 4, 2, 30 }, new[] { "TotalBill", "Status", "IsPaid", "OfferLeft", "AdLeft", "InvoiceValidity" }.Select(c => Col("VendorPackages", c, id)));
+            Assert.Equal(me, Site.Col("VendorPackages", "AssignBy", id));
+            Assert.Equal(DateOnly.FromDateTime(DateTime.Today), Site.Col("VendorPackages", "AssignDate", id));
+            Assert.Equal(DateOnly.FromDateTime(DateTime.Today.AddDays(30)), Site.Col("VendorPackages", "ExpireDate", id));
+            Assert.Equal(new object[] { 500, 1, true, 4, 2, 30 }, new[] { "TotalBill", "Status", "IsPaid", "OfferLeft", "AdLeft", "InvoiceValidity" }.Select(c => Site.Col("VendorPackages", c, id)));
         }
 
         [Fact]
@@ -527,7 +525,7 @@ namespace DRAMELIA.Tests
             Assert.Contains("<td id=\"TotalBill\">4321</td>", page);
             Assert.Contains("<td id=\"ExpireDate\">2031-07-08</td>", page);
             Assert.Contains($"<td id=\"Vendor\">{vendorName}</td>", page);
-            Assert.Contains($"<td id=\"UserName\">{Col("AspNetUsers", "UserName", me)}</td>", page);
+            Assert.Contains($"<td id=\"UserName\">{Site.Col("AspNetUsers", "UserName", me)}</td>", page);
         }
 
         [Fact]

@@ -7,16 +7,6 @@ namespace DRAMELIA.Tests
     {
         const string A = "/Admin/Admin/";
 
-        static (string id, Browser b) Admin()
-        {
-            var name = Site.Unique("admin");
-            var id = Site.AddUser(name, 0);
-            return (id, Site.SignIn(name));
-        }
-
-        static object Col(string table, object id, string col) =>
-            Site.Scalar($"SELECT \"{col}\" FROM \"dbo\".\"{table}\" WHERE \"Id\" = @p0", id);
-
         static void Set(string userId, string col, object value) =>
             Site.Scalar($"UPDATE \"dbo\".\"AspNetUsers\" SET \"{col}\" = @p1 WHERE \"Id\" = @p0", userId, value);
 
@@ -30,7 +20,7 @@ namespace DRAMELIA.Tests
 
         static void AssertChatGone(object chat)
         {
-            Assert.Null(Col("Chats", chat, "Id"));
+            Assert.Null(Site.Col("Chats", "Id", chat));
             Assert.Equal(0L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Messages\" WHERE \"ChatId\" = @p0", chat));
         }
 
@@ -44,7 +34,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void CreateVenderMakesVendorWithPicture()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var form = b.Get(A + "CreateVender");
             Assert.Contains("enctype=\"multipart/form-data\"", form);
             var name = Site.Unique("ven");
@@ -64,7 +54,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void CreateVenderShowsValidatorRefusals()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             var taken = Site.AddUserName(2);
             var form = b.Get(A + "CreateVender");
             var name = Site.Unique("ven");
@@ -98,11 +88,11 @@ namespace DRAMELIA.Tests
         [Fact]
         public void EditVenderRaisesToStarWithOneShotMessage()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
             b.Get(A + "EditVender/" + v);
             Assert.Equal(A + "ViewVender?active=True", b.Location);
-            Assert.Equal(1, Col("AspNetUsers", v, "Level"));
+            Assert.Equal(1, Site.Col("AspNetUsers", "Level", v));
             var list = b.Location;
             Assert.Contains("Vendor raised to star.", b.Get(list));
             Assert.DoesNotContain("Vendor raised to star.", b.Get(list));
@@ -111,19 +101,19 @@ namespace DRAMELIA.Tests
         [Fact]
         public void DecreaseLevelVenderSetsOrdinary()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
             Set(v, "Level", 1);
             b.Get(A + "DecreaseLevelVender/" + v);
             Assert.Equal(A + "ViewVender?active=True", b.Location);
-            Assert.Equal(0, Col("AspNetUsers", v, "Level"));
+            Assert.Equal(0, Site.Col("AspNetUsers", "Level", v));
             Assert.Contains("Vendor set back to ordinary.", b.Get(b.Location));
         }
 
         [Fact]
         public void ExpireVenderDeactivatesVendorOffersAdsPackagesAndRemovesChats()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
             var sub = Site.Insert("OfferSubCategories", new { Name = "s", IsActive = true, CreatedAt = DateTime.Now });
             var cat = Site.Insert("OfferCategories", new { Name = "c", SubCategoryId = sub, IsActive = true, CreatedAt = DateTime.Now });
@@ -137,28 +127,28 @@ namespace DRAMELIA.Tests
             b.Get(A + "ExpireVender/" + v);
             Assert.Equal(A + "ViewVender?active=True", b.Location);
             Assert.Contains("Vendor deactivated.", b.Get(b.Location));
-            Assert.Equal(false, Col("AspNetUsers", v, "IsActive"));
-            Assert.Equal(false, Col("Offers", offer, "IsActive"));
-            Assert.Equal(false, Col("Ads", ad, "IsActive"));
-            Assert.Equal(2, Col("VendorPackages", vp, "Status"));
+            Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", v));
+            Assert.Equal(false, Site.Col("Offers", "IsActive", offer));
+            Assert.Equal(false, Site.Col("Ads", "IsActive", ad));
+            Assert.Equal(2, Site.Col("VendorPackages", "Status", vp));
             AssertChatGone(chat);
         }
 
         [Fact]
         public void ReactivateVenderActivatesVendor()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var v = Site.AddUser(Site.Unique("ven"), 1, false, admin);
             b.Get(A + "ReactivateVender/" + v);
             Assert.Equal(A + "ViewVender?active=False", b.Location);
-            Assert.Equal(true, Col("AspNetUsers", v, "IsActive"));
+            Assert.Equal(true, Site.Col("AspNetUsers", "IsActive", v));
             Assert.Contains("Vendor reactivated.", b.Get(b.Location));
         }
 
         [Fact]
         public void CreateStaffMakesStaffWithTickedSections()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var form = b.Get(A + "CreateStaff");
             Assert.DoesNotContain("checked", form);
             var name = Site.Unique("staff");
@@ -178,7 +168,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void CreateStaffWithNoSectionIsRefused()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             var name = Site.Unique("staff");
             var page = b.Post(A + "CreateStaff", b.Get(A + "CreateStaff"), Person(name));
             Assert.Contains("Atleast one field is required", page);
@@ -188,7 +178,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void ViewStaffListsMyStaffByActivity()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             string on = Site.AddUserName(3, createdBy: admin), off = Site.AddUserName(3, false, admin), other = Site.AddUserName(3);
             var page = b.Get(A + "ViewStaff?active=true");
             Assert.Contains(on, page);
@@ -200,12 +190,12 @@ namespace DRAMELIA.Tests
         [Fact]
         public void ExpireStaffDeactivatesAndRemovesChats()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var s = Site.AddUser(Site.Unique("staff"), 3, createdBy: admin);
             var chat = Chat(s, admin);
             b.Get(A + "ExpireStaff/" + s);
             Assert.Equal(A + "ViewStaff?active=False", b.Location);
-            Assert.Equal(false, Col("AspNetUsers", s, "IsActive"));
+            Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", s));
             AssertChatGone(chat);
             Assert.Contains("Staff member deactivated.", b.Get(b.Location));
         }
@@ -213,18 +203,18 @@ namespace DRAMELIA.Tests
         [Fact]
         public void ReactivateStaffActivates()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var s = Site.AddUser(Site.Unique("staff"), 3, false, admin);
             b.Get(A + "ReactivateStaff/" + s);
             Assert.Equal(A + "ViewStaff?active=True", b.Location);
-            Assert.Equal(true, Col("AspNetUsers", s, "IsActive"));
+            Assert.Equal(true, Site.Col("AspNetUsers", "IsActive", s));
             Assert.Contains("Staff member reactivated.", b.Get(b.Location));
         }
 
         [Fact]
         public void ViewCustomerListsAllCustomersByActivity()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             string on = Site.AddUserName(2), off = Site.AddUserName(2, false);
             var page = b.Get(A + "ViewCustomer?active=true");
             Assert.Contains(on, page);
@@ -237,12 +227,12 @@ namespace DRAMELIA.Tests
         [Fact]
         public void BlockCustomerDeactivatesAndRemovesChats()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             var c = Site.AddUser(Site.Unique("cus"), 2);
             var chat = Chat(Site.AddUser(Site.Unique("ven"), 1), c);
             b.Get(A + "BlockCustomer/" + c);
             Assert.Equal(A + "ViewCustomer?active=False", b.Location);
-            Assert.Equal(false, Col("AspNetUsers", c, "IsActive"));
+            Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", c));
             AssertChatGone(chat);
             Assert.Contains("Customer blocked.", b.Get(b.Location));
         }
@@ -250,42 +240,42 @@ namespace DRAMELIA.Tests
         [Fact]
         public void ReactivateCustomerActivates()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             var c = Site.AddUser(Site.Unique("cus"), 2, false);
             b.Get(A + "ReactivateCustomer/" + c);
             Assert.Equal(A + "ViewCustomer?active=False", b.Location);
-            Assert.Equal(true, Col("AspNetUsers", c, "IsActive"));
+            Assert.Equal(true, Site.Col("AspNetUsers", "IsActive", c));
             Assert.Contains("Customer reactivated.", b.Get(b.Location));
         }
 
         [Fact]
         public void MyProfileShowsOwnAccount()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             Set(admin, "Address", "My own street 12345");
             var page = b.Get(A + "MyProfile");
             Assert.Contains("My own street 12345", page);
-            Assert.Contains(Col("AspNetUsers", admin, "Email").ToString(), page);
+            Assert.Contains(Site.Col("AspNetUsers", "Email", admin).ToString(), page);
         }
 
         [Fact]
         public void EditProfileSavesFieldsAndPicture()
         {
-            var (admin, b) = Admin();
+            var (admin, b) = Site.SignedIn(0);
             var form = b.Get(A + "EditProfile");
-            Assert.Contains(Col("AspNetUsers", admin, "Email").ToString(), form);
+            Assert.Contains(Site.Col("AspNetUsers", "Email", admin).ToString(), form);
             var page = b.Post(A + "EditProfile", form, ("Address", "short"));
             Assert.Contains("The address should have 20 to 100 characters", page);
             b.PostFile(A + "EditProfile", form, "face.png", ("DisplayName", "New Name"), ("Address", "A new street of 20 chars"),
                 ("Email", "new@x.example"), ("Phone", "0987654321"));
             Assert.Equal(A + "MyProfile", b.Location);
-            Assert.Equal("New Name", Col("AspNetUsers", admin, "DisplayName"));
-            Assert.Equal("A new street of 20 chars", Col("AspNetUsers", admin, "Address"));
-            Assert.Equal("new@x.example", Col("AspNetUsers", admin, "Email"));
-            Assert.Equal("0987654321", Col("AspNetUsers", admin, "PhoneNumber"));
-            Assert.StartsWith("/img/User/face", (string)Col("AspNetUsers", admin, "ImageUrl"));
+            Assert.Equal("New Name", Site.Col("AspNetUsers", "DisplayName", admin));
+            Assert.Equal("A new street of 20 chars", Site.Col("AspNetUsers", "Address", admin));
+            Assert.Equal("new@x.example", Site.Col("AspNetUsers", "Email", admin));
+            Assert.Equal("0987654321", Site.Col("AspNetUsers", "PhoneNumber", admin));
+            Assert.StartsWith("/img/User/face", (string)Site.Col("AspNetUsers", "ImageUrl", admin));
             b.Post(A + "EditProfile", form, ("DisplayName", "New Name"));
-            Assert.Equal("", Col("AspNetUsers", admin, "ImageUrl"));
+            Assert.Equal("", Site.Col("AspNetUsers", "ImageUrl", admin));
         }
 
         [Fact]
@@ -321,7 +311,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void PartialNotificationShowsUnreadOnly()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             var unread = Notify("/Admin/PackageRequests");
             var read = Notify("/Admin/PackageRequests", DateTime.Now);
             var page = b.Get(A + "PartialNotification");
@@ -337,7 +327,7 @@ namespace DRAMELIA.Tests
             var n = Notify("/Admin/PackageRequests");
             b.Get($"{A}ReadNotification?id={n}&url=%2fAdmin%2fPackageRequests");
             Assert.Equal("/Admin/PackageRequests", b.Location);
-            Assert.NotNull(Col("Notifications", n, "ReadAt"));
+            Assert.NotNull(Site.Col("Notifications", "ReadAt", n));
             b.Get($"{A}ReadNotification?id={Notify("x")}&url=http%3a%2f%2fexample.com%2f");
             Assert.Equal(A + "ViewCustomer?active=False", b.Location);
         }
@@ -345,7 +335,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void NotificationsIndexListsAll()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             var read = Notify("/Admin/PackageRequests", DateTime.Now);
             Assert.Contains($"ReadNotification?id={read}&", b.Get("/Admin/Notifications/Index"));
         }
@@ -353,7 +343,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void PackageRequestsIndexListsRequests()
         {
-            var (_, b) = Admin();
+            var (_, b) = Site.SignedIn(0);
             var vendor = Site.Unique("ven");
             var title = Site.Unique("req");
             Site.Insert("PackageRequests", new { Title = title, IsLimited = true, MaxOfferLimit = 7, AdLimit = false, Days = 30,

@@ -10,37 +10,37 @@ namespace DRAMELIA.Tests
         [Fact]
         public void AddToCartTakesStock()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             var offer = ShopData.Offer(Vendor, Site.Unique("o"), 300, left: 5).Id;
             Assert.Contains($"name=\"offer_id\" value=\"{offer}\"", b.Get("/Home/Shop"));
             b.Post("/Home/AddToCart", null, ("offer_id", offer.ToString()), ("offer_quantity", "2"));
             Assert.Equal("/Carts", b.Location);
-            Assert.Equal(3, ShopData.Col("Offers", "ItemLeft", offer));
+            Assert.Equal(3, Site.Col("Offers", "ItemLeft", offer));
             Assert.Equal(300, Site.Scalar("SELECT \"Price\" FROM \"dbo\".\"Carts\" WHERE \"UserId\" = @p0 AND \"OfferId\" = @p1 AND \"Quantity\" = 2", me, offer));
         }
 
         [Fact]
         public void AddToCartRefusesBadQuantityOrOffer()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             var offer = ShopData.Offer(Vendor, Site.Unique("o"), 300, left: 5).Id;
             foreach (var (id, q) in new[] { (offer, "6"), (offer, "0"), (offer, "-1"), (0, "1") })
             {
                 b.Post("/Home/AddToCart", null, ("offer_id", id.ToString()), ("offer_quantity", q));
                 Assert.Equal(400, (int)b.Last.StatusCode);
             }
-            Assert.Equal(5, ShopData.Col("Offers", "ItemLeft", offer));
+            Assert.Equal(5, Site.Col("Offers", "ItemLeft", offer));
             Assert.Equal(0L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Carts\" WHERE \"UserId\" = @p0", me));
         }
 
         [Fact]
         public void CartListsOwnLinesWithSummary()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             string x = Site.Unique("x"), y = Site.Unique("y"), other = Site.Unique("other");
             foreach (var (name, q, price) in new[] { (x, 2, 100), (y, 3, 50) })
                 b.Post("/Home/AddToCart", null, ("offer_id", ShopData.Offer(Vendor, name, price).Id.ToString()), ("offer_quantity", q.ToString()));
-            ShopData.User(2).B.Post("/Home/AddToCart", null, ("offer_id", ShopData.Offer(Vendor, other, 7).Id.ToString()), ("offer_quantity", "1"));
+            Site.SignedIn(2).B.Post("/Home/AddToCart", null, ("offer_id", ShopData.Offer(Vendor, other, 7).Id.ToString()), ("offer_quantity", "1"));
             var page = b.Get("/Carts");
             Assert.Contains(x, page);
             Assert.Contains(y, page);
@@ -52,7 +52,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void OrderSummaryTotalsOwnLines()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             foreach (var (q, price) in new[] { (2, 100), (3, 50) })
                 b.Post("/Home/AddToCart", null, ("offer_id", ShopData.Offer(Vendor, "o", price).Id.ToString()), ("offer_quantity", q.ToString()));
             var page = b.Get("/Carts/OrderSummary");
@@ -64,23 +64,23 @@ namespace DRAMELIA.Tests
         [Fact]
         public void RemoveCartReturnsStockToItsOwnerOnly()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             var offer = ShopData.Offer(Vendor, "o", 10, left: 5).Id;
             b.Post("/Home/AddToCart", null, ("offer_id", offer.ToString()), ("offer_quantity", "2"));
             var line = (int)Site.Scalar("SELECT \"Id\" FROM \"dbo\".\"Carts\" WHERE \"UserId\" = @p0", me);
-            ShopData.User(2).B.Get("/Carts/RemoveCart/" + line);
-            Assert.Equal(3, ShopData.Col("Offers", "ItemLeft", offer));
+            Site.SignedIn(2).B.Get("/Carts/RemoveCart/" + line);
+            Assert.Equal(3, Site.Col("Offers", "ItemLeft", offer));
             Assert.Contains($"href=\"/Carts/RemoveCart/{line}\"", b.Get("/Carts"));
             b.Get("/Carts/RemoveCart/" + line);
             Assert.Equal("/Carts", b.Location);
-            Assert.Equal(5, ShopData.Col("Offers", "ItemLeft", offer));
-            Assert.Null(ShopData.Col("Carts", "Id", line));
+            Assert.Equal(5, Site.Col("Offers", "ItemLeft", offer));
+            Assert.Null(Site.Col("Carts", "Id", line));
         }
 
         [Fact]
         public void CheckoutTurnsLinesIntoRequestsAndNotifiesAdmins()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             int o1 = ShopData.Offer(Vendor, "o", 10).Id, o2 = ShopData.Offer(Vendor, "o", 20).Id;
             b.Post("/Home/AddToCart", null, ("offer_id", o1.ToString()), ("offer_quantity", "1"));
             b.Post("/Home/AddToCart", null, ("offer_id", o2.ToString()), ("offer_quantity", "3"));
@@ -96,7 +96,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void OrderStatusListsOwnRequestsInThatStatus()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             string p = Site.Unique("p"), a = Site.Unique("a");
             ShopData.Meta(ShopData.Offer(Vendor, p, 10).Id, me, 2);
             ShopData.Meta(ShopData.Offer(Vendor, a, 10).Id, me, 0);
@@ -112,7 +112,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void RequestDetailShowsTheRequest()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             var name = Site.Unique("o");
             var meta = ShopData.Meta(ShopData.Offer(Vendor, name, 10).Id, me, 2, quantity: 7);
             Assert.Contains($"href=\"/Home/RequestDetail/{meta}\"", b.Get("/Home/OrderStatus?status=pending"));
@@ -125,35 +125,35 @@ namespace DRAMELIA.Tests
         [Fact]
         public void CancelRequestRejectsReturnsStockAndNotifies()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             var offer = ShopData.Offer(Vendor, "o", 10, left: 5).Id;
             var meta = ShopData.Meta(offer, me, 2, quantity: 2);
             Assert.Contains($"href=\"/Home/CancelRequest/{meta}\"", b.Get("/Home/OrderStatus?status=pending"));
             b.Get("/Home/CancelRequest/" + meta);
             Assert.Equal("/Home/OrderStatus?status=rejected", b.Location);
-            Assert.Equal(3, ShopData.Col("OfferMetas", "IsActive", meta));
-            Assert.Equal(7, ShopData.Col("Offers", "ItemLeft", offer));
+            Assert.Equal(3, Site.Col("OfferMetas", "IsActive", meta));
+            Assert.Equal(7, Site.Col("Offers", "ItemLeft", offer));
             Assert.Equal(1L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Notifications\" WHERE \"UserId\" = @p0 AND \"Notification\" = 9", me));
         }
 
         [Fact]
         public void AddRatingRatesTheRequestAndTheVendor()
         {
-            var (me, b) = ShopData.User(2);
+            var (me, b) = Site.SignedIn(2);
             var meta = ShopData.Meta(ShopData.Offer(Vendor, "o", 10).Id, me, 0);
             Assert.Contains($"action=\"/Home/AddRating/{meta}\"", b.Get("/Home/OrderStatus?status=approved"));
             var review = Site.Unique("good");
             b.Post("/Home/AddRating/" + meta, null, ("rating", "4"), ("review", review));
             Assert.Equal("/Home/OrderStatus?status=approved", b.Location);
-            Assert.Equal(4, ShopData.Col("OfferMetas", "Rating", meta));
-            Assert.Equal(review, ShopData.Col("OfferMetas", "Review", meta));
+            Assert.Equal(4, Site.Col("OfferMetas", "Rating", meta));
+            Assert.Equal(review, Site.Col("OfferMetas", "Review", meta));
             Assert.Equal(4, Site.Scalar("SELECT \"Rating\" FROM \"dbo\".\"VendorRatings\" WHERE \"Review\" = @p0 AND \"VendorId\" = @p1 AND \"UserId\" = @p2", review, Vendor, me));
         }
 
         [Fact]
         public void CustomerRequestListsRequestsOnOwnOffersByStatus()
         {
-            var (v, b) = ShopData.User(1);
+            var (v, b) = Site.SignedIn(1);
             string mine = Site.Unique("mine"), done = Site.Unique("done"), other = Site.Unique("other");
             var customer = Site.AddUser(Site.Unique("c"), 2);
             var meta = ShopData.Meta(ShopData.Offer(v, mine, 10).Id, customer, 2);
@@ -170,12 +170,12 @@ namespace DRAMELIA.Tests
         [Fact]
         public void ApproveCustomerRequestMarksItPaidWithToken()
         {
-            var (v, b) = ShopData.User(1);
+            var (v, b) = Site.SignedIn(1);
             var meta = ShopData.Meta(ShopData.Offer(v, "o", 10).Id, Site.AddUser(Site.Unique("c"), 2), 2);
             b.Get("/Home/ApproveCustomerRequest/" + meta);
             Assert.Equal("/Home/CustomerRequest?status=approved", b.Location);
-            Assert.Equal((0, true), ((int)ShopData.Col("OfferMetas", "IsActive", meta), (bool)ShopData.Col("OfferMetas", "Paid", meta)));
-            var token = (string)ShopData.Col("OfferMetas", "Token", meta);
+            Assert.Equal((0, true), ((int)Site.Col("OfferMetas", "IsActive", meta), (bool)Site.Col("OfferMetas", "Paid", meta)));
+            var token = (string)Site.Col("OfferMetas", "Token", meta);
             Assert.True(Guid.TryParse(token, out _));
             var page = b.Get(b.Location);
             Assert.Contains("Request approved.", page);
@@ -185,13 +185,13 @@ namespace DRAMELIA.Tests
         [Fact]
         public void RejectCustomerRequestReturnsStock()
         {
-            var (v, b) = ShopData.User(1);
+            var (v, b) = Site.SignedIn(1);
             var offer = ShopData.Offer(v, "o", 10, left: 1).Id;
             var meta = ShopData.Meta(offer, Site.AddUser(Site.Unique("c"), 2), 2, quantity: 4);
             b.Get("/Home/RejectCustomerRequest/" + meta);
             Assert.Equal("/Home/CustomerRequest?status=rejected", b.Location);
-            Assert.Equal((3, false), ((int)ShopData.Col("OfferMetas", "IsActive", meta), (bool)ShopData.Col("OfferMetas", "Paid", meta)));
-            Assert.Equal(5, ShopData.Col("Offers", "ItemLeft", offer));
+            Assert.Equal((3, false), ((int)Site.Col("OfferMetas", "IsActive", meta), (bool)Site.Col("OfferMetas", "Paid", meta)));
+            Assert.Equal(5, Site.Col("Offers", "ItemLeft", offer));
             Assert.Contains("Request rejected.", b.Get(b.Location));
         }
 
@@ -207,7 +207,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void PackageRequestFromMyAccountStoresItAndNotifies()
         {
-            var (v, b) = ShopData.User(1);
+            var (v, b) = Site.SignedIn(1);
             var title = Site.Unique("custom");
             b.Post("/Home/PackageRequest", b.Get("/Home/MyAccount"), ("Title", title), ("IsLimited", "true"), ("MaxOfferLimit", "9"),
                 ("AdLimit", "false"), ("MaxAdLimit", ""), ("Days", "30"));
@@ -219,7 +219,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void MyAccountShowsItsMessagesOnce()
         {
-            var (v, b) = ShopData.User(1);
+            var (v, b) = Site.SignedIn(1);
             var page = b.Get("/Home/MyAccount");
             Assert.Contains("action=\"/Home/PackageRequest\"", page);
             Assert.DoesNotContain("class=\"alert", page);
@@ -231,7 +231,7 @@ namespace DRAMELIA.Tests
             Assert.Contains("You don&#39;t have any active package", page);
             Assert.DoesNotContain("package request has been sent", page);
             Assert.DoesNotContain("class=\"alert", b.Get("/Home/MyAccount"));
-            Assert.DoesNotContain("PackageRequest", ShopData.User(2).B.Get("/Home/MyAccount"));
+            Assert.DoesNotContain("PackageRequest", Site.SignedIn(2).B.Get("/Home/MyAccount"));
         }
 
         [Fact]

@@ -5,13 +5,6 @@ namespace DRAMELIA.Tests
     // Rows the shop and customer tests share: a signed-in user, an offer with its category, an offer request.
     static class ShopData
     {
-        public static (string Id, Browser B) User(int type)
-        {
-            var name = Site.Unique("u");
-            var id = Site.AddUser(name, type);
-            return (id, Site.SignIn(name));
-        }
-
         // An active (or not) offer of the vendor in a category of its own sub-category: (offer, category, sub-category).
         public static (int Id, int Cat, int Sub) Offer(string vendor, string name, int price, int left = 10, bool active = true)
         {
@@ -25,9 +18,6 @@ namespace DRAMELIA.Tests
         // An OfferMetas row (status: approved 0, pending 2, rejected 3).
         public static int Meta(int offer, string user, int status, int quantity = 1) => (int)Site.Insert("OfferMetas",
             new { OfferId = offer, UserId = user, IsActive = status, Quantity = quantity, Paid = false, CreatedAt = DateTime.Now });
-
-        public static object Col(string table, string col, int id) =>
-            Site.Scalar($"SELECT \"{col}\" FROM \"dbo\".\"{table}\" WHERE \"Id\" = @p0", id);
     }
 
     public class ShopTests
@@ -193,12 +183,12 @@ namespace DRAMELIA.Tests
                 new { UserId = v, PackageId = package, Status = status, IsPaid = false, InvoiceValidity = validity });
             int one = Row(1, 1), three = Row(1, 3), none = Row(1, null), zero = Row(1, 0), pending = Row(0, 1);
             new Browser().Get("/General/CroneJob");
-            Assert.Equal((2, 0), ((int)ShopData.Col("VendorPackages", "Status", one), (int)ShopData.Col("VendorPackages", "InvoiceValidity", one)));
-            Assert.Equal((1, 2), ((int)ShopData.Col("VendorPackages", "Status", three), (int)ShopData.Col("VendorPackages", "InvoiceValidity", three)));
-            Assert.Equal(1, ShopData.Col("VendorPackages", "Status", none));
-            Assert.Equal(DBNull.Value, ShopData.Col("VendorPackages", "InvoiceValidity", none));
-            Assert.Equal(2, ShopData.Col("VendorPackages", "Status", zero));
-            Assert.Equal((0, 1), ((int)ShopData.Col("VendorPackages", "Status", pending), (int)ShopData.Col("VendorPackages", "InvoiceValidity", pending)));
+            Assert.Equal((2, 0), ((int)Site.Col("VendorPackages", "Status", one), (int)Site.Col("VendorPackages", "InvoiceValidity", one)));
+            Assert.Equal((1, 2), ((int)Site.Col("VendorPackages", "Status", three), (int)Site.Col("VendorPackages", "InvoiceValidity", three)));
+            Assert.Equal(1, Site.Col("VendorPackages", "Status", none));
+            Assert.Equal(DBNull.Value, Site.Col("VendorPackages", "InvoiceValidity", none));
+            Assert.Equal(2, Site.Col("VendorPackages", "Status", zero));
+            Assert.Equal((0, 1), ((int)Site.Col("VendorPackages", "Status", pending), (int)Site.Col("VendorPackages", "InvoiceValidity", pending)));
         }
     }
 }

@@ -93,6 +93,18 @@ namespace DRAMELIA.Tests
             return name;
         }
 
+        // A new user of that userType, signed in.
+        public static (string Id, Browser B) SignedIn(int loginType)
+        {
+            var name = Unique("user");
+            var id = AddUser(name, loginType);
+            return (id, SignIn(name));
+        }
+
+        // A column of the row with that "Id" in "dbo"."table".
+        public static object Col(string table, string col, object id) =>
+            Scalar($"SELECT \"{col}\" FROM \"dbo\".\"{table}\" WHERE \"Id\" = @p0", id);
+
         public static Browser SignIn(string userName)
         {
             var b = new Browser();

@@ -25,8 +25,6 @@ namespace DRAMELIA.Tests
 
         static long Count(string sql, params object[] args) => (long)Site.Scalar("SELECT count(*) FROM " + sql, args);
 
-        static object PackageValue(int id, string column) => Site.Scalar($"SELECT \"{column}\" FROM \"dbo\".\"VendorPackages\" WHERE \"Id\" = @p0", id);
-
         static long Notified(string user, int kind, string url) =>
             Count("\"dbo\".\"Notifications\" WHERE \"User\" = @p0 AND \"Notification\" = @p1 AND \"Url\" = @p2 AND \"Type\" = 0", user, kind, url);
 
@@ -69,7 +67,7 @@ namespace DRAMELIA.Tests
             Assert.Matches("^/img/Ads/pic[0-9]{9}\\.png$", thumb);
             b.Get(thumb);
             Assert.Equal(System.Net.HttpStatusCode.OK, b.Last.StatusCode);
-            Assert.Equal(1, PackageValue(pkg, "AdLeft"));
+            Assert.Equal(1, Site.Col("VendorPackages", "AdLeft", pkg));
             Assert.Equal(1L, Notified(v.Id, 7, "/Admin/Ads?status=true"));
             var page = b.Get("/AdManagement");
             Assert.Contains("Your ad has been published", page);
@@ -122,10 +120,10 @@ namespace DRAMELIA.Tests
             var b = Site.SignIn(e.Name);
             Publish(b, title);
             Assert.Equal(1L, Count("\"dbo\".\"Ads\" WHERE \"Title\" = @p0 AND \"UserId\" = @p1 AND \"InvoiceId\" = @p2", title, v.Id, pkg));
-            Assert.Equal(0, PackageValue(pkg, "AdLeft"));
+            Assert.Equal(0, Site.Col("VendorPackages", "AdLeft", pkg));
             Assert.Equal(1L, Notified(e.Id, 7, "/Admin/Ads?status=true"));
             b.Get($"/PackageInvoice/FreezePackage/{pkg}");
-            Assert.Equal(7, PackageValue(pkg, "Status"));
+            Assert.Equal(7, Site.Col("VendorPackages", "Status", pkg));
             Assert.Contains($"<td>{pkg}</td>", b.Get("/PackageInvoice/Index?status=freeze_request"));
             var pack = (int)Site.Insert("Packages", new { Name = "p", Price = 5, IsActive = true, IsLimited = false, AdLimit = false, ShowToAll = true, CreatedAt = DateTime.Now });
             b.Get($"/PackageInvoice/Add/{pack}?price=5");
@@ -176,7 +174,7 @@ namespace DRAMELIA.Tests
             var b = Site.SignIn(v.Name);
             b.Get($"/PackageInvoice/{action}/{pkg}");
             Assert.Equal("/Package", b.Location);
-            Assert.Equal(to, PackageValue(pkg, "Status"));
+            Assert.Equal(to, Site.Col("VendorPackages", "Status", pkg));
             Assert.Equal(action != "DeactivatePackage", Site.Scalar("SELECT \"IsActive\" FROM \"dbo\".\"Ads\" WHERE \"Id\" = @p0", ad));
             Assert.Equal(1L, Notified(v.Id, kind, "/Admin/VendorPackages?status=" + to));
             var page = b.Get($"/PackageInvoice/Index?status={to}");
@@ -192,13 +190,13 @@ namespace DRAMELIA.Tests
             var b = Site.SignIn(v.Name);
             b.Get($"/PackageInvoice/FreezePackage/{other}");
             Assert.Equal(System.Net.HttpStatusCode.NotFound, b.Last.StatusCode);
-            Assert.Equal(1, PackageValue(other, "Status"));
+            Assert.Equal(1, Site.Col("VendorPackages", "Status", other));
 
             Package(v.Id, 6);
             var frozen = Package(v.Id, 5);
             b.Get($"/PackageInvoice/ActivatePackage/{frozen}");
             Assert.Equal("/Package", b.Location);
-            Assert.Equal(5, PackageValue(frozen, "Status"));
+            Assert.Equal(5, Site.Col("VendorPackages", "Status", frozen));
             Assert.Equal(0L, Count("\"dbo\".\"Notifications\" WHERE \"User\" = @p0", v.Id));
             Assert.Contains("You already have an activation request pending", b.Get("/PackageInvoice/Index?status=freeze"));
         }
