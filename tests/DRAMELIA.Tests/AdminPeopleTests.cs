@@ -275,7 +275,7 @@ namespace DRAMELIA.Tests
             Assert.Equal("0987654321", Site.Col("AspNetUsers", "PhoneNumber", admin));
             Assert.StartsWith("/img/User/face", (string)Site.Col("AspNetUsers", "ImageUrl", admin));
             b.Post(A + "EditProfile", form, ("DisplayName", "New Name"));
-            Assert.Equal("", Site.Col("AspNetUsers", "ImageUrl", admin));
+            Assert.StartsWith("/img/User/face", (string)Site.Col("AspNetUsers", "ImageUrl", admin));
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace DRAMELIA.Tests
             Assert.Contains(x, page);
             Assert.Contains(y, page);
             Assert.DoesNotContain(other, page);
-            Assert.Contains("<dd id=\"Price\">150</dd>", page);
+            Assert.Contains("<dd id=\"Price\">350</dd>", page);
             Assert.Contains("href=\"/Home/Checkout\"", page);
         }
 
@@ -56,7 +56,7 @@ namespace DRAMELIA.Tests
             foreach (var (q, price) in new[] { (2, 100), (3, 50) })
                 b.Post("/Home/AddToCart", null, ("offer_id", ShopData.Offer(Vendor, "o", price).Id.ToString()), ("offer_quantity", q.ToString()));
             var page = b.Get("/Carts/OrderSummary");
-            Assert.Contains("<dd id=\"Price\">150</dd>", page);
+            Assert.Contains("<dd id=\"Price\">350</dd>", page);
             Assert.Contains("<dd id=\"TotalOffer\">2</dd>", page);
             Assert.Contains("<dd id=\"TotalProduct\">5</dd>", page);
         }
@@ -133,7 +133,7 @@ namespace DRAMELIA.Tests
             Assert.Equal("/Home/OrderStatus?status=rejected", b.Location);
             Assert.Equal(3, Site.Col("OfferMetas", "IsActive", meta));
             Assert.Equal(7, Site.Col("Offers", "ItemLeft", offer));
-            Assert.Equal(1L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Notifications\" WHERE \"UserId\" = @p0 AND \"Notification\" = 9", me));
+            Assert.Equal(1L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Notifications\" WHERE \"User\" = @p0 AND \"Notification\" = 9", me));
         }
 
         [Fact]

@@ -293,7 +293,7 @@ namespace DRAMELIA.Tests
         [Fact]
         public void FlightTicketStripeShowsPaymentAndRefusesBadBookings()
         {
-            var tour = Tour(Site.Unique("fly"), seats: 2);
+            var tour = Tour(Site.Unique("fly"), seats: 3);
             Ins("StripePaymentKeys");
             var b = new Browser();
             var page = b.Post("/Tours/Home/FlightTicket", null, Flight(tour, "Stripe", "2", "01/02/2030"));
@@ -304,7 +304,7 @@ namespace DRAMELIA.Tests
             b.Post("/Tours/Home/FlightTicket", null, Flight(tour, "Cash", "1", "2030-02-01"));
             Assert.Contains("Ivalid Reservation Date ~", b.Get(b.Location));
             Assert.Equal(0L, Q("SELECT count(*) FROM \"dbo\".\"BookingFlightTickets\" WHERE \"ToursPackage_Id\" = @p0", tour));
-            Assert.Equal(2, Q("SELECT \"FlightTickets\" FROM \"dbo\".\"ToursPackages\" WHERE \"Id\" = @p0", tour));
+            Assert.Equal(3, Q("SELECT \"FlightTickets\" FROM \"dbo\".\"ToursPackages\" WHERE \"Id\" = @p0", tour));
         }
 
         [Fact]

@@ -131,12 +131,14 @@ namespace DRAMELIA.Tests
         }
 
         [Fact]
-        public void PackageIndexListsEveryPackageWithItsRequestLink()
+        public void PackageIndexListsActivePackagesWithTheirRequestLink()
         {
-            var name = Site.Unique("pack");
-            var id = Site.Insert("Packages", new { Name = name, Price = 777, IsActive = false, IsLimited = false, AdLimit = false, ShowToAll = false, CreatedAt = DateTime.Now });
+            string name = Site.Unique("pack"), blocked = Site.Unique("blocked");
+            var id = Site.Insert("Packages", new { Name = name, Price = 777, IsActive = true, IsLimited = false, AdLimit = false, ShowToAll = false, CreatedAt = DateTime.Now });
+            Site.Insert("Packages", new { Name = blocked, Price = 778, IsActive = false, IsLimited = false, AdLimit = false, ShowToAll = false, CreatedAt = DateTime.Now });
             var page = new Browser().Get("/Package");
             Assert.Contains(name, page);
+            Assert.DoesNotContain(blocked, page);
             Assert.Contains($"/PackageInvoice/Add/{id}?price=777", page);
         }
 

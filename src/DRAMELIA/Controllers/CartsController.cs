@@ -86,7 +86,7 @@ namespace DRAMELIA.Controllers
 
             foreach (var item in results)
             {
-                TotalPrice += item.Price;
+                TotalPrice += item.Price * item.Quantity;
                 TotalOffer++;
                 TotalProduct += item.Quantity;
             }

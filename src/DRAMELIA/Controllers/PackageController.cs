@@ -52,8 +52,8 @@ namespace DRAMELIA.Controllers
                 }
             }
 
-            // Every package is listed, with no filtering by the signed-in user.
-            List<Packages> pack = db.Packages.ToList();
+            // Every active package is listed, with no filtering by the signed-in user.
+            List<Packages> pack = db.Packages.Where(p => p.IsActive == true).ToList();
 
             return View(pack);
         }

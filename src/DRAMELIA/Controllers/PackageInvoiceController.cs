@@ -248,7 +248,7 @@ namespace DRAMELIA.Controllers
             {
                 Notification = Notifications.NotificationType.deactivation_request,
                 Type = Notifications.Notifiable.admin,
-                CreatedAt = System.DateTime.Now,
+                CreatedAt = GetCurrentTime(),
                 Url = "/Admin/VendorPackages?status=4",
                 User = login_user.Id
             };
@@ -305,7 +305,7 @@ namespace DRAMELIA.Controllers
             {
                 Notification = Notifications.NotificationType.freeze_request,
                 Type = Notifications.Notifiable.admin,
-                CreatedAt = System.DateTime.Now,
+                CreatedAt = GetCurrentTime(),
                 Url = "/Admin/VendorPackages?status=7",
                 User = login_user.Id
             };
@@ -361,7 +361,7 @@ namespace DRAMELIA.Controllers
             {
                 Notification = Notifications.NotificationType.package_request_cancel,
                 Type = Notifications.Notifiable.admin,
-                CreatedAt = System.DateTime.Now,
+                CreatedAt = GetCurrentTime(),
                 Url = "/Admin/VendorPackages?status=1",
                 User = login_user.Id
             };
@@ -405,7 +405,8 @@ namespace DRAMELIA.Controllers
             {
                 return RedirectToAction("Login", "Account");
             }
-            var filterItem = db.VendorPackages.Where(u=>u.UserId == user.Id);
+            string ownerId = user.LoginType == userType.vendorEmployee ? user.CreatedBy : user.Id;
+            var filterItem = db.VendorPackages.Where(u=>u.UserId == ownerId);
             foreach(var i in filterItem)
             {
                 if(i.Status == VendorPackages.InvoiceStatus.activation_request)
@@ -427,7 +428,7 @@ namespace DRAMELIA.Controllers
             {
                 Notification = Notifications.NotificationType.activation_request,
                 Type = Notifications.Notifiable.admin,
-                CreatedAt = System.DateTime.Now,
+                CreatedAt = GetCurrentTime(),
                 Url = "/Admin/VendorPackages?status=6",
                 User = user.Id
             };
@@ -483,7 +484,7 @@ namespace DRAMELIA.Controllers
             {
                 Notification = Notifications.NotificationType.package_request_cancel,
                 Type = Notifications.Notifiable.admin,
-                CreatedAt = System.DateTime.Now,
+                CreatedAt = GetCurrentTime(),
                 Url = "/Admin/VendorPackages?status=5",
                 User = login_user.Id
             };
@@ -540,7 +541,7 @@ namespace DRAMELIA.Controllers
             {
                 Notification = Notifications.NotificationType.package_request_cancel,
                 Type = Notifications.Notifiable.admin,
-                CreatedAt = System.DateTime.Now,
+                CreatedAt = GetCurrentTime(),
                 Url = "/Admin/VendorPackages?status=2",
                 User = login_user.Id
             };
@@ -565,7 +566,8 @@ namespace DRAMELIA.Controllers
             ApplicationUser login_user = getLoginUser();
             if (login_user != null)
             {
-                var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == login_user.Id).FirstOrDefault();
+                string ownerId = login_user.LoginType == userType.vendorEmployee ? login_user.CreatedBy : login_user.Id;
+                var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == ownerId).FirstOrDefault();
                 if (item == null)
                 {
                     return RedirectToAction("Index", "PackageInvoice", new { status = 2 });
@@ -580,7 +582,8 @@ namespace DRAMELIA.Controllers
         public ActionResult Invoice(int? Id)
         {
             ApplicationUser login_user = getLoginUser();
-            var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == login_user.Id).FirstOrDefault();
+            string ownerId = login_user.LoginType == userType.vendorEmployee ? login_user.CreatedBy : login_user.Id;
+            var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == ownerId).FirstOrDefault();
             VendorPackages packages = db.VendorPackages.Find(item.Id);
             string assignBy = packages.AssignBy;
             ApplicationUser applicationUser = db.Users.Find(assignBy);

@@ -53,25 +53,20 @@ namespace ValnoVel.Controllers
             
                 if (ModelState.IsValid)
                 {
-                    packageRequest.CreatedAt = DateTime.Now;
+                    packageRequest.CreatedAt = GetCurrentTime();
                     // Overwrites any bound UserId, so the request always belongs to the logged-in
                     // user.
                     packageRequest.UserId = user.Id;
                     db.PackageRequests.Add(packageRequest);
                     db.SaveChanges();
-                }
-                // Set whether or not the model was valid, so the success flag does not prove a
-                // request was stored.
-                TempData["addrequest"] = "success";
+                    TempData["addrequest"] = "success";
 
 
-            // Created even when validation failed, so admins can be notified with no matching
-            // package request saved.
             Notifications notifications = new Notifications()
             {
                 Notification = Notifications.NotificationType.package_custom_request,
                 Type = Notifications.Notifiable.admin,
-                CreatedAt = DateTime.Now,
+                CreatedAt = GetCurrentTime(),
                 Url = "/Admin/PackageRequests",
                 User = user.Id,
             };
@@ -90,6 +85,7 @@ namespace ValnoVel.Controllers
             // Pushed live to connected clients after the request and the notification are both
             // stored.
             NotificationHub.SendNotification(header, url, noteCount.ToString(), logintype);
+                }
             return RedirectToAction("MyAccount", "Home");
         }
 

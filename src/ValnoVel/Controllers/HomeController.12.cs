@@ -308,7 +308,7 @@ namespace ValnoVel.Areas.Tours.Controllers
                 TempData["Error"] = "No Tour With Such Id ~";
                 return RedirectToAction("Index");
             }
-            if (!String.IsNullOrWhiteSpace(PaymentMethod) && TotalPeople != null && IsChlid == true && Child != null && GrandTotal != null && !String.IsNullOrWhiteSpace(InvoiceEmail) && tour != null && 0 < tour.FlightTickets && tour.FlightTickets >= TotalPeople && TotalPeople > 0)
+            if (!String.IsNullOrWhiteSpace(PaymentMethod) && TotalPeople != null && IsChlid == true && Child != null && GrandTotal != null && !String.IsNullOrWhiteSpace(InvoiceEmail) && tour != null && 0 < tour.FlightTickets && tour.FlightTickets >= TotalPeople + Child && TotalPeople > 0)
             {
                 var keys = db.StripePaymentKeys.ToList();
 

@@ -112,8 +112,8 @@ namespace ValnoVel.Controllers
                 Notification = Notifications.NotificationType.offer_request_cancel,
                 Type = Notifications.Notifiable.admin,
                 CreatedAt = GetCurrentTime(),
-                Url = "/Admin/OfferMetas?status=2",
-                UserId = userLogin.Id
+                Url = "/Admin/OfferMetas?status=3",
+                User = userLogin.Id
             };
             db.Notifications.Add(notification);
             db.SaveChanges();

@@ -108,8 +108,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 if (model.ImageFile != null)
                 {
                     fileName = UploadUserImage(model.ImageFile, true, 0);
+                    currentUser_DB.ImageUrl = fileName;
                 }
-                currentUser_DB.ImageUrl = fileName;
 
                 db.Entry(currentUser_DB).State = EntityState.Modified;
                 db.SaveChanges();

@@ -11,7 +11,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [HttpPost]
         [ValidateInput(false)]
         [ValidateAntiForgeryToken]
-        public ActionResult Edit([Bind(Include = "Id,Title,Description,Thumbnail,ImageFile,CreatedAt,UpdatedAt,UserId,Url")] Blog blog)
+        public ActionResult Edit([Bind(Include = "Id,Title,Description,Thumbnail,ImageFile,CreatedAt,UpdatedAt,UserId,Url,IsActive")] Blog blog)
         {
             var user = getLoginUser();
             if (user != null)

@@ -139,6 +139,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             offerMeta = db.OfferMetas.Find(id);
             offerMeta.UpdatedAt = GetCurrentTime();
             offerMeta.IsActive = OfferMeta.Status.rejected;
+            offerMeta.Paid = false;
             db.Entry(offerMeta).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             var offers = db.Offers.Find(offerMeta.OfferId);
