@@ -2,24 +2,18 @@
 // of the same object; checked by MVC model validation and by EF validation on SaveChanges.
 using System;
 using System.ComponentModel.DataAnnotations;
-using System.Globalization;
 
 namespace Foolproof
 {
     [AttributeUsage(AttributeTargets.Property)]
     public class GreaterThanAttribute : ValidationAttribute
     {
-        public GreaterThanAttribute(string dependentProperty) : base("{0} must be greater than {1}.")
+        public GreaterThanAttribute(string dependentProperty)
         {
             DependentProperty = dependentProperty;
         }
 
         public string DependentProperty { get; }
-
-        public override bool RequiresValidationContext => true;
-
-        public override string FormatErrorMessage(string name) =>
-            string.Format(CultureInfo.CurrentCulture, ErrorMessageString, name, DependentProperty);
 
         protected override ValidationResult IsValid(object value, ValidationContext context)
         {

@@ -23,22 +23,10 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         public virtual string PhoneNumber { get; set; }
         public virtual bool PhoneNumberConfirmed { get; set; }
         public virtual bool TwoFactorEnabled { get; set; }
-        public virtual DateTime? LockoutEndDateUtc { get; set; }
-        public virtual bool LockoutEnabled { get; set; }
-        public virtual int AccessFailedCount { get; set; }
     }
 
     // Named by the site only in a using alias; roles are not part of its model.
-    public class IdentityRole
-    {
-        public IdentityRole()
-        {
-            Id = Guid.NewGuid().ToString();
-        }
-
-        public string Id { get; set; }
-        public string Name { get; set; }
-    }
+    public class IdentityRole { }
 
     public class IdentityDbContext<TUser> : DbContext where TUser : IdentityUser
     {
@@ -56,7 +44,7 @@ namespace Microsoft.AspNet.Identity.EntityFramework
     }
 
     public class UserStore<TUser> : IUserStore<TUser>, IUserPasswordStore<TUser, string>, IUserSecurityStampStore<TUser, string>,
-        IUserEmailStore<TUser, string>, IUserLockoutStore<TUser, string> where TUser : IdentityUser
+        IUserEmailStore<TUser, string> where TUser : IdentityUser
     {
         public UserStore(DbContext context)
         {
@@ -64,7 +52,6 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         }
 
         public DbContext Context { get; }
-        public bool DisposeContext { get; set; }
         DbSet<TUser> Users => Context.Set<TUser>();
 
         public Task CreateAsync(TUser user)
@@ -99,18 +86,9 @@ namespace Microsoft.AspNet.Identity.EntityFramework
         public Task<string> GetEmailAsync(TUser user) => Task.FromResult(user.Email);
         public Task<string> GetPasswordHashAsync(TUser user) => Task.FromResult(user.PasswordHash);
         public Task<string> GetSecurityStampAsync(TUser user) => Task.FromResult(user.SecurityStamp);
-        public Task<bool> GetLockoutEnabledAsync(TUser user) => Task.FromResult(user.LockoutEnabled);
-        public Task<int> GetAccessFailedCountAsync(TUser user) => Task.FromResult(user.AccessFailedCount);
-        public Task<int> IncrementAccessFailedCountAsync(TUser user) => Task.FromResult(++user.AccessFailedCount);
-
-        public Task<DateTimeOffset> GetLockoutEndDateAsync(TUser user)
-            => Task.FromResult(user.LockoutEndDateUtc == null ? default(DateTimeOffset) : new DateTimeOffset(DateTime.SpecifyKind(user.LockoutEndDateUtc.Value, DateTimeKind.Utc)));
 
         public Task SetPasswordHashAsync(TUser user, string passwordHash) => Done(() => user.PasswordHash = passwordHash);
         public Task SetSecurityStampAsync(TUser user, string stamp) => Done(() => user.SecurityStamp = stamp);
-        public Task SetLockoutEnabledAsync(TUser user, bool enabled) => Done(() => user.LockoutEnabled = enabled);
-        public Task SetLockoutEndDateAsync(TUser user, DateTimeOffset lockoutEnd) => Done(() => user.LockoutEndDateUtc = lockoutEnd == default(DateTimeOffset) ? (DateTime?)null : lockoutEnd.UtcDateTime);
-        public Task ResetAccessFailedCountAsync(TUser user) => Done(() => user.AccessFailedCount = 0);
 
         static Task Done(Action action)
         {
@@ -118,9 +96,6 @@ namespace Microsoft.AspNet.Identity.EntityFramework
             return Task.CompletedTask;
         }
 
-        public void Dispose()
-        {
-            if (DisposeContext) Context.Dispose();
-        }
+        public void Dispose() { }
     }
 }

@@ -49,17 +49,6 @@ namespace Microsoft.AspNet.Identity
         Task<TUser> FindByEmailAsync(string email);
     }
 
-    public interface IUserLockoutStore<TUser, in TKey> : IUserStore<TUser, TKey> where TUser : class, IUser<TKey>
-    {
-        Task<bool> GetLockoutEnabledAsync(TUser user);
-        Task SetLockoutEnabledAsync(TUser user, bool enabled);
-        Task<DateTimeOffset> GetLockoutEndDateAsync(TUser user);
-        Task SetLockoutEndDateAsync(TUser user, DateTimeOffset lockoutEnd);
-        Task<int> GetAccessFailedCountAsync(TUser user);
-        Task<int> IncrementAccessFailedCountAsync(TUser user);
-        Task ResetAccessFailedCountAsync(TUser user);
-    }
-
     public class IdentityResult
     {
         public IdentityResult(params string[] errors) : this(false, errors) { }
@@ -187,13 +176,11 @@ namespace Microsoft.AspNet.Identity
         public const string ApplicationCookie = "ApplicationCookie";
         public const string ExternalCookie = "ExternalCookie";
         public const string TwoFactorCookie = "TwoFactorCookie";
-        public const string TwoFactorRememberBrowserCookie = "TwoFactorRememberBrowser";
     }
 
     public static class IdentityExtensions
     {
         public static string GetUserId(this IIdentity identity) => (identity as ClaimsIdentity).FindFirstValue(ClaimTypes.NameIdentifier);
-        public static string GetUserName(this IIdentity identity) => (identity as ClaimsIdentity).FindFirstValue(ClaimTypes.Name);
         public static string FindFirstValue(this ClaimsIdentity identity, string claimType) => identity?.FindFirst(claimType)?.Value;
     }
 

@@ -35,7 +35,7 @@ namespace Microsoft.AspNet.Identity.Owin
         public IDataProtector Protector { get; }
     }
 
-    public enum SignInStatus { Success, LockedOut, RequiresVerification, Failure }
+    public enum SignInStatus { Success, Failure }
 
     public class SignInManager<TUser, TKey> : IDisposable where TUser : class, IUser<TKey> where TKey : IEquatable<TKey>
     {
@@ -55,29 +55,16 @@ namespace Microsoft.AspNet.Identity.Owin
         {
             var identity = await CreateUserIdentityAsync(user);
             AuthenticationManager.SignOut(DefaultAuthenticationTypes.ExternalCookie, DefaultAuthenticationTypes.TwoFactorCookie);
-            var properties = new AuthenticationProperties { IsPersistent = isPersistent };
-            if (!rememberBrowser) AuthenticationManager.SignIn(properties, identity);
-            else AuthenticationManager.SignIn(properties, identity, new ClaimsIdentity(new[] { new Claim(ClaimTypes.Name, Convert.ToString(user.Id)) }, DefaultAuthenticationTypes.TwoFactorRememberBrowserCookie));
+            AuthenticationManager.SignIn(new AuthenticationProperties { IsPersistent = isPersistent }, identity);
         }
 
-        // The site has no two-factor step, so RequiresVerification is never returned.
+        // The site has no two-factor step and signs in with shouldLockout false, so only Success and Failure are returned.
         public virtual async Task<SignInStatus> PasswordSignInAsync(string userName, string password, bool isPersistent, bool shouldLockout)
         {
             var user = await UserManager.FindByNameAsync(userName);
-            if (user == null) return SignInStatus.Failure;
-            if (UserManager.SupportsUserLockout && await UserManager.IsLockedOutAsync(user.Id)) return SignInStatus.LockedOut;
-            if (await UserManager.CheckPasswordAsync(user, password))
-            {
-                if (UserManager.SupportsUserLockout) await UserManager.ResetAccessFailedCountAsync(user.Id);
-                await SignInAsync(user, isPersistent, false);
-                return SignInStatus.Success;
-            }
-            if (shouldLockout && UserManager.SupportsUserLockout)
-            {
-                await UserManager.AccessFailedAsync(user.Id);
-                if (await UserManager.IsLockedOutAsync(user.Id)) return SignInStatus.LockedOut;
-            }
-            return SignInStatus.Failure;
+            if (!await UserManager.CheckPasswordAsync(user, password)) return SignInStatus.Failure;
+            await SignInAsync(user, isPersistent, false);
+            return SignInStatus.Success;
         }
 
         public void Dispose() => Dispose(true);

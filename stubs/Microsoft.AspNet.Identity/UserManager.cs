@@ -1,6 +1,6 @@
 // Replaces Microsoft.AspNet.Identity.Core's UserManager (not served by the package registries): creates users
-// through the configured validators, checks and changes passwords, keeps the security stamp and the lockout
-// counters, and builds the claims identity that the sign-in cookie carries.
+// through the configured validators, checks and changes passwords, keeps the security stamp, and builds the claims
+// identity that the sign-in cookie carries.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -32,7 +32,6 @@ namespace Microsoft.AspNet.Identity
         public IUserTokenProvider<TUser, TKey> UserTokenProvider { get; set; }
         public IDictionary<string, IUserTokenProvider<TUser, TKey>> TwoFactorProviders { get; } = new Dictionary<string, IUserTokenProvider<TUser, TKey>>();
         public virtual bool SupportsUserSecurityStamp => Store is IUserSecurityStampStore<TUser, TKey>;
-        public virtual bool SupportsUserLockout => Store is IUserLockoutStore<TUser, TKey>;
 
         public virtual void RegisterTwoFactorProvider(string twoFactorProvider, IUserTokenProvider<TUser, TKey> provider) => TwoFactorProviders[twoFactorProvider] = provider;
 
@@ -43,7 +42,6 @@ namespace Microsoft.AspNet.Identity
             var result = await ValidateUser(user);
             if (!result.Succeeded) return result;
             await NewSecurityStamp(user);
-            if (UserLockoutEnabledByDefault && SupportsUserLockout) await Need<IUserLockoutStore<TUser, TKey>>().SetLockoutEnabledAsync(user, true);
             await Store.CreateAsync(user);
             return IdentityResult.Success;
         }
@@ -65,12 +63,6 @@ namespace Microsoft.AspNet.Identity
         public virtual Task<TUser> FindByIdAsync(TKey userId) => Store.FindByIdAsync(userId);
         public virtual Task<TUser> FindByNameAsync(string userName) => Store.FindByNameAsync(userName);
         public virtual Task<TUser> FindByEmailAsync(string email) => Need<IUserEmailStore<TUser, TKey>>().FindByEmailAsync(email);
-
-        public virtual async Task<TUser> FindAsync(string userName, string password)
-        {
-            var user = await FindByNameAsync(userName);
-            return await CheckPasswordAsync(user, password) ? user : null;
-        }
 
         public virtual async Task<bool> CheckPasswordAsync(TUser user, string password)
         {
@@ -102,34 +94,6 @@ namespace Microsoft.AspNet.Identity
                 if (stamp != null) identity.AddClaim(new Claim(SecurityStampClaimType, stamp));
             }
             return identity;
-        }
-
-        public virtual async Task<bool> IsLockedOutAsync(TKey userId)
-        {
-            var store = Need<IUserLockoutStore<TUser, TKey>>();
-            var user = await FindExisting(userId);
-            return await store.GetLockoutEnabledAsync(user) && await store.GetLockoutEndDateAsync(user) >= DateTimeOffset.UtcNow;
-        }
-
-        public virtual async Task<IdentityResult> AccessFailedAsync(TKey userId)
-        {
-            var store = Need<IUserLockoutStore<TUser, TKey>>();
-            var user = await FindExisting(userId);
-            if (await store.IncrementAccessFailedCountAsync(user) >= MaxFailedAccessAttemptsBeforeLockout)
-            {
-                await store.SetLockoutEndDateAsync(user, DateTimeOffset.UtcNow.Add(DefaultAccountLockoutTimeSpan));
-                await store.ResetAccessFailedCountAsync(user);
-            }
-            return await UpdateAsync(user);
-        }
-
-        public virtual async Task<IdentityResult> ResetAccessFailedCountAsync(TKey userId)
-        {
-            var store = Need<IUserLockoutStore<TUser, TKey>>();
-            var user = await FindExisting(userId);
-            if (await store.GetAccessFailedCountAsync(user) == 0) return IdentityResult.Success;
-            await store.ResetAccessFailedCountAsync(user);
-            return await UpdateAsync(user);
         }
 
         async Task<TUser> FindExisting(TKey userId) => await FindByIdAsync(userId) ?? throw new InvalidOperationException("UserId not found.");

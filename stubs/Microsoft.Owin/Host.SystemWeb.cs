@@ -10,7 +10,6 @@ using System.Linq;
 using System.Security.Claims;
 using System.Threading;
 using System.Web;
-using System.Web.Compilation;
 using System.Web.Security;
 using Microsoft.Owin.Security;
 using Microsoft.Owin.Security.Cookies;
@@ -41,9 +40,7 @@ namespace Microsoft.Owin.Host.SystemWeb
             builder.CookieOptions();
             var name = System.Web.Configuration.WebConfigurationManager.AppSettings["owin:AppStartup"];
             if (string.IsNullOrEmpty(name)) return builder;
-            var type = Type.GetType(name)
-                ?? AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
-                ?? BuildManager.GetReferencedAssemblies().Cast<System.Reflection.Assembly>().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
+            var type = AppDomain.CurrentDomain.GetAssemblies().Select(a => a.GetType(name)).FirstOrDefault(t => t != null)
                 ?? throw new InvalidOperationException("The OWIN start-up class '" + name + "' was not found.");
             type.GetMethod("Configuration", new[] { typeof(IAppBuilder) }).Invoke(Activator.CreateInstance(type), new object[] { builder });
             return builder;
@@ -101,12 +98,6 @@ namespace Microsoft.Owin.Host.SystemWeb
                 if (value is IDisposable disposable) made.Add(disposable);
             }
             return (T)value;
-        }
-
-        public IOwinContext Set<T>(string key, T value)
-        {
-            values[key] = value;
-            return this;
         }
 
         public void Dispose()
@@ -208,7 +199,5 @@ namespace System.Web
                 context.Items[OwinContext.ItemKey] = owin = new OwinContext(context, OwinHttpModule.App);
             return owin;
         }
-
-        public static IOwinContext GetOwinContext(this HttpContext context) => new HttpContextWrapper(context).GetOwinContext();
     }
 }

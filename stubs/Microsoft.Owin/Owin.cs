@@ -6,19 +6,15 @@ namespace Microsoft.Owin
     {
         Security.IAuthenticationManager Authentication { get; }
         T Get<T>(string key);
-        IOwinContext Set<T>(string key, T value);
     }
 
     public struct PathString
     {
         public PathString(string value)
         {
-            if (!string.IsNullOrEmpty(value) && value[0] != '/') throw new System.ArgumentException("The path must start with '/'.", nameof(value));
             Value = value;
         }
 
         public string Value { get; }
-        public bool HasValue => !string.IsNullOrEmpty(Value);
-        public override string ToString() => Value ?? "";
     }
 }

@@ -3,7 +3,6 @@
 // Startup configures. The cookie itself is read and written by Host.SystemWeb.cs.
 using System;
 using System.Security.Claims;
-using System.Security.Principal;
 using System.Threading.Tasks;
 using Microsoft.Owin.Security;
 
@@ -75,7 +74,6 @@ namespace Microsoft.Owin.Security.Cookies
         public ClaimsIdentity Identity { get; private set; }
         public AuthenticationProperties Properties { get; }
         public CookieAuthenticationOptions Options { get; }
-        public void ReplaceIdentity(IIdentity identity) => Identity = new ClaimsIdentity(identity);
         public void RejectIdentity() => Identity = null;
     }
 }

@@ -9,13 +9,9 @@ namespace PagedList
     public interface IPagedList<T> : IEnumerable<T>
     {
         int PageNumber { get; }
-        int PageSize { get; }
         int PageCount { get; }
-        int TotalItemCount { get; }
         bool HasPreviousPage { get; }
         bool HasNextPage { get; }
-        bool IsFirstPage { get; }
-        bool IsLastPage { get; }
     }
 
     public class PagedList<T> : IPagedList<T>
@@ -28,20 +24,14 @@ namespace PagedList
             if (pageSize < 1) throw new ArgumentOutOfRangeException(nameof(pageSize), "The page size must be at least 1.");
             var all = superset as ICollection<T> ?? superset?.ToList() ?? new List<T>();
             PageNumber = pageNumber;
-            PageSize = pageSize;
-            TotalItemCount = all.Count;
-            PageCount = (TotalItemCount + pageSize - 1) / pageSize;
+            PageCount = (all.Count + pageSize - 1) / pageSize;
             items = all.Skip((pageNumber - 1) * pageSize).Take(pageSize).ToList();
         }
 
         public int PageNumber { get; }
-        public int PageSize { get; }
         public int PageCount { get; }
-        public int TotalItemCount { get; }
         public bool HasPreviousPage => PageNumber > 1;
         public bool HasNextPage => PageNumber < PageCount;
-        public bool IsFirstPage => PageNumber == 1;
-        public bool IsLastPage => PageNumber >= PageCount;
 
         public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

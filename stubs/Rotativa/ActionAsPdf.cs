@@ -36,7 +36,7 @@ namespace Rotativa
             args.Append(' ').Append(Quote(url)).Append(' ').Append(Quote(pdf));
             try
             {
-                var start = new ProcessStartInfo("/usr/bin/wkhtmltopdf", args.ToString()) { UseShellExecute = false };
+                var start = new ProcessStartInfo("wkhtmltopdf", args.ToString()) { UseShellExecute = false };
                 using (var process = Process.Start(start))
                 {
                     if (!process.WaitForExit(50000)) { process.Kill(); throw new TimeoutException("wkhtmltopdf did not finish: " + url); }

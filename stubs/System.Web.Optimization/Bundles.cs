@@ -31,18 +31,14 @@ namespace System.Web.Optimization
                 return Match(HostingEnvironment.MapPath(dir), p.Substring(slash + 1)).Select(f => dir + "/" + f);
             }).Distinct(StringComparer.OrdinalIgnoreCase);
 
-        // File names in physicalDir matching a pattern where {version} stands for a version number and * for anything;
-        // source maps, IntelliSense files and x.min.js when x.js also exists are left out.
+        // File names in physicalDir matching a pattern where {version} stands for a version number and * for anything.
         internal static IEnumerable<string> Match(string physicalDir, string pattern)
         {
             if (physicalDir == null || !Directory.Exists(physicalDir)) return new string[0];
             var regex = new Regex("^" + Regex.Escape(pattern).Replace(@"\{version}", @"\d+(\.\d+)*").Replace(@"\*", ".*") + "$",
                 RegexOptions.IgnoreCase);
             return Directory.GetFiles(physicalDir).Select(System.IO.Path.GetFileName)
-                .Where(f => regex.IsMatch(f) && !f.EndsWith(".map", StringComparison.OrdinalIgnoreCase)
-                    && !f.EndsWith("-vsdoc.js", StringComparison.OrdinalIgnoreCase) && !f.EndsWith(".intellisense.js", StringComparison.OrdinalIgnoreCase)
-                    && !(Regex.IsMatch(f, @"\.min\.(js|css)$", RegexOptions.IgnoreCase)
-                         && File.Exists(System.IO.Path.Combine(physicalDir, Regex.Replace(f, @"\.min\.(js|css)$", ".$1", RegexOptions.IgnoreCase)))))
+                .Where(f => regex.IsMatch(f))
                 .OrderBy(f => f, StringComparer.OrdinalIgnoreCase);
         }
     }

@@ -75,11 +75,11 @@ namespace DRAMELIA.Tests
         {
             var id = Guid.NewGuid().ToString();
             Scalar(@"INSERT INTO ""dbo"".""AspNetUsers"" (""Id"", ""UserName"", ""Email"", ""EmailConfirmed"", ""PasswordHash"",
-                ""SecurityStamp"", ""PhoneNumberConfirmed"", ""TwoFactorEnabled"", ""LockoutEnabled"", ""AccessFailedCount"",
+                ""SecurityStamp"", ""PhoneNumberConfirmed"", ""TwoFactorEnabled"",
                 ""LoginType"", ""DisplayName"", ""IsActive"", ""Level"", ""CreatedBy"", ""CreatedAt"", ""AdManagement"",
                 ""OfferManagement"", ""VendorManagement"", ""PackageManagement"", ""CategoryManagement"", ""BlogsManagement"",
                 ""CustomerManagement"", ""StaffManagement"")
-                VALUES (@p0, @p1, @p2, false, @p3, @p4, false, false, false, 0, @p5, @p6, @p7, 0, @p8, now(),
+                VALUES (@p0, @p1, @p2, false, @p3, @p4, false, false, @p5, @p6, @p7, 0, @p8, now(),
                 @p9, @p9, @p9, @p9, @p9, @p9, @p9, @p9)",
                 id, userName, userName + "@test.example", HashPassword("Secret1!"), Guid.NewGuid().ToString(), loginType,
                 "Name " + userName, active, createdBy, flags);

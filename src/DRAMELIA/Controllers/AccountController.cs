@@ -20,18 +20,16 @@ namespace DRAMELIA.Controllers
         }
 
         // GET: /Account/Login
-        public ActionResult Login(string returnUrl)
+        public ActionResult Login()
         {
-            ViewBag.ReturnUrl = returnUrl;
             return View();
         }
 
         // POST: /Account/Login
         [HttpPost]
         [ValidateAntiForgeryToken]
-        public async Task<ActionResult> Login(LoginViewModel model, string returnUrl)
+        public async Task<ActionResult> Login(LoginViewModel model)
         {
-            ViewBag.ReturnUrl = returnUrl;
             if (!ModelState.IsValid)
             {
                 return View(model);
@@ -41,10 +39,6 @@ namespace DRAMELIA.Controllers
             {
                 ModelState.AddModelError("", "Invalid login attempt.");
                 return View(model);
-            }
-            if (Url.IsLocalUrl(returnUrl))
-            {
-                return Redirect(returnUrl);
             }
             ApplicationUser user = await UserManager.FindByNameAsync(model.UserName);
             if (user.LoginType == userType.admin || user.LoginType == userType.staff)

@@ -9,7 +9,6 @@ namespace DRAMELIA.Models
         public string OldPassword { get; set; }
 
         [Required]
-        [StringLength(100, MinimumLength = 6)]
         [DataType(DataType.Password)]
         public string NewPassword { get; set; }
     }
