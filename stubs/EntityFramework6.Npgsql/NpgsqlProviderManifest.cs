@@ -35,8 +35,6 @@ namespace Npgsql
                         ? TypeUsage.CreateDecimalTypeUsage(edm, p, s) : TypeUsage.CreateDecimalTypeUsage(edm);
                 case PrimitiveTypeKind.Binary: return TypeUsage.CreateBinaryTypeUsage(edm, false);
                 case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDateTimeTypeUsage(edm, null);
-                case PrimitiveTypeKind.DateTimeOffset: return TypeUsage.CreateDateTimeOffsetTypeUsage(edm, null);
-                case PrimitiveTypeKind.Time: return TypeUsage.CreateTimeTypeUsage(edm, null);
                 default: return TypeUsage.CreateDefaultTypeUsage(edm);
             }
         }
@@ -47,16 +45,9 @@ namespace Npgsql
             switch (((PrimitiveType)edmType.EdmType).PrimitiveTypeKind)
             {
                 case PrimitiveTypeKind.Boolean: return TypeUsage.CreateDefaultTypeUsage(T("bool"));
-                case PrimitiveTypeKind.Int16: return TypeUsage.CreateDefaultTypeUsage(T("int2"));
                 case PrimitiveTypeKind.Int32: return TypeUsage.CreateDefaultTypeUsage(T("int4"));
-                case PrimitiveTypeKind.Int64: return TypeUsage.CreateDefaultTypeUsage(T("int8"));
-                case PrimitiveTypeKind.Single: return TypeUsage.CreateDefaultTypeUsage(T("float4"));
-                case PrimitiveTypeKind.Double: return TypeUsage.CreateDefaultTypeUsage(T("float8"));
-                case PrimitiveTypeKind.Guid: return TypeUsage.CreateDefaultTypeUsage(T("uuid"));
                 case PrimitiveTypeKind.Binary: return TypeUsage.CreateBinaryTypeUsage(T("bytea"), false);
                 case PrimitiveTypeKind.DateTime: return TypeUsage.CreateDateTimeTypeUsage(T("timestamp"), null);
-                case PrimitiveTypeKind.DateTimeOffset: return TypeUsage.CreateDateTimeOffsetTypeUsage(T("timestamptz"), null);
-                case PrimitiveTypeKind.Time: return TypeUsage.CreateTimeTypeUsage(T("interval"), null);
                 case PrimitiveTypeKind.Decimal:
                     return TypeUsage.CreateDecimalTypeUsage(T("numeric"), Facet(edmType, PrecisionFacetName) as byte? ?? 18,
                         Facet(edmType, ScaleFacetName) as byte? ?? 2);
