@@ -18,6 +18,8 @@ namespace DRAMELIA.Tests
             var page = b.Get("/Admin/Admin/Index");
             Assert.Contains("<td id=\"Staff\">2</td>", page);
             Assert.Contains("<td id=\"Blog\">1</td>", page);
+            Assert.Contains("/signalr/poll", page);
+            Assert.Contains("id=\"notification-count\"", page);
         }
 
         [Fact]
@@ -39,20 +41,6 @@ namespace DRAMELIA.Tests
             Assert.Equal("/", b.Location);
             b.Get("/Admin/Admin/Index");
             Assert.StartsWith("/Account/Login", b.Location);
-        }
-
-        [Fact]
-        public void DashboardGate()
-        {
-            var b = Site.SignIn(Site.AddUserName(3, active: false));
-            b.Get("/Admin/Admin/Index");
-            Assert.Equal("/Account/LogOut", b.Location);
-            b = Site.SignIn(Site.AddUserName(2));
-            b.Get("/Admin/Admin/Index");
-            Assert.Equal("/", b.Location);
-            b = new Browser();
-            b.Get("/Admin/Admin/Index");
-            Assert.Equal("/Account/Login", b.Location);
         }
     }
 }

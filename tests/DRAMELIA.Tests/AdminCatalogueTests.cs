@@ -57,7 +57,8 @@ namespace DRAMELIA.Tests
             foreach (var u in new[] { "Banners/Edit/1", "Banners/ActiveBanner/1", "Blogs?status=true", "Blogs/Edit/1", "Blogs/ActiveBlog/1",
                 "OfferCategories?status=true", "OfferCategories/Create", "Offer?active=true", "OfferMetas?status=1", "OfferMetas/OfferSale",
                 "OfferSubCategories?status=true", "OfferSubCategories/Create", "OfferSubCategories/BlockCategory/1", "Packages?status=true",
-                "Packages/Delete/1", "VendorPackages?status=1", "VendorPackages/FillPackageDetails", "VendorPackages/PackageSale", "Ads?status=true" })
+                "Packages/Delete/1", "VendorPackages?status=1", "VendorPackages/FillPackageDetails", "VendorPackages/PackageSale", "Ads?status=true",
+                "Admin/Index", "Admin/ViewStaff?active=true" })
             {
                 nobody.Get("/Admin/" + u);
                 Assert.Equal("/Account/Login", nobody.Location);

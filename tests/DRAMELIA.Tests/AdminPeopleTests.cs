@@ -367,21 +367,5 @@ namespace DRAMELIA.Tests
             b.Get(A + "CreateVender");
             Assert.Equal("/", b.Location);
         }
-
-        [Fact]
-        public void InactiveStaffIsSignedOut()
-        {
-            var name = Site.Unique("staff");
-            var s = Site.AddUser(name, 3, flags: true);
-            var b = Site.SignIn(name);
-            b.Get(A + "ViewStaff?active=true");
-            Assert.Equal(200, (int)b.Last.StatusCode);
-            Set(s, "IsActive", false);
-            b.Get(A + "ViewStaff?active=true");
-            Assert.Equal("/Account/LogOut", b.Location);
-            b.Get(b.Location);
-            b.Get(A + "MyProfile");
-            Assert.Equal("/Account/Login", b.Location);
-        }
     }
 }

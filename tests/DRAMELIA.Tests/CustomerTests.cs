@@ -1,3 +1,4 @@
+using System.Text.Json;
 using System.Text.RegularExpressions;
 using Xunit;
 
@@ -46,19 +47,9 @@ namespace DRAMELIA.Tests
             Assert.Contains(y, page);
             Assert.DoesNotContain(other, page);
             Assert.Contains("<dd id=\"Price\">350</dd>", page);
-            Assert.Contains("href=\"/Home/Checkout\"", page);
-        }
-
-        [Fact]
-        public void OrderSummaryTotalsOwnLines()
-        {
-            var (me, b) = Site.SignedIn(2);
-            foreach (var (q, price) in new[] { (2, 100), (3, 50) })
-                b.Post("/Home/AddToCart", null, ("offer_id", ShopData.Offer(Vendor, "o", price).Id.ToString()), ("offer_quantity", q.ToString()));
-            var page = b.Get("/Carts/OrderSummary");
-            Assert.Contains("<dd id=\"Price\">350</dd>", page);
             Assert.Contains("<dd id=\"TotalOffer\">2</dd>", page);
             Assert.Contains("<dd id=\"TotalProduct\">5</dd>", page);
+            Assert.Contains("href=\"/Home/Checkout\"", page);
         }
 
         [Fact]
@@ -90,7 +81,12 @@ namespace DRAMELIA.Tests
             Assert.Equal(0L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Carts\" WHERE \"UserId\" = @p0", me));
             Assert.Equal(4L, Site.Scalar("SELECT sum(\"Quantity\") FROM \"dbo\".\"OfferMetas\" WHERE \"UserId\" = @p0 AND \"IsActive\" = 2 AND NOT \"Paid\"", me));
             Assert.Equal(2L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Notifications\" WHERE \"User\" = @p0 AND \"Notification\" = 1 AND \"Type\" = 0 AND \"Url\" = '/Admin/OfferMetas?status=2'", me));
-            Assert.Contains("Customer Requested For Offer", b.Get("/signalr/poll?since=" + last));
+            var id = Site.Scalar("SELECT max(\"Id\") FROM \"dbo\".\"Notifications\" WHERE \"User\" = @p0", me);
+            var unread = Site.Scalar("SELECT count(*) FROM \"dbo\".\"Notifications\" WHERE \"ReadAt\" IS NULL");
+            var m = JsonDocument.Parse(b.Get("/signalr/poll?since=" + last)).RootElement.GetProperty("messages").EnumerateArray().Last();
+            Assert.Equal("notificationHub onNewNotification", m.GetProperty("hub").GetString() + " " + m.GetProperty("method").GetString());
+            Assert.Equal($"[\"Customer Requested For Offer\",\"/Admin/Admin/ReadNotification?id={id}&url=/Admin/OfferMetas?status=2\",\"{unread}\",8]",
+                m.GetProperty("args").GetRawText());
         }
 
         [Fact]
@@ -196,15 +192,6 @@ namespace DRAMELIA.Tests
         }
 
         [Fact]
-        public void PartialPackageRequestIsAFormWithToken()
-        {
-            var page = new Browser().Get("/Home/PartialPackageRequest");
-            Assert.Contains("action=\"/Home/PackageRequest\"", page);
-            Assert.Contains("__RequestVerificationToken", page);
-            Assert.Contains("name=\"IsLimited\" type=\"hidden\" value=\"false\"", page);
-        }
-
-        [Fact]
         public void PackageRequestFromMyAccountStoresItAndNotifies()
         {
             var (v, b) = Site.SignedIn(1);
@@ -222,6 +209,7 @@ namespace DRAMELIA.Tests
             var (v, b) = Site.SignedIn(1);
             var page = b.Get("/Home/MyAccount");
             Assert.Contains("action=\"/Home/PackageRequest\"", page);
+            Assert.Contains("name=\"IsLimited\" type=\"hidden\" value=\"false\"", page);
             Assert.DoesNotContain("class=\"alert", page);
             b.Post("/Home/PackageRequest", page, ("Title", "t"), ("IsLimited", "false"), ("AdLimit", "false"));
             Assert.Contains("Your package request has been sent.", b.Get("/Home/MyAccount"));

@@ -76,16 +76,17 @@ namespace DRAMELIA.Tests
             ShopData.Offer(v, c, 1500, active: false);
             ShopData.Offer(w, d, 700);
             var browser = new Browser();
-            void Only(string query, params string[] names)
+            string Only(string query, params string[] names)
             {
                 var page = browser.Get("/Home/Shop" + query);
                 foreach (var n in new[] { a, b, c, d }) Assert.True(names.Contains(n) == page.Contains(n), query + " " + n);
+                return page;
             }
-            Only("", a, b, d);
+            Assert.Contains($"<option value=\"{v}\">", Only("", a, b, d));
             Only($"?filter=1&categoryId={offerA.Cat}", a);
             Only($"?filter=2&subCategoryId={offerA.Sub}", a);
             Only("?filter=3&minimumPrice=600&maximumPrice=1500", a, d);
-            Only($"?filter=4&vendorId={v}", a, b);
+            Assert.Contains($"<option value=\"{v}\" selected=\"selected\">", Only($"?filter=4&vendorId={v}", a, b));
             Only("?filter=5", a);
             Only("?filter=6", b, d);
             Only("?filter=7&search_product=" + key, a);
@@ -95,45 +96,27 @@ namespace DRAMELIA.Tests
         [Fact]
         public void PriceRangePostLeadsToFilteredShop()
         {
-            string v = Site.AddUser(Site.Unique("v"), 1), inside = Site.Unique("in"), outside = Site.Unique("out");
-            ShopData.Offer(v, inside, 4321);
-            ShopData.Offer(v, outside, 4400);
             var b = new Browser();
             b.Post("/Home/Shop", null, ("minimum", "4300"), ("maximum", "4350"));
             Assert.Equal("/Home/Shop?filter=3&minimumPrice=4300&maximumPrice=4350", b.Location);
-            var page = b.Get(b.Location);
-            Assert.Contains(inside, page);
-            Assert.DoesNotContain(outside, page);
         }
 
         [Fact]
         public void VendorSearchLeadsToTheVendorsOffers()
         {
-            string v = Site.AddUser(Site.Unique("v"), 1), mine = Site.Unique("mine"), other = Site.Unique("other");
-            ShopData.Offer(v, mine, 10);
-            ShopData.Offer(Site.AddUser(Site.Unique("w"), 1), other, 10);
+            var v = Site.AddUser(Site.Unique("v"), 1);
             var b = new Browser();
-            Assert.Contains($"<option value=\"{v}\">", b.Get("/Home/Shop"));
             b.Post("/Home/VendorSearch", null, ("sub.Id", v));
             Assert.Equal("/Home/Shop?filter=4&vendorId=" + v, b.Location);
-            var page = b.Get(b.Location);
-            Assert.Contains(mine, page);
-            Assert.DoesNotContain(other, page);
-            Assert.Contains($"<option value=\"{v}\" selected=\"selected\">", page);
         }
 
         [Fact]
         public void NameSearchLeadsToMatchingOffers()
         {
-            string v = Site.AddUser(Site.Unique("v"), 1), key = Site.Unique("key"), other = Site.Unique("other");
-            ShopData.Offer(v, "Big " + key + " deal", 10);
-            ShopData.Offer(v, other, 10);
+            var key = Site.Unique("key");
             var b = new Browser();
             b.Post("/Home/Search", null, ("search_product", key));
             Assert.Equal("/Home/Shop?filter=7&search_product=" + key, b.Location);
-            var page = b.Get(b.Location);
-            Assert.Contains("Big " + key + " deal", page);
-            Assert.DoesNotContain(other, page);
         }
 
         [Fact]

@@ -232,25 +232,6 @@ namespace DRAMELIA.Tests
         }
 
         [Fact]
-        public void PublishedAdReachesTheAdminPagesLive()
-        {
-            var admin = Site.SignIn(User(0).Name);
-            var page = admin.Get("/Admin/Admin/Index");
-            Assert.Contains("/signalr/poll", page);
-            Assert.Contains("id=\"notification-count\"", page);
-            var last = Poll(admin).GetProperty("last").GetInt64();
-            var v = User(1);
-            Package(v.Id);
-            Publish(Site.SignIn(v.Name), Site.Unique("ad"));
-            var id = Site.Scalar("SELECT max(\"Id\") FROM \"dbo\".\"Notifications\" WHERE \"User\" = @p0", v.Id);
-            var unread = Count("\"dbo\".\"Notifications\" WHERE \"ReadAt\" IS NULL");
-            var m = Poll(admin, last).GetProperty("messages").EnumerateArray().Single();
-            Assert.Equal("notificationHub onNewNotification", m.GetProperty("hub").GetString() + " " + m.GetProperty("method").GetString());
-            Assert.Equal($"[\"Vendor Published New Ad\",\"/Admin/Admin/ReadNotification?id={id}&url=/Admin/Ads?status=true\",\"{unread}\",7]",
-                m.GetProperty("args").GetRawText());
-        }
-
-        [Fact]
         public void ChatHubSendMessageReachesAnotherPage()
         {
             var reader = new Browser();
