@@ -405,7 +405,7 @@ namespace DRAMELIA.Controllers
             {
                 return RedirectToAction("Login", "Account");
             }
-            string ownerId = user.LoginType == userType.vendorEmployee ? user.CreatedBy : user.Id;
+            string ownerId = findOwnerId(user);
             var filterItem = db.VendorPackages.Where(u=>u.UserId == ownerId);
             foreach(var i in filterItem)
             {
@@ -566,7 +566,7 @@ namespace DRAMELIA.Controllers
             ApplicationUser login_user = getLoginUser();
             if (login_user != null)
             {
-                string ownerId = login_user.LoginType == userType.vendorEmployee ? login_user.CreatedBy : login_user.Id;
+                string ownerId = findOwnerId(login_user);
                 var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == ownerId).FirstOrDefault();
                 if (item == null)
                 {
@@ -582,7 +582,7 @@ namespace DRAMELIA.Controllers
         public ActionResult Invoice(int? Id)
         {
             ApplicationUser login_user = getLoginUser();
-            string ownerId = login_user.LoginType == userType.vendorEmployee ? login_user.CreatedBy : login_user.Id;
+            string ownerId = findOwnerId(login_user);
             var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == ownerId).FirstOrDefault();
             VendorPackages packages = db.VendorPackages.Find(item.Id);
             string assignBy = packages.AssignBy;
@@ -590,9 +590,14 @@ namespace DRAMELIA.Controllers
             ViewBag.UserName = applicationUser.UserName;
             return View(packages);
         }
+        // A vendor employee works on the packages of the vendor that created it.
+        private string findOwnerId(ApplicationUser login_user)
+        {
+            return login_user.LoginType == userType.vendorEmployee ? login_user.CreatedBy : login_user.Id;
+        }
         private VendorPackages findOwnedPackage(int id, ApplicationUser login_user)
         {
-            string ownerId = login_user.LoginType == userType.vendorEmployee ? login_user.CreatedBy : login_user.Id;
+            string ownerId = findOwnerId(login_user);
             return db.VendorPackages.FirstOrDefault(p => p.Id == id && p.UserId == ownerId);
         }
         private ApplicationUser getLoginUser()
