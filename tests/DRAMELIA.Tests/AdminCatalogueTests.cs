@@ -54,11 +54,11 @@ namespace DRAMELIA.Tests
             var nobody = new Browser();
             var customer = Site.SignIn(Site.AddUserName(2));
             var staff = Site.SignIn(Site.AddUserName(3, active: false));
-            foreach (var u in new[] { "Banners/Edit/1", "Banners/ActiveBanner/1", "Blogs?status=true", "Blogs/Edit/1", "Blogs/ActiveBlog/1",
+            foreach (var u in new[] { "Banners/Edit/1", "Blogs?status=true", "Blogs/Edit/1",
                 "OfferCategories?status=true", "OfferCategories/Create", "Offer?active=true", "OfferMetas?status=1", "OfferMetas/OfferSale",
-                "OfferSubCategories?status=true", "OfferSubCategories/Create", "OfferSubCategories/BlockCategory/1", "Packages?status=true",
+                "OfferSubCategories?status=true", "OfferSubCategories/Create", "Packages?status=true",
                 "Packages/Delete/1", "VendorPackages?status=1", "VendorPackages/FillPackageDetails", "VendorPackages/PackageSale", "Ads?status=true",
-                "Admin/Index", "Admin/ViewStaff?active=true" })
+                "Admin/Index", "Admin/ViewStaff?active=true", "VendorPackages/Invoice/1", "VendorPackages/DownloadPdf/1" })
             {
                 nobody.Get("/Admin/" + u);
                 Assert.Equal("/Account/Login", nobody.Location);
@@ -67,6 +67,71 @@ namespace DRAMELIA.Tests
                 staff.Get("/Admin/" + u);
                 Assert.Equal("/Account/LogOut", staff.Location);
             }
+            foreach (var u in new[] { "Banners/ActiveBanner/1", "Blogs/ActiveBlog/1", "OfferSubCategories/BlockCategory/1",
+                "OfferCategories/BlockCategory/1", "OfferCategories/UnBlockCategory/1", "Offer/Block/1", "OfferMetas/ApprovePayment/1",
+                "OfferMetas/RejectPayment/1" })
+            {
+                nobody.Post("/Admin/" + u, nobody.Get("/Account/Login"));
+                Assert.Equal("/Account/Login", nobody.Location);
+                customer.Post("/Admin/" + u, customer.Get("/Account/Login"));
+                Assert.Equal("/", customer.Location);
+                staff.Post("/Admin/" + u, staff.Get("/Account/Login"));
+                Assert.Equal("/Account/LogOut", staff.Location);
+            }
+            nobody.Get("/Admin/VendorPackages/getUserName/" + me);
+            Assert.Equal(HttpStatusCode.NotFound, nobody.Last.StatusCode);
+        }
+
+        [Fact]
+        public void GetChangesNoState()
+        {
+            var cat = Cat(Sub(), false);
+            var blog = Site.Insert("Blogs", new { Title = name, Description = "twenty characters at least", IsActive = false, UserId = me, CreatedAt = Now });
+            var meta = Meta(Offer(), 2);
+            foreach (var u in new[] { $"OfferCategories/UnBlockCategory/{cat}", $"Blogs/ActiveBlog/{blog}", $"OfferMetas/ApprovePayment/{meta}" })
+            {
+                b.Get("/Admin/" + u);
+                Assert.Equal(HttpStatusCode.NotFound, b.Last.StatusCode);
+            }
+            Assert.Equal(false, Site.Col("OfferCategories", "IsActive", cat));
+            Assert.Equal(false, Site.Col("Blogs", "IsActive", blog));
+            Assert.Equal(2, Site.Col("OfferMetas", "IsActive", meta));
+        }
+
+        [Fact]
+        public void StaffWithoutTheRightIsSentHome()
+        {
+            var staffName = Site.AddUserName(3);
+            var s = Site.SignIn(staffName);
+            var token = s.Get("/Account/Login");
+            object sub = Sub(), cat = Cat(sub), offer = Offer(), package = Package();
+            var blog = Site.Insert("Blogs", new { Title = name, Description = "twenty characters at least", IsActive = true, UserId = me, CreatedAt = Now });
+            foreach (var u in new[] { "OfferMetas/Index?status=1", "Blogs/Create", "Offer/Index?active=true", "Packages/Index?status=true" })
+            {
+                s.Get("/Admin/" + u);
+                Assert.Equal("/", s.Location);
+            }
+            var posts = new (string, (string, string)[])[] {
+                ("Blogs/Create", new[] { ("Title", "x" + name), ("Description", "twenty characters at least") }),
+                ("Blogs/Edit", new[] { ("Id", blog.ToString()), ("Title", "x"), ("Description", "twenty characters at least"), ("IsActive", "false") }),
+                ("OfferCategories/Edit", new[] { ("Id", cat.ToString()), ("Name", "x"), ("SubCategoryId", sub.ToString()), ("IsActive", "false") }),
+                ($"OfferCategories/BlockCategory/{cat}", new (string, string)[0]), ($"OfferSubCategories/BlockCategory/{sub}", new (string, string)[0]),
+                ("OfferSubCategories/Edit", new[] { ("Id", sub.ToString()), ("Name", "x"), ("IsActive", "false") }),
+                ("Offer/Edit", new[] { ("Id", offer.ToString()), ("Name", "x"), ("SalePrice", "1"), ("UnitPrice", "2"), ("IsActive", "false") }),
+                ($"Offer/Block/{offer}", new (string, string)[0]), ($"Packages/Delete/{package}", new (string, string)[0]),
+                ("Packages/Edit", new[] { ("Id", package.ToString()), ("Name", "x"), ("Price", "1"), ("IsActive", "false") }) };
+            foreach (var (u, fields) in posts)
+            {
+                s.Post("/Admin/" + u, token, fields);
+                Assert.Equal("/", s.Location);
+            }
+            Assert.Equal(0L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Blogs\" WHERE \"Title\" = @p0", "x" + name));
+            foreach (var (table, id) in new[] { ("Blogs", blog), ("OfferCategories", cat), ("OfferSubCategories", sub), ("Offers", offer), ("Packages", package) })
+                Assert.Equal(true, Site.Col(table, "IsActive", id));
+            Site.Scalar("UPDATE \"dbo\".\"AspNetUsers\" SET \"CategoryManagement\" = true WHERE \"UserName\" = @p0", staffName);
+            s.Post($"/Admin/OfferCategories/BlockCategory/{cat}", token);
+            Assert.Equal("/Admin/OfferCategories?status=False", s.Location);
+            Assert.Equal(false, Site.Col("OfferCategories", "IsActive", cat));
         }
 
         [Fact]
@@ -114,7 +179,7 @@ namespace DRAMELIA.Tests
         public void ActiveBannerActivates()
         {
             var id = Site.Insert("Banners", new { Title = name, IsActive = false, UserId = me, CreatedAt = Now });
-            b.Get($"/Admin/Banners/ActiveBanner/{id}");
+            b.Press($"/Admin/Banners/ActiveBanner/{id}", "/Admin/Banners/Index?active=false");
             Assert.Equal(true, Site.Col("Banners", "IsActive", id));
             Assert.Contains("Banner activated.", b.Get(b.Location));
         }
@@ -183,7 +248,7 @@ namespace DRAMELIA.Tests
         public void ActiveBlogActivates()
         {
             var id = Site.Insert("Blogs", new { Title = name, Description = "twenty characters at least", IsActive = false, UserId = me, CreatedAt = Now });
-            b.Get($"/Admin/Blogs/ActiveBlog/{id}");
+            b.Press($"/Admin/Blogs/ActiveBlog/{id}", "/Admin/Blogs/Index?status=false");
             Assert.Equal(true, Site.Col("Blogs", "IsActive", id));
             Assert.Contains("Blog activated.", b.Get(b.Location));
         }
@@ -231,7 +296,7 @@ namespace DRAMELIA.Tests
         public void SubCategoryBlock()
         {
             var id = Sub();
-            b.Get($"/Admin/OfferSubCategories/BlockCategory/{id}");
+            b.Press($"/Admin/OfferSubCategories/BlockCategory/{id}", "/Admin/OfferSubCategories/Index?status=true");
             Assert.Equal("/Admin/OfferSubCategories?status=False", b.Location);
             Assert.Equal(false, Site.Col("OfferSubCategories", "IsActive", id));
         }
@@ -280,7 +345,7 @@ namespace DRAMELIA.Tests
         public void CategoryBlock()
         {
             var id = Cat(Sub());
-            b.Get($"/Admin/OfferCategories/BlockCategory/{id}");
+            b.Press($"/Admin/OfferCategories/BlockCategory/{id}", "/Admin/OfferCategories/Index?status=true");
             Assert.Equal("/Admin/OfferCategories?status=False", b.Location);
             Assert.Equal(false, Site.Col("OfferCategories", "IsActive", id));
         }
@@ -289,7 +354,7 @@ namespace DRAMELIA.Tests
         public void CategoryUnBlock()
         {
             var id = Cat(Sub(), false);
-            b.Get($"/Admin/OfferCategories/UnBlockCategory/{id}");
+            b.Press($"/Admin/OfferCategories/UnBlockCategory/{id}", "/Admin/OfferCategories/Index?status=false");
             Assert.Equal("/Admin/OfferCategories?status=True", b.Location);
             Assert.Equal(true, Site.Col("OfferCategories", "IsActive", id));
         }
@@ -362,7 +427,7 @@ namespace DRAMELIA.Tests
         public void OfferBlock()
         {
             var id = Offer();
-            b.Get($"/Admin/Offer/Block/{id}");
+            b.Press($"/Admin/Offer/Block/{id}", "/Admin/Offer/Index?active=true");
             Assert.Equal(false, Site.Col("Offers", "IsActive", id));
             var page = b.Get(b.Location);
             Assert.Contains("Offer blocked.", page);
@@ -382,7 +447,7 @@ namespace DRAMELIA.Tests
         public void ApprovePayment()
         {
             var id = Meta(Offer(), 2);
-            b.Get($"/Admin/OfferMetas/ApprovePayment/{id}");
+            b.Press($"/Admin/OfferMetas/ApprovePayment/{id}", "/Admin/OfferMetas/Index?status=pending");
             Assert.Equal(1, Site.Col("OfferMetas", "IsActive", id));
             var page = b.Get(b.Location);
             Assert.Contains("Request approved.", page);
@@ -394,7 +459,7 @@ namespace DRAMELIA.Tests
         {
             var offer = Offer(left: 5);
             var id = Meta(offer, 2, qty: 2);
-            b.Get($"/Admin/OfferMetas/RejectPayment/{id}");
+            b.Press($"/Admin/OfferMetas/RejectPayment/{id}", "/Admin/OfferMetas/Index?status=pending");
             Assert.Equal(3, Site.Col("OfferMetas", "IsActive", id));
             Assert.Equal(7, Site.Col("Offers", "ItemLeft", offer));
             Assert.Contains("Request rejected.", b.Get(b.Location));
@@ -522,7 +587,7 @@ namespace DRAMELIA.Tests
             var vendorName = Site.Unique("ven");
             var id = VendorPackage(Site.AddUser(vendorName, 1), 1);
             Site.Scalar("UPDATE \"dbo\".\"VendorPackages\" SET \"TotalBill\" = 4321, \"ExpireDate\" = '2031-07-08' WHERE \"Id\" = @p0", id);
-            var page = new Browser().Get($"/Admin/VendorPackages/Invoice/{id}");
+            var page = b.Get($"/Admin/VendorPackages/Invoice/{id}");
             Assert.Contains("<td id=\"TotalBill\">4321</td>", page);
             Assert.Contains("<td id=\"ExpireDate\">2031-07-08</td>", page);
             Assert.Contains($"<td id=\"Vendor\">{vendorName}</td>", page);

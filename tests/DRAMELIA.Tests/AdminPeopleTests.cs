@@ -52,6 +52,31 @@ namespace DRAMELIA.Tests
         }
 
         [Fact]
+        public void VendorJobsNeedTheVendorRight()
+        {
+            var (staff, b) = Site.SignedIn(3);
+            var token = b.Get("/Account/Login");
+            var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: staff);
+            var name = Site.Unique("ven");
+            b.Post(A + "CreateVender", token, Person(name));
+            Assert.Equal("/", b.Location);
+            Assert.Null(UserCol(name, "Id"));
+            foreach (var action in new[] { "EditVender/", "DecreaseLevelVender/", "ExpireVender/" })
+            {
+                b.Post(A + action + v, token);
+                Assert.Equal("/", b.Location);
+            }
+            var nobody = new Browser();
+            nobody.Post(A + "ExpireVender/" + v, nobody.Get("/Account/Login"));
+            Assert.Equal("/Account/Login", nobody.Location);
+            Assert.Equal(0, Site.Col("AspNetUsers", "Level", v));
+            Assert.Equal(true, Site.Col("AspNetUsers", "IsActive", v));
+            Set(staff, "VendorManagement", true);
+            b.Press(A + "EditVender/" + v, A + "ViewVender?active=true");
+            Assert.Equal(1, Site.Col("AspNetUsers", "Level", v));
+        }
+
+        [Fact]
         public void CreateVenderShowsValidatorRefusals()
         {
             var (_, b) = Site.SignedIn(0);
@@ -90,7 +115,7 @@ namespace DRAMELIA.Tests
         {
             var (admin, b) = Site.SignedIn(0);
             var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
-            b.Get(A + "EditVender/" + v);
+            b.Press(A + "EditVender/" + v, A + "ViewVender?active=true");
             Assert.Equal(A + "ViewVender?active=True", b.Location);
             Assert.Equal(1, Site.Col("AspNetUsers", "Level", v));
             var list = b.Location;
@@ -104,7 +129,7 @@ namespace DRAMELIA.Tests
             var (admin, b) = Site.SignedIn(0);
             var v = Site.AddUser(Site.Unique("ven"), 1, createdBy: admin);
             Set(v, "Level", 1);
-            b.Get(A + "DecreaseLevelVender/" + v);
+            b.Press(A + "DecreaseLevelVender/" + v, A + "ViewVender?active=true");
             Assert.Equal(A + "ViewVender?active=True", b.Location);
             Assert.Equal(0, Site.Col("AspNetUsers", "Level", v));
             Assert.Contains("Vendor set back to ordinary.", b.Get(b.Location));
@@ -124,7 +149,7 @@ namespace DRAMELIA.Tests
                 ShowToAll = true, CreatedAt = DateTime.Now });
             var vp = Site.Insert("VendorPackages", new { IsPaid = true, Status = 1, UserId = v, PackageId = pkg });
             var chat = Chat(Site.AddUser(Site.Unique("cus"), 2), v);
-            b.Get(A + "ExpireVender/" + v);
+            b.Press(A + "ExpireVender/" + v, A + "ViewVender?active=true");
             Assert.Equal(A + "ViewVender?active=True", b.Location);
             Assert.Contains("Vendor deactivated.", b.Get(b.Location));
             Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", v));
@@ -139,7 +164,7 @@ namespace DRAMELIA.Tests
         {
             var (admin, b) = Site.SignedIn(0);
             var v = Site.AddUser(Site.Unique("ven"), 1, false, admin);
-            b.Get(A + "ReactivateVender/" + v);
+            b.Press(A + "ReactivateVender/" + v, A + "ViewVender?active=false");
             Assert.Equal(A + "ViewVender?active=False", b.Location);
             Assert.Equal(true, Site.Col("AspNetUsers", "IsActive", v));
             Assert.Contains("Vendor reactivated.", b.Get(b.Location));
@@ -193,7 +218,7 @@ namespace DRAMELIA.Tests
             var (admin, b) = Site.SignedIn(0);
             var s = Site.AddUser(Site.Unique("staff"), 3, createdBy: admin);
             var chat = Chat(s, admin);
-            b.Get(A + "ExpireStaff/" + s);
+            b.Press(A + "ExpireStaff/" + s, A + "ViewStaff?active=true");
             Assert.Equal(A + "ViewStaff?active=False", b.Location);
             Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", s));
             AssertChatGone(chat);
@@ -205,7 +230,7 @@ namespace DRAMELIA.Tests
         {
             var (admin, b) = Site.SignedIn(0);
             var s = Site.AddUser(Site.Unique("staff"), 3, false, admin);
-            b.Get(A + "ReactivateStaff/" + s);
+            b.Press(A + "ReactivateStaff/" + s, A + "ViewStaff?active=false");
             Assert.Equal(A + "ViewStaff?active=True", b.Location);
             Assert.Equal(true, Site.Col("AspNetUsers", "IsActive", s));
             Assert.Contains("Staff member reactivated.", b.Get(b.Location));
@@ -230,7 +255,7 @@ namespace DRAMELIA.Tests
             var (_, b) = Site.SignedIn(0);
             var c = Site.AddUser(Site.Unique("cus"), 2);
             var chat = Chat(Site.AddUser(Site.Unique("ven"), 1), c);
-            b.Get(A + "BlockCustomer/" + c);
+            b.Press(A + "BlockCustomer/" + c, A + "ViewCustomer?active=true");
             Assert.Equal(A + "ViewCustomer?active=False", b.Location);
             Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", c));
             AssertChatGone(chat);
@@ -242,7 +267,7 @@ namespace DRAMELIA.Tests
         {
             var (_, b) = Site.SignedIn(0);
             var c = Site.AddUser(Site.Unique("cus"), 2, false);
-            b.Get(A + "ReactivateCustomer/" + c);
+            b.Press(A + "ReactivateCustomer/" + c, A + "ViewCustomer?active=false");
             Assert.Equal(A + "ViewCustomer?active=False", b.Location);
             Assert.Equal(true, Site.Col("AspNetUsers", "IsActive", c));
             Assert.Contains("Customer reactivated.", b.Get(b.Location));

@@ -145,6 +145,14 @@ namespace DRAMELIA.Tests
             return Last.Content.ReadAsStringAsync().Result;
         }
 
+        // Presses the button of the form on the page at listPath that posts to path, as a browser does.
+        public string Press(string path, string listPath)
+        {
+            var page = Get(listPath);
+            Assert.Contains($"action=\"{path}\"", page);
+            return Post(path, page);
+        }
+
         // Posts a multipart form with one image file named ImageFile.
         public string PostFile(string path, string formPage, string fileName, params (string, string)[] fields)
         {

@@ -22,8 +22,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
         /// Reactivates the account and sends the admin back to the inactive vendor list, so the
         /// reactivated vendor no longer appears there.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ReactivateVender(string id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.VendorManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
             var user = db.Users.Find(id);
             user.IsActive = true;
             user.UpdatedAt = DateTime.Now;

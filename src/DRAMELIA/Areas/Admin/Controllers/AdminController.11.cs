@@ -43,6 +43,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!login_user.VendorManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
                     // For staff, a menu flag is set only when the matching permission is granted.

@@ -36,6 +36,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    else if (!loginuser.StaffManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     else
                     {
                         ViewBag.DisplayName = loginuser.DisplayName;
@@ -91,6 +95,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (loginuser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    else if (!loginuser.StaffManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     else
                     {

@@ -11,8 +11,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class AdminController : Controller
     {
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ExpireStaff(string id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.StaffManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
 
             var user = db.Users.Find(id);
             user.IsActive = false;
@@ -50,8 +65,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
             return RedirectToAction("ViewStaff", new { active = false });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ReactivateStaff(string id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.StaffManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
             var user = db.Users.Find(id);
             {
                 user.IsActive = true;

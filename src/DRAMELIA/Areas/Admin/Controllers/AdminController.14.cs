@@ -45,6 +45,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!login_user.StaffManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
                     // Staff flags are only ever set to true; an unset ViewBag entry reads as null,

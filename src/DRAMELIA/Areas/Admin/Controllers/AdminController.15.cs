@@ -38,6 +38,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!m.CustomerManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = m.DisplayName;
                     ViewBag.Image = m.ImageUrl;
                     if (m.AdManagement)

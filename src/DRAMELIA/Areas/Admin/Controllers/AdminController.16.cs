@@ -12,8 +12,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
     
     public partial class AdminController : Controller
     {
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult BlockCustomer(string id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.CustomerManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
             ApplicationUser user = db.Users.Find(id);
             user.IsActive = false;
             user.UpdatedAt = DateTime.Now;
@@ -38,8 +53,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
             TempData["blockcustomer"] = "success";
             return RedirectToAction("ViewCustomer", new { active = false });
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ReactivateCustomer(string id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.CustomerManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
             ApplicationUser user = db.Users.Find(id);
             user.IsActive = true;
             user.UpdatedAt = DateTime.Now;

@@ -43,6 +43,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!loginUser.VendorManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = loginUser.DisplayName;
                     ViewBag.Image = loginUser.ImageUrl;
                     if (loginUser.AdManagement)

@@ -16,6 +16,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class AdminController : Controller
     {
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult EditVender(string id)
         {
             var loginUser = getLoginUser();
@@ -43,6 +45,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!loginUser.VendorManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = loginUser.DisplayName;
                     ViewBag.Image = loginUser.ImageUrl;

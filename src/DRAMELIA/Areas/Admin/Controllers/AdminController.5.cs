@@ -14,7 +14,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
     {
         private ApplicationDbContext db = new ApplicationDbContext();
 
-        // GET: Admin/Admin/DecreaseLevelVender/5
+        // POST: Admin/Admin/DecreaseLevelVender/5
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DecreaseLevelVender(string id)
         {
             ApplicationUser ui = getLoginUser();
@@ -44,6 +46,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (ui.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!ui.VendorManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = ui.DisplayName;
                     ViewBag.Image = ui.ImageUrl;

@@ -15,9 +15,24 @@ namespace DRAMELIA.Areas.Admin.Controllers
     public partial class AdminController : Controller
     {
 
-        // GET: Admin/Admin/ExpireVender/
+        // POST: Admin/Admin/ExpireVender/
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ExpireVender(string id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.VendorManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
             var user = db.Users.Find(id);
             user.IsActive = false;
             user.UpdatedAt = DateTime.Now;

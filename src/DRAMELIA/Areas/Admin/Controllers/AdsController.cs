@@ -37,6 +37,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.AdManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)

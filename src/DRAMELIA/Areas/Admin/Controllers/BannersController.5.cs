@@ -28,6 +28,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
             return null;
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ActiveBanner(int? id)
         {
             ApplicationUser loginUser = getLoginUser();

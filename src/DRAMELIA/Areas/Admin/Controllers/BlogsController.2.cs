@@ -8,8 +8,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
     public partial class BlogsController : Controller
     {
         /// <summary>
-        /// Shows the new-post page only to admins and to active staff; everyone else is redirected
-        /// before any ViewBag value is set.
+        /// Shows the new-post page only to admins and to active staff with blog rights; everyone else
+        /// is redirected before any ViewBag value is set.
         /// </summary>
         public ActionResult Create()
         {
@@ -40,6 +40,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (!data.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!data.BlogsManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = data.DisplayName;
                     ViewBag.Image = data.ImageUrl;

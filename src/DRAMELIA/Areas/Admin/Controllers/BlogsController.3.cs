@@ -40,6 +40,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (!user.IsActive)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.BlogsManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)

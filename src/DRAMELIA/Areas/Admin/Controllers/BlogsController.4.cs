@@ -41,6 +41,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    else if (!admir.BlogsManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     else
                     {
                         // Staff never get ViewBag.LoginType, so the view must treat it as possibly

@@ -35,6 +35,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 else if (user.LoginType == userType.staff)
                 {
                     if (user.IsActive == false) return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.BlogsManagement) return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement) ViewBag.AdManagement = true;

@@ -14,6 +14,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
         /// Turns a blog post back on. The caller must be signed in, and must be an admin or an
         /// active staff member with blog rights. The id must match an existing post.
         /// </summary>
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ActiveBlog(int? id)
         {
             ApplicationUser staffUser = getLoginUser();

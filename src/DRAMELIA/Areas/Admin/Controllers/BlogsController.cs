@@ -45,6 +45,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!login_user.BlogsManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
                     // A menu the staff member lacks permission for is left unset rather than set

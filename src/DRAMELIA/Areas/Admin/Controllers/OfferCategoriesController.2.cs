@@ -38,6 +38,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!user.CategoryManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)
@@ -121,6 +125,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.CategoryManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)
@@ -178,6 +184,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.CategoryManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)

@@ -14,6 +14,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
     public partial class OfferCategoriesController : Controller
     {
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult BlockCategory(int? id)
         {
             var getUser = getLoginUser();
@@ -40,6 +42,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (getUser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!getUser.CategoryManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = getUser.DisplayName;
                     ViewBag.Image = getUser.ImageUrl;

@@ -11,7 +11,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class OfferCategoriesController : Controller
     {
-        // GET: Admin/OfferCategories/UnBlockCategory/5
+        // POST: Admin/OfferCategories/UnBlockCategory/5
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult UnBlockCategory(int? id)
         {
             var user = getLoginUser();
@@ -39,6 +41,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (!user.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!user.CategoryManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
 
                     ViewBag.DisplayName = user.DisplayName;

@@ -10,7 +10,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
     {
         /// <summary>
         /// Shows the new-offer form. Which menu flags go into the ViewBag depends on the logged-in
-        /// user's type; anyone who is not an admin or an active staff member is redirected instead.
+        /// user's type; anyone who is not an admin or an active staff member with offer rights is
+        /// redirected instead.
         /// </summary>
         public ActionResult Create()
         {
@@ -42,6 +43,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                         // Inactive staff are logged out rather than shown the page, so their
                         // session ends here.
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!loginUser.OfferManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
 
                     ViewBag.DisplayName = loginUser.DisplayName;
@@ -134,6 +139,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.OfferManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)

@@ -28,6 +28,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (!user.IsActive)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.OfferManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
 

@@ -54,6 +54,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!whoLogin.OfferManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = whoLogin.DisplayName;
                     ViewBag.Image = whoLogin.ImageUrl;
                     if (whoLogin.AdManagement)

@@ -37,6 +37,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    else if (!lu.OfferManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     else
                     {
                         ViewBag.DisplayName = lu.DisplayName;
@@ -123,6 +127,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.OfferManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)

@@ -12,6 +12,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class OfferController : Controller
     {
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Block(int? id)
         {
             ApplicationUser currentuser = getLoginUser();
@@ -38,6 +40,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (currentuser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!currentuser.OfferManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = currentuser.DisplayName;
                     ViewBag.Image = currentuser.ImageUrl;

@@ -45,6 +45,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut","Account",new { area = "" });
                     }
+                    if (!user.OfferManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     // Flags left unset stay null in the ViewBag, so the layout must treat a

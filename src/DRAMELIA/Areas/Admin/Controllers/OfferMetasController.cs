@@ -52,6 +52,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!login_user.OfferManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
 
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
@@ -123,8 +127,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
             return View(offerMetas.ToList());
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ApprovePayment(int id, OfferMeta offerMeta)
         {
+            var login_user = getLoginUser();
+            if (login_user == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (login_user.LoginType == userType.staff && !login_user.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (login_user.LoginType != userType.admin && (login_user.LoginType != userType.staff || !login_user.OfferManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
             offerMeta = db.OfferMetas.Find(id);
             offerMeta.UpdatedAt = GetCurrentTime();
             offerMeta.IsActive = OfferMeta.Status.approvedbyadmin;
@@ -134,8 +153,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
             return RedirectToAction("Index", new { status = 1 });
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RejectPayment(int id, OfferMeta offerMeta)
         {
+            var login_user = getLoginUser();
+            if (login_user == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (login_user.LoginType == userType.staff && !login_user.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (login_user.LoginType != userType.admin && (login_user.LoginType != userType.staff || !login_user.OfferManagement))
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
             offerMeta = db.OfferMetas.Find(id);
             offerMeta.UpdatedAt = GetCurrentTime();
             offerMeta.IsActive = OfferMeta.Status.rejected;
@@ -187,6 +221,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
 
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!login_user.OfferManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
 
                     ViewBag.DisplayName = login_user.DisplayName;

@@ -40,6 +40,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.CategoryManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)
@@ -107,6 +109,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (login_user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!login_user.CategoryManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = login_user.DisplayName;
                     ViewBag.Image = login_user.ImageUrl;
                     if (login_user.AdManagement)

@@ -12,6 +12,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
 {
     public partial class OfferSubCategoriesController : Controller
     {
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult BlockCategory(int? id)
         {
             var user = getLoginUser();
@@ -37,6 +39,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (!user.IsActive)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.CategoryManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement) { ViewBag.AdManagement = true; }

@@ -10,8 +10,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
     {
 
         /// <summary>
-        /// Shows the add-subcategory form only to signed-in staff or admins; signed-out users go to
-        /// login, inactive staff are logged out, and every other login type is sent home.
+        /// Shows the add-subcategory form only to signed-in staff with category rights or admins;
+        /// signed-out users go to login, inactive staff are logged out, and everyone else is sent home.
         /// </summary>
         public ActionResult Create()
         {
@@ -25,6 +25,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (!userID.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!userID.CategoryManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = userID.DisplayName;
                     ViewBag.Image = userID.ImageUrl;
@@ -123,6 +127,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.CategoryManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)

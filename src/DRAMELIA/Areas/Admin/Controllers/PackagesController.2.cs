@@ -10,8 +10,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
     public partial class PackagesController : Controller
     {
         /// <summary>
-        /// Builds the page for creating a package; only administrators and active staff reach the
-        /// view, every other caller is redirected.
+        /// Builds the page for creating a package; only administrators and active staff with package
+        /// rights reach the view, every other caller is redirected.
         /// </summary>
         public ActionResult Create()
         {
@@ -43,6 +43,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     if (Person.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    }
+                    if (!Person.PackageManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     ViewBag.DisplayName = Person.DisplayName;
                     ViewBag.Image = Person.ImageUrl;
@@ -137,6 +141,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (user.IsActive == false)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!user.PackageManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = user.DisplayName;
                     ViewBag.Image = user.ImageUrl;
                     if (user.AdManagement)

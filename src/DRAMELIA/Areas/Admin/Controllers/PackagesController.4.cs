@@ -40,6 +40,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 {
                     if (!u.IsActive)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
+                    if (!u.PackageManagement)
+                        return RedirectToAction("Index", "Home", new { area = "" });
                     ViewBag.DisplayName = u.DisplayName;
                     ViewBag.Image = u.ImageUrl;
                     if (u.AdManagement)

@@ -50,6 +50,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
+                    if (!AppUser.PackageManagement)
+                    {
+                        return RedirectToAction("Index", "Home", new { area = "" });
+                    }
 
                     ViewBag.DisplayName = AppUser.DisplayName;
                     ViewBag.Image = AppUser.ImageUrl;

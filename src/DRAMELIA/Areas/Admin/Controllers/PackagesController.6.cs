@@ -47,6 +47,9 @@ namespace DRAMELIA.Areas.Admin.Controllers {
                     if (!loginUser.IsActive) {
                         return base.RedirectToAction("LogOut", "Account", new { Area = "" });
                     }
+                    if (!loginUser.PackageManagement) {
+                        return base.RedirectToAction("Index", "Home", new { Area = "" });
+                    }
                     dynamic expandoBag2 = base.ViewBag;
                     expandoBag2.DisplayName = loginUser.DisplayName;
                     expandoBag2 = base.ViewBag;

@@ -12,19 +12,19 @@ namespace DRAMELIA.Areas.Admin.Controllers
     public partial class VendorPackagesController : Controller
     {
         private ApplicationDbContext db = new ApplicationDbContext();
-        public string getAddress(string id)
+        private string getAddress(string id)
         {
             var user = db.Users.Find(id);
             if (user.Address == null)
                 return null;
             return user.Address;
         }
-        public string getUserName(string id)
+        private string getUserName(string id)
         {
             var user = db.Users.Find(id);
             return user.UserName;
         }
-        public string getPhone(string id)
+        private string getPhone(string id)
         {
             var user = db.Users.Find(id);
             if (user.PhoneNumber == null)
@@ -33,6 +33,19 @@ namespace DRAMELIA.Areas.Admin.Controllers
         }
         public ActionResult Invoice(int? id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && loginUser.LoginType != userType.staff)
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
 
             VendorPackages vendorPackages = db.VendorPackages.Find(id);
             string u_id = vendorPackages.AssignBy;
@@ -43,6 +56,19 @@ namespace DRAMELIA.Areas.Admin.Controllers
         }
         public ActionResult DownloadPdf(int? id)
         {
+            var loginUser = getLoginUser();
+            if (loginUser == null)
+            {
+                return RedirectToAction("Login", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
+            {
+                return RedirectToAction("LogOut", "Account", new { area = "" });
+            }
+            if (loginUser.LoginType != userType.admin && loginUser.LoginType != userType.staff)
+            {
+                return RedirectToAction("Index", "Home", new { area = "" });
+            }
 
             return new ActionAsPdf("Invoice", new { id = id })
             {
