@@ -1,7 +1,9 @@
 // Replaces SignalR's OWIN endpoint (not served by the registries): MapSignalR routes ~/signalr/poll and
 // ~/signalr/send to a plain IHttpHandler. GET poll?since=N returns {"last":M,"messages":[{"id","hub","method","args"}]};
 // POST send with form fields hub, method and args (a JSON array) runs that public method on a new instance of the
-// hub class (found in the assemblies that reference this one) and returns {"result":...}.
+// hub class (found in the assemblies that reference this one), with the request's user as its Context, and returns
+// {"result":...}; a hub marked [Authorize] answers 401 to a caller who is not signed in. A poll sees the messages for
+// everybody and those sent to its own user.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -10,7 +12,9 @@ using System.Reflection;
 using System.Web;
 using System.Web.Routing;
 using System.Web.Script.Serialization;
+using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.SignalR;
+using Microsoft.AspNet.SignalR.Hubs;
 
 namespace Owin
 {
@@ -50,7 +54,8 @@ namespace Owin
             if (req.AppRelativeCurrentExecutionFilePath.TrimEnd('/').EndsWith("poll", StringComparison.OrdinalIgnoreCase))
             {
                 long since;
-                res.Write(json.Serialize(BroadcastLog.Since(long.TryParse(req.QueryString["since"], out since) ? since : (long?)null)));
+                res.Write(json.Serialize(BroadcastLog.Since(long.TryParse(req.QueryString["since"], out since) ? since : (long?)null,
+                    context.User?.Identity.IsAuthenticated == true ? context.User.Identity.GetUserId() : null)));
                 return;
             }
             if (req.HttpMethod != "POST") { res.StatusCode = 405; return; }
@@ -63,9 +68,12 @@ namespace Owin
             var method = hubType?.GetMethods(BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly)
                 .FirstOrDefault(m => string.Equals(m.Name, req.Form["method"], StringComparison.OrdinalIgnoreCase) && m.GetParameters().Length == args.Length);
             if (method == null) { res.StatusCode = 404; return; }
+            if (hubType.IsDefined(typeof(AuthorizeAttribute), true) && context.User?.Identity.IsAuthenticated != true) { res.StatusCode = 401; return; }
             var parameters = method.GetParameters();
             var values = args.Select((a, i) => Convert(a, parameters[i].ParameterType)).ToArray();
-            var result = method.Invoke(Activator.CreateInstance(hubType), values);
+            var hub = (Hub)Activator.CreateInstance(hubType);
+            hub.Context = new HubCallerContext(context.User);
+            var result = method.Invoke(hub, values);
             res.Write(json.Serialize(new Hashtable { ["result"] = result }));
         }
 

@@ -50,6 +50,12 @@ namespace DRAMELIA.Tests
             Assert.Contains("<dd id=\"TotalOffer\">2</dd>", page);
             Assert.Contains("<dd id=\"TotalProduct\">5</dd>", page);
             Assert.Contains("href=\"/Home/Checkout\"", page);
+            var nobody = new Browser();
+            foreach (var u in new[] { "/Carts", "/Carts/OrderSummary" })
+            {
+                nobody.Get(u);
+                Assert.Equal("/Account/Login", nobody.Location);
+            }
         }
 
         [Fact]
@@ -59,10 +65,11 @@ namespace DRAMELIA.Tests
             var offer = ShopData.Offer(Vendor, "o", 10, left: 5).Id;
             b.Post("/Home/AddToCart", null, ("offer_id", offer.ToString()), ("offer_quantity", "2"));
             var line = (int)Site.Scalar("SELECT \"Id\" FROM \"dbo\".\"Carts\" WHERE \"UserId\" = @p0", me);
-            Site.SignedIn(2).B.Get("/Carts/RemoveCart/" + line);
-            Assert.Equal(3, Site.Col("Offers", "ItemLeft", offer));
-            Assert.Contains($"href=\"/Carts/RemoveCart/{line}\"", b.Get("/Carts"));
+            var other = Site.SignedIn(2).B;
+            other.Post("/Carts/RemoveCart/" + line, other.Get("/Account/Login"));
             b.Get("/Carts/RemoveCart/" + line);
+            Assert.Equal(3, Site.Col("Offers", "ItemLeft", offer));
+            b.Press("/Carts/RemoveCart/" + line, "/Carts");
             Assert.Equal("/Carts", b.Location);
             Assert.Equal(5, Site.Col("Offers", "ItemLeft", offer));
             Assert.Null(Site.Col("Carts", "Id", line));

@@ -59,15 +59,18 @@ namespace DRAMELIA.Tests
         {
             var v = User(1);
             var pkg = Package(v.Id, adLeft: 2);
+            var second = Package(v.Id, adLeft: 2);
             var title = Site.Unique("ad");
             var b = Site.SignIn(v.Name);
             Publish(b, title);
             Assert.Equal("/AdManagement", b.Location);
-            var thumb = (string)Site.Scalar("SELECT \"Thumbnail\" FROM \"dbo\".\"Ads\" WHERE \"Title\" = @p0 AND \"UserId\" = @p1 AND \"InvoiceId\" = @p2 AND \"IsActive\"", title, v.Id, pkg);
+            Assert.Equal(1L, Count("\"dbo\".\"Ads\" WHERE \"Title\" = @p0", title));
+            var invoice = (int)Site.Scalar("SELECT \"InvoiceId\" FROM \"dbo\".\"Ads\" WHERE \"Title\" = @p0", title);
+            Assert.Equal(new[] { 1, 2 }, new[] { invoice, invoice == pkg ? second : pkg }.Select(id => (int)Site.Col("VendorPackages", "AdLeft", id)));
+            var thumb = (string)Site.Scalar("SELECT \"Thumbnail\" FROM \"dbo\".\"Ads\" WHERE \"Title\" = @p0 AND \"UserId\" = @p1 AND \"InvoiceId\" = @p2 AND \"IsActive\"", title, v.Id, invoice);
             Assert.Matches("^/img/Ads/pic[0-9]{9}\\.png$", thumb);
             b.Get(thumb);
             Assert.Equal(System.Net.HttpStatusCode.OK, b.Last.StatusCode);
-            Assert.Equal(1, Site.Col("VendorPackages", "AdLeft", pkg));
             Assert.Equal(1L, Notified(v.Id, 7, "/Admin/Ads?status=true"));
             var page = b.Get("/AdManagement");
             Assert.Contains("Your ad has been published", page);
@@ -99,6 +102,10 @@ namespace DRAMELIA.Tests
             b.Get("/AdManagement/Create");
             Assert.Equal("/AdManagement", b.Location);
             Assert.Contains("You cannot upload more ads", b.Get("/AdManagement"));
+            b.PostFile("/AdManagement/Create", b.Get("/Account/Login"), "pic.png", ("Title", title), ("Description", Text));
+            Assert.Contains("You cannot upload more ads", b.Get("/AdManagement"));
+            Assert.Equal(0L, Count("\"dbo\".\"Ads\" WHERE \"Title\" = @p0", title));
+            Assert.Equal(0L, Notified(used.Id, 7, "/Admin/Ads?status=true"));
 
             var shortText = User(1);
             Package(shortText.Id);
@@ -122,11 +129,15 @@ namespace DRAMELIA.Tests
             Assert.Equal(1L, Count("\"dbo\".\"Ads\" WHERE \"Title\" = @p0 AND \"UserId\" = @p1 AND \"InvoiceId\" = @p2", title, v.Id, pkg));
             Assert.Equal(0, Site.Col("VendorPackages", "AdLeft", pkg));
             Assert.Equal(1L, Notified(e.Id, 7, "/Admin/Ads?status=true"));
-            b.Get($"/PackageInvoice/FreezePackage/{pkg}");
+            b.PostFile("/AdManagement/Create", b.Get("/Account/Login"), "pic.png", ("Title", Site.Unique("ad")), ("Description", Text));
+            Assert.Equal("/AdManagement", b.Location);
+            Assert.Equal(1L, Count("\"dbo\".\"Ads\" WHERE \"UserId\" = @p0 AND \"InvoiceId\" = @p1", v.Id, pkg));
+            Assert.Equal(0, Site.Col("VendorPackages", "AdLeft", pkg));
+            b.Press($"/PackageInvoice/FreezePackage/{pkg}", "/PackageInvoice/Index?status=approved");
             Assert.Equal(7, Site.Col("VendorPackages", "Status", pkg));
             Assert.Contains($"<td>{pkg}</td>", b.Get("/PackageInvoice/Index?status=freeze_request"));
             var pack = (int)Site.Insert("Packages", new { Name = "p", Price = 5, IsActive = true, IsLimited = false, AdLimit = false, ShowToAll = true, CreatedAt = DateTime.Now });
-            b.Get($"/PackageInvoice/Add/{pack}?price=5");
+            b.Press($"/PackageInvoice/Add/{pack}", "/Package");
             Assert.Equal(1L, Count("\"dbo\".\"VendorPackages\" WHERE \"PackageId\" = @p0 AND \"UserId\" = @p1", pack, v.Id));
         }
 
@@ -139,7 +150,7 @@ namespace DRAMELIA.Tests
             var page = new Browser().Get("/Package");
             Assert.Contains(name, page);
             Assert.DoesNotContain(blocked, page);
-            Assert.Contains($"/PackageInvoice/Add/{id}?price=777", page);
+            Assert.Contains($"action=\"/PackageInvoice/Add/{id}\"", page);
         }
 
         [Fact]
@@ -150,7 +161,7 @@ namespace DRAMELIA.Tests
             var pack = (int)Site.Insert("Packages", new { Name = name, Price = 321, IsActive = true, IsLimited = false, AdLimit = false, ShowToAll = true, CreatedAt = DateTime.Now });
             var b = Site.SignIn(v.Name);
             Assert.Contains("You have no package yet", b.Get("/PackageInvoice/Index?status=pending"));
-            b.Get($"/PackageInvoice/Add/{pack}?price=321");
+            b.Post($"/PackageInvoice/Add/{pack}?price=1", b.Get("/Package"));
             Assert.Equal("/Package", b.Location);
             Assert.Equal(1L, Count("\"dbo\".\"VendorPackages\" WHERE \"PackageId\" = @p0 AND \"UserId\" = @p1 AND \"TotalBill\" = 321 AND \"Status\" = 0 AND NOT \"IsPaid\"", pack, v.Id));
             Assert.Equal(1L, Notified(v.Id, 2, "/Admin/VendorPackages?status=0"));
@@ -175,6 +186,8 @@ namespace DRAMELIA.Tests
             var ad = Ad(v.Id, pkg);
             var b = Site.SignIn(v.Name);
             b.Get($"/PackageInvoice/{action}/{pkg}");
+            Assert.Equal(from, Site.Col("VendorPackages", "Status", pkg));
+            b.Press($"/PackageInvoice/{action}/{pkg}", $"/PackageInvoice/Index?status={from}");
             Assert.Equal("/Package", b.Location);
             Assert.Equal(to, Site.Col("VendorPackages", "Status", pkg));
             Assert.Equal(action != "DeactivatePackage", Site.Scalar("SELECT \"IsActive\" FROM \"dbo\".\"Ads\" WHERE \"Id\" = @p0", ad));
@@ -190,13 +203,13 @@ namespace DRAMELIA.Tests
             var v = User(1);
             var other = Package(User(1).Id);
             var b = Site.SignIn(v.Name);
-            b.Get($"/PackageInvoice/FreezePackage/{other}");
+            b.Post($"/PackageInvoice/FreezePackage/{other}", b.Get("/Package"));
             Assert.Equal(System.Net.HttpStatusCode.NotFound, b.Last.StatusCode);
             Assert.Equal(1, Site.Col("VendorPackages", "Status", other));
 
             Package(v.Id, 6);
             var frozen = Package(v.Id, 5);
-            b.Get($"/PackageInvoice/ActivatePackage/{frozen}");
+            b.Press($"/PackageInvoice/ActivatePackage/{frozen}", "/PackageInvoice/Index?status=freeze");
             Assert.Equal("/Package", b.Location);
             Assert.Equal(5, Site.Col("VendorPackages", "Status", frozen));
             Assert.Equal(0L, Count("\"dbo\".\"Notifications\" WHERE \"User\" = @p0", v.Id));
@@ -204,12 +217,16 @@ namespace DRAMELIA.Tests
         }
 
         [Fact]
-        public void InvoiceShowsTheFirstApprovedPackage()
+        public void InvoiceShowsTheApprovedPackageAskedFor()
         {
             var admin = User(0);
             var v = User(1);
             var name = Site.Unique("pack");
+            Package(v.Id, assignBy: admin.Id, price: 1234);
             var pkg = Package(v.Id, assignBy: admin.Id, price: 4321, name: name);
+            var nobody = new Browser();
+            nobody.Get($"/PackageInvoice/Invoice/{pkg}");
+            Assert.Equal("/Account/Login", nobody.Location);
             var page = Site.SignIn(v.Name).Get($"/PackageInvoice/Invoice/{pkg}");
             Assert.Contains($"Invoice {pkg}", page);
             Assert.Contains(name, page);
@@ -234,14 +251,21 @@ namespace DRAMELIA.Tests
         [Fact]
         public void ChatHubSendMessageReachesAnotherPage()
         {
-            var reader = new Browser();
+            var (sender, writer) = Site.SignedIn(1);
+            var (receiver, reader) = Site.SignedIn(2);
+            var stranger = Site.SignedIn(2).B;
             var last = Poll(reader).GetProperty("last").GetInt64();
             var text = Site.Unique("hello");
-            var sent = new Browser().Post("/signalr/send", null, ("hub", "chatHub"), ("method", "SendMessage"), ("args", $"[\"a\",\"b\",\"{text}\",\"10:00\"]"));
+            var args = ("args", $"[\"a\",\"{receiver}\",\"{text}\",\"10:00\"]");
+            var nobody = new Browser();
+            nobody.Post("/signalr/send", null, ("hub", "chatHub"), ("method", "SendMessage"), args);
+            Assert.Equal(401, (int)nobody.Last.StatusCode);
+            var sent = writer.Post("/signalr/send", null, ("hub", "chatHub"), ("method", "SendMessage"), args);
             Assert.Equal("{\"result\":null}", sent);
             var m = Poll(reader, last).GetProperty("messages").EnumerateArray().Single();
             Assert.Equal("chatHub onNewMessage", m.GetProperty("hub").GetString() + " " + m.GetProperty("method").GetString());
-            Assert.Equal($"[\"a\",\"b\",\"{text}\",\"10:00\"]", m.GetProperty("args").GetRawText());
+            Assert.Equal($"[\"{sender}\",\"{receiver}\",\"{text}\",\"10:00\"]", m.GetProperty("args").GetRawText());
+            Assert.DoesNotContain(text, stranger.Get("/signalr/poll?since=" + last));
         }
     }
 }

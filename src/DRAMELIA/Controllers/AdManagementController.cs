@@ -228,8 +228,13 @@ namespace DRAMELIA.Controllers
                         ads.Thumbnail = UploadUserImage(ads.ImageFile, true, 0);
                     }
                     var packageResult = db.VendorPackages.Where(x => x.UserId == user.CreatedBy && x.Status == VendorPackages.InvoiceStatus.approved).ToList();
+                    bool published = false;
                     foreach (var item in packageResult)
                     {
+                        if (item.AdLeft <= 0)
+                        {
+                            continue;
+                        }
                         //when ad added decrement it from package ad Left
                         item.AdLeft = item.AdLeft - 1;
                         db.Entry(item).State = EntityState.Modified;
@@ -242,6 +247,13 @@ namespace DRAMELIA.Controllers
 
                         db.Ads.Add(ads);
                         db.SaveChanges();
+                        published = true;
+                        break;
+                    }
+                    if (!published)
+                    {
+                        TempData["cannotUpload"] = "error";
+                        return RedirectToAction("Index");
                     }
                     //Add notification in DB and then to SignalR Server
                     var notification = new Notifications
@@ -272,9 +284,10 @@ namespace DRAMELIA.Controllers
                         ads.Thumbnail = UploadUserImage(ads.ImageFile, true, 0);
                     }
                     var packageResult = db.VendorPackages.Where(x => x.UserId == user.Id && x.Status == VendorPackages.InvoiceStatus.approved).ToList();
+                    bool published = false;
                     foreach (var item in packageResult)
                     {
-                        if (item.AdLeft >= 0)
+                        if (item.AdLeft > 0)
                         {
                             //when ad added decrement it from package ad Left
                             item.AdLeft = item.AdLeft - 1;
@@ -288,6 +301,8 @@ namespace DRAMELIA.Controllers
 
                             db.Ads.Add(ads);
                             db.SaveChanges();
+                            published = true;
+                            break;
                         }
                         else
                         {
@@ -300,8 +315,15 @@ namespace DRAMELIA.Controllers
 
                                 db.Ads.Add(ads);
                                 db.SaveChanges();
+                                published = true;
+                                break;
                             }
                         }
+                    }
+                    if (!published)
+                    {
+                        TempData["cannotUpload"] = "error";
+                        return RedirectToAction("Index");
                     }
                     //add notification in DB and then to SignalR server
                     var notification = new Notifications

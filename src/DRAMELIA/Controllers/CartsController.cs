@@ -44,6 +44,10 @@ namespace DRAMELIA.Controllers
                     ViewBag.UserId = user.CreatedBy;
                 }
             }
+            else
+            {
+                return RedirectToAction("Login", "Account");
+            }
 
             IQueryable<Cart> results = db.Carts.Include(c=>c.OfferObject).Where(u => u.UserId == user.Id);
             return View(results.ToList());
@@ -76,6 +80,10 @@ namespace DRAMELIA.Controllers
                     ViewBag.UserId = user.CreatedBy;
                 }
             }
+            else
+            {
+                return RedirectToAction("Login", "Account");
+            }
 
             IQueryable<Cart> results = db.Carts.Include(c => c.OfferObject).Where(u => u.UserId == user.Id);
 
@@ -99,6 +107,8 @@ namespace DRAMELIA.Controllers
 
 
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RemoveCart(int id, Offers offers)
         {
             Cart carts = db.Carts.Find(id);

@@ -128,6 +128,8 @@ namespace DRAMELIA.Controllers
             return View(packages1.ToList());
         }
 
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Add(int id, int? price, VendorPackages vendorPackages)
         {
             var login_user = getLoginUser();
@@ -169,7 +171,7 @@ namespace DRAMELIA.Controllers
                 vendorPackages.UserId = login_user.Id;
             }
             vendorPackages.PackageId = id;
-            vendorPackages.TotalBill = price;
+            vendorPackages.TotalBill = db.Packages.Find(id).Price;
             vendorPackages.Status = VendorPackages.InvoiceStatus.pending;
             db.VendorPackages.Add(vendorPackages);
             db.SaveChanges();
@@ -192,6 +194,8 @@ namespace DRAMELIA.Controllers
             NotificationHub.SendNotification(message, url, count.ToString(), 3);
             return RedirectToAction("Index","Package");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult DeactivatePackage(int id, VendorPackages vendorPackages)
         {
             var login_user = getLoginUser();
@@ -262,6 +266,8 @@ namespace DRAMELIA.Controllers
             NotificationHub.SendNotification(message, url, count.ToString(), 3);
             return RedirectToAction("Index", "Package");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult FreezePackage(int id, VendorPackages vendorPackages)
         {
             var login_user = getLoginUser();
@@ -318,6 +324,8 @@ namespace DRAMELIA.Controllers
             NotificationHub.SendNotification(message, url, count.ToString(), 3);
             return RedirectToAction("Index", "Package");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CancelFreezePackage(int id, VendorPackages vendorPackages)
         {
             var login_user = getLoginUser();
@@ -374,6 +382,8 @@ namespace DRAMELIA.Controllers
             NotificationHub.SendNotification(message, url, count.ToString(), 3);
             return RedirectToAction("Index", "Package");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ActivatePackage(int id, int? invoiceId, VendorPackages vendorPackages)
         {
             ApplicationUser user = getLoginUser();
@@ -441,6 +451,8 @@ namespace DRAMELIA.Controllers
             NotificationHub.SendNotification(message, url, count.ToString(), 3);
             return RedirectToAction("Index", "Package");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CancelActivatePackage(int id, VendorPackages vendorPackages)
         {
             var login_user = getLoginUser();
@@ -497,6 +509,8 @@ namespace DRAMELIA.Controllers
             NotificationHub.SendNotification(message, url, count.ToString(), 3);
             return RedirectToAction("Index", "Package");
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ExpirePackage(int id, VendorPackages vendorPackages)
         {
             var login_user = getLoginUser();
@@ -582,8 +596,16 @@ namespace DRAMELIA.Controllers
         public ActionResult Invoice(int? Id)
         {
             ApplicationUser login_user = getLoginUser();
+            if (login_user == null)
+            {
+                return RedirectToAction("Login", "Account");
+            }
             string ownerId = findOwnerId(login_user);
-            var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == ownerId).FirstOrDefault();
+            var item = db.VendorPackages.Where(p => p.Id == Id && p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == ownerId).FirstOrDefault();
+            if (item == null)
+            {
+                return HttpNotFound();
+            }
             VendorPackages packages = db.VendorPackages.Find(item.Id);
             string assignBy = packages.AssignBy;
             ApplicationUser applicationUser = db.Users.Find(assignBy);
