@@ -49,7 +49,7 @@ namespace DRAMELIA.Tests
             Assert.Contains("<dd id=\"Price\">350</dd>", page);
             Assert.Contains("<dd id=\"TotalOffer\">2</dd>", page);
             Assert.Contains("<dd id=\"TotalProduct\">5</dd>", page);
-            Assert.Contains("href=\"/Home/Checkout\"", page);
+            Assert.Contains("action=\"/Home/Checkout\"", page);
             var nobody = new Browser();
             foreach (var u in new[] { "/Carts", "/Carts/OrderSummary" })
             {
@@ -84,6 +84,8 @@ namespace DRAMELIA.Tests
             b.Post("/Home/AddToCart", null, ("offer_id", o2.ToString()), ("offer_quantity", "3"));
             var last = Regex.Match(b.Get("/signalr/poll"), "\"last\":(\\d+)").Groups[1].Value;
             b.Get("/Home/Checkout");
+            Assert.Equal(2L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Carts\" WHERE \"UserId\" = @p0", me));
+            b.Press("/Home/Checkout", "/Carts");
             Assert.Equal("/Home/OrderStatus?status=pending", b.Location);
             Assert.Equal(0L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Carts\" WHERE \"UserId\" = @p0", me));
             Assert.Equal(4L, Site.Scalar("SELECT sum(\"Quantity\") FROM \"dbo\".\"OfferMetas\" WHERE \"UserId\" = @p0 AND \"IsActive\" = 2 AND NOT \"Paid\"", me));
@@ -123,6 +125,9 @@ namespace DRAMELIA.Tests
             Assert.Contains($"<h2>Request {meta}</h2>", page);
             Assert.Contains($"<dd>{name}</dd>", page);
             Assert.Contains("<dd>7</dd>", page);
+            var other = Site.SignedIn(2).B;
+            other.Get("/Home/RequestDetail/" + meta);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, other.Last.StatusCode);
         }
 
         [Fact]
@@ -131,9 +136,16 @@ namespace DRAMELIA.Tests
             var (me, b) = Site.SignedIn(2);
             var offer = ShopData.Offer(Vendor, "o", 10, left: 5).Id;
             var meta = ShopData.Meta(offer, me, 2, quantity: 2);
-            Assert.Contains($"href=\"/Home/CancelRequest/{meta}\"", b.Get("/Home/OrderStatus?status=pending"));
+            var other = Site.SignedIn(2).B;
+            other.Post("/Home/CancelRequest/" + meta, other.Get("/Account/Login"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, other.Last.StatusCode);
             b.Get("/Home/CancelRequest/" + meta);
+            Assert.Equal(2, Site.Col("OfferMetas", "IsActive", meta));
+            var page = b.Get("/Home/OrderStatus?status=pending");
+            b.Press("/Home/CancelRequest/" + meta, "/Home/OrderStatus?status=pending");
             Assert.Equal("/Home/OrderStatus?status=rejected", b.Location);
+            b.Post("/Home/CancelRequest/" + meta, page);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, b.Last.StatusCode);
             Assert.Equal(3, Site.Col("OfferMetas", "IsActive", meta));
             Assert.Equal(7, Site.Col("Offers", "ItemLeft", offer));
             Assert.Equal(1L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"Notifications\" WHERE \"User\" = @p0 AND \"Notification\" = 9", me));
@@ -151,6 +163,14 @@ namespace DRAMELIA.Tests
             Assert.Equal(4, Site.Col("OfferMetas", "Rating", meta));
             Assert.Equal(review, Site.Col("OfferMetas", "Review", meta));
             Assert.Equal(4, Site.Scalar("SELECT \"Rating\" FROM \"dbo\".\"VendorRatings\" WHERE \"Review\" = @p0 AND \"VendorId\" = @p1 AND \"UserId\" = @p2", review, Vendor, me));
+            var mine = ShopData.Meta(ShopData.Offer(Vendor, "o", 10).Id, me, 0);
+            b.Post("/Home/AddRating/" + mine, null, ("rating", "9"), ("review", review));
+            Assert.Equal(400, (int)b.Last.StatusCode);
+            var other = Site.SignedIn(2).B;
+            other.Post("/Home/AddRating/" + meta, null, ("rating", "1"), ("review", "bad"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, other.Last.StatusCode);
+            Assert.Equal(4, Site.Col("OfferMetas", "Rating", meta));
+            Assert.Equal(1L, Site.Scalar("SELECT count(*) FROM \"dbo\".\"VendorRatings\" WHERE \"UserId\" = @p0", me));
         }
 
         [Fact]
@@ -166,8 +186,8 @@ namespace DRAMELIA.Tests
             Assert.Contains(mine, page);
             Assert.DoesNotContain(done, page);
             Assert.DoesNotContain(other, page);
-            Assert.Contains($"href=\"/Home/ApproveCustomerRequest/{meta}\"", page);
-            Assert.Contains($"href=\"/Home/RejectCustomerRequest/{meta}\"", page);
+            Assert.Contains($"action=\"/Home/ApproveCustomerRequest/{meta}\"", page);
+            Assert.Contains($"action=\"/Home/RejectCustomerRequest/{meta}\"", page);
         }
 
         [Fact]
@@ -175,7 +195,12 @@ namespace DRAMELIA.Tests
         {
             var (v, b) = Site.SignedIn(1);
             var meta = ShopData.Meta(ShopData.Offer(v, "o", 10).Id, Site.AddUser(Site.Unique("c"), 2), 2);
+            var other = Site.SignedIn(1).B;
+            other.Post("/Home/ApproveCustomerRequest/" + meta, other.Get("/Account/Login"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, other.Last.StatusCode);
             b.Get("/Home/ApproveCustomerRequest/" + meta);
+            Assert.Equal(2, Site.Col("OfferMetas", "IsActive", meta));
+            b.Press("/Home/ApproveCustomerRequest/" + meta, "/Home/CustomerRequest?status=pending");
             Assert.Equal("/Home/CustomerRequest?status=approved", b.Location);
             Assert.Equal((0, true), ((int)Site.Col("OfferMetas", "IsActive", meta), (bool)Site.Col("OfferMetas", "Paid", meta)));
             var token = (string)Site.Col("OfferMetas", "Token", meta);
@@ -191,11 +216,17 @@ namespace DRAMELIA.Tests
             var (v, b) = Site.SignedIn(1);
             var offer = ShopData.Offer(v, "o", 10, left: 1).Id;
             var meta = ShopData.Meta(offer, Site.AddUser(Site.Unique("c"), 2), 2, quantity: 4);
-            b.Get("/Home/RejectCustomerRequest/" + meta);
+            var other = Site.SignedIn(1).B;
+            other.Post("/Home/RejectCustomerRequest/" + meta, other.Get("/Account/Login"));
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, other.Last.StatusCode);
+            var page = b.Get("/Home/CustomerRequest?status=pending");
+            b.Press("/Home/RejectCustomerRequest/" + meta, "/Home/CustomerRequest?status=pending");
             Assert.Equal("/Home/CustomerRequest?status=rejected", b.Location);
             Assert.Equal((3, false), ((int)Site.Col("OfferMetas", "IsActive", meta), (bool)Site.Col("OfferMetas", "Paid", meta)));
-            Assert.Equal(5, Site.Col("Offers", "ItemLeft", offer));
             Assert.Contains("Request rejected.", b.Get(b.Location));
+            b.Post("/Home/RejectCustomerRequest/" + meta, page);
+            Assert.Equal(System.Net.HttpStatusCode.NotFound, b.Last.StatusCode);
+            Assert.Equal(5, Site.Col("Offers", "ItemLeft", offer));
         }
 
         [Fact]
@@ -244,15 +275,16 @@ namespace DRAMELIA.Tests
         public void SignedOutVisitorIsSentToLogin()
         {
             var b = new Browser();
-            foreach (var path in new[] { "MyAccount", "MyProfile", "Checkout", "OrderStatus?status=pending", "RequestDetail/1",
-                "CancelRequest/1", "CustomerRequest?status=pending", "ApproveCustomerRequest/1", "RejectCustomerRequest/1" })
+            foreach (var path in new[] { "MyAccount", "MyProfile", "OrderStatus?status=pending", "RequestDetail/1",
+                "CustomerRequest?status=pending" })
             {
                 b.Get("/Home/" + path);
                 Assert.Equal("/Account/Login", b.Location);
             }
-            foreach (var path in new[] { "AddToCart", "AddRating/1" })
+            var token = b.Get("/Account/Login");
+            foreach (var path in new[] { "AddToCart", "AddRating/1", "Checkout", "CancelRequest/1", "ApproveCustomerRequest/1", "RejectCustomerRequest/1" })
             {
-                b.Post("/Home/" + path, null, ("offer_id", "1"), ("offer_quantity", "1"), ("rating", "1"));
+                b.Post("/Home/" + path, token, ("offer_id", "1"), ("offer_quantity", "1"), ("rating", "1"));
                 Assert.Equal("/Account/Login", b.Location);
             }
         }

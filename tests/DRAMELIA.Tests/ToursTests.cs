@@ -336,6 +336,9 @@ namespace DRAMELIA.Tests
             Assert.Equal("/Tours", b.Location);
             Assert.Contains("Your Have Book The Hotel", b.Get(b.Location));
             Assert.Equal(3, Q("SELECT \"AvailableRooms\" FROM \"dbo\".\"Hotels\" WHERE \"Id\" = @p0", hotel));
+            b.Post("/Tours/Home/HotelBooking", null, Stay(tour, hotel, "Cash", "1", "01/04/2030", "05/04/2030")
+                .Select(f => f.Item1 == "IsChlid" ? ("IsChlid", "false") : f.Item1 == "Child" ? ("Child", "0") : f).ToArray());
+            Assert.Equal(2, Q("SELECT \"AvailableRooms\" FROM \"dbo\".\"Hotels\" WHERE \"Id\" = @p0", hotel));
             Assert.Equal("2 3 2030-03-01 2030-03-05", Q("SELECT \"RoomsCount\" || ' ' || \"PeopleCount\" || ' ' || \"CheckInDate\"::date || ' ' || \"CheckOutDate\"::date FROM \"dbo\".\"BookingHotels\" WHERE \"Hotel_Id\" = @p0 AND \"ToursPackages_Id\" = @p1", hotel, tour));
         }
 

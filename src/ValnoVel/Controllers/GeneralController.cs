@@ -39,9 +39,14 @@ namespace ValnoVel.Controllers
 		    return View();
 		}
 
+		// Run by a scheduler on this machine; any other caller is refused.
 		public ActionResult CroneJob()
 		{
-			var invoice = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved);
+			if (!Request.IsLocal)
+			{
+				return HttpNotFound();
+			}
+			var invoice = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved).ToList();
 			foreach (var i in invoice)
 			{
 				if (i.InvoiceValidity == 0)

@@ -17,6 +17,8 @@ namespace ValnoVel.Controllers
     public partial class HomeController : Controller
     {
         #region Approve customer Request
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult ApproveCustomerRequest(int? id)
         {
             ApplicationUser user = getLoginUser();
@@ -49,7 +51,9 @@ namespace ValnoVel.Controllers
                 return RedirectToAction("Login", "Account");
 
             string code = Guid.NewGuid().ToString();
-            var ofdata = db.OfferMetas.Find(id);
+            var ofdata = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.OfferObject.UserId == user.Id);
+            if (ofdata == null)
+                return HttpNotFound();
             ofdata.UpdatedAt = GetCurrentTime();
             ofdata.IsActive = OfferMeta.Status.approved;
             ofdata.Paid = true;
@@ -62,6 +66,8 @@ namespace ValnoVel.Controllers
         #endregion
 
         #region Reject customer Request
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult RejectCustomerRequest(int? id)
         {
             ApplicationUser user = getLoginUser();
@@ -93,7 +99,10 @@ namespace ValnoVel.Controllers
             else
                 return RedirectToAction("Login", "Account");
 
-            var ofdata = db.OfferMetas.Find(id);
+            // A rejected request has given its quantity back already.
+            var ofdata = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.OfferObject.UserId == user.Id && o.IsActive != OfferMeta.Status.rejected);
+            if (ofdata == null)
+                return HttpNotFound();
             ofdata.UpdatedAt = GetCurrentTime();
             ofdata.IsActive = OfferMeta.Status.rejected;
             ofdata.Paid = false;

@@ -308,7 +308,7 @@ namespace ValnoVel.Areas.Tours.Controllers
                 TempData["Error"] = "No Tour With Such Id ~";
                 return RedirectToAction("Index");
             }
-            if (!String.IsNullOrWhiteSpace(PaymentMethod) && TotalPeople != null && IsChlid == true && Child != null && GrandTotal != null && !String.IsNullOrWhiteSpace(InvoiceEmail) && tour != null && 0 < tour.FlightTickets && tour.FlightTickets >= TotalPeople + Child && TotalPeople > 0)
+            if (!String.IsNullOrWhiteSpace(PaymentMethod) && TotalPeople != null && (IsChlid == true || Child == 0) && Child != null && GrandTotal != null && !String.IsNullOrWhiteSpace(InvoiceEmail) && tour != null && 0 < tour.FlightTickets && tour.FlightTickets >= TotalPeople + Child && TotalPeople > 0)
             {
                 var keys = db.StripePaymentKeys.ToList();
 
@@ -428,7 +428,7 @@ namespace ValnoVel.Areas.Tours.Controllers
                 return RedirectToAction("Index");
             }
 
-            if (!String.IsNullOrWhiteSpace(PaymentMethod) && HotelId != null && RoomsCount != null && TotalPeople != null && IsChlid == true && Child != null && GrandTotal != null && !String.IsNullOrWhiteSpace(InvoiceEmail) && tour != null && CheckInDate != null && CheckOutDate != null)
+            if (!String.IsNullOrWhiteSpace(PaymentMethod) && HotelId != null && RoomsCount != null && TotalPeople != null && (IsChlid == true || Child == 0) && Child != null && GrandTotal != null && !String.IsNullOrWhiteSpace(InvoiceEmail) && tour != null && CheckInDate != null && CheckOutDate != null)
             {
                 var keys = db.StripePaymentKeys.ToList();
                 if (keys.Count() == 0)

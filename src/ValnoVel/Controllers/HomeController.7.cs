@@ -15,6 +15,8 @@ namespace ValnoVel.Controllers
 {
     public partial class HomeController : Controller
     {
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult Checkout(Cart carts)
         {
             ApplicationUser user = getLoginUser();

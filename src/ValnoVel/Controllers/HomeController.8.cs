@@ -61,10 +61,16 @@ namespace ValnoVel.Controllers
             {
                 return RedirectToAction("Login","Account");
             }
-            var orders = db.OfferMetas.Find(id);
+            var orders = db.OfferMetas.FirstOrDefault(o => o.Id == id && (o.UserId == userLogin.Id || o.OfferObject.UserId == userLogin.Id));
+            if (orders == null)
+            {
+                return HttpNotFound();
+            }
             ViewBag.Id = id;
             return View(orders);
         }
+        [HttpPost]
+        [ValidateAntiForgeryToken]
         public ActionResult CancelRequest(int id)
         {
             var userLogin = getLoginUser();
@@ -99,7 +105,12 @@ namespace ValnoVel.Controllers
             {
                 return RedirectToAction("Login", "Account");
             }
-            var orders = db.OfferMetas.Find(id);
+            // A rejected request has given its quantity back already.
+            var orders = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.UserId == userLogin.Id && o.IsActive != OfferMeta.Status.rejected);
+            if (orders == null)
+            {
+                return HttpNotFound();
+            }
             orders.IsActive = OfferMeta.Status.rejected;
             db.Entry(orders).State = EntityState.Modified;
             db.SaveChanges();

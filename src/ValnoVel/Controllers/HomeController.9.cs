@@ -52,7 +52,15 @@ namespace ValnoVel.Controllers
             rating = String.Format("{0}", Request.Form["rating"]);
             review = String.Format("{0}", Request.Form["review"]);
             var ratingInt = int.Parse(rating);
-            OfferMeta offerMeta = db.OfferMetas.Find(id);
+            if (ratingInt < 1 || ratingInt > 5)
+            {
+                return new HttpStatusCodeResult(System.Net.HttpStatusCode.BadRequest);
+            }
+            OfferMeta offerMeta = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.UserId == usr.Id);
+            if (offerMeta == null)
+            {
+                return HttpNotFound();
+            }
             offerMeta.Rating = ratingInt;
             offerMeta.Review = review;
             db.Entry(offerMeta).State = System.Data.Entity.EntityState.Modified;
