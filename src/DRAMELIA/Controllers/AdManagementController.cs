@@ -371,7 +371,7 @@ namespace DRAMELIA.Controllers
             }
             else
             {
-                var data = db.Blogs.Find(id);
+                var data = db.Ads.Find(id);
                 RemoveFileFromServer(data.Thumbnail);
                 UniqueFileName = Path.GetFileNameWithoutExtension(file.FileName);
                 Extension = Path.GetExtension(file.FileName);

@@ -32,7 +32,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             else
             {
-                Blog checkfirst = db.Blogs.Find(id);
+                Banner checkfirst = db.Banners.Find(id);
 
                 RemoveFileFromServer(checkfirst.Thumbnail);
 

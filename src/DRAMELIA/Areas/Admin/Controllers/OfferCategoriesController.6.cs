@@ -38,7 +38,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 //On update it saves the new file and removes the old file
                 FileExtension = GetImageExtension(file.FileName);
-                Blog user = db.Blogs.Find(id);
+                var user = db.OfferCategories.Find(id);
                 // The old file is deleted before the new one is saved, so a failed save leaves no
                 // picture on disk.
                 RemoveFileFromServer(user.Thumbnail);

@@ -52,7 +52,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 // A missing id makes Find return null, and reading Thumbnail then throws before
                 // the new file is saved.
-                Blog user = db.Blogs.Find(id);
+                var user = db.OfferSubCategories.Find(id);
 
                 // The old thumbnail is removed first; if the save below fails, the record keeps
                 // pointing at a deleted file.
