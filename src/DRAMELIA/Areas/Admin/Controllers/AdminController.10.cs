@@ -26,18 +26,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ReactivateVender(string id)
         {
-            var loginUser = getLoginUser();
-            if (loginUser == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => u.VendorManagement);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.VendorManagement))
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
             var user = db.Users.Find(id);
             user.IsActive = true;

@@ -15,18 +15,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ExpireStaff(string id)
         {
-            var loginUser = getLoginUser();
-            if (loginUser == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => u.StaffManagement);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.StaffManagement))
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
 
             var user = db.Users.Find(id);
@@ -69,18 +61,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ReactivateStaff(string id)
         {
-            var loginUser = getLoginUser();
-            if (loginUser == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => u.StaffManagement);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.StaffManagement))
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
             var user = db.Users.Find(id);
             {

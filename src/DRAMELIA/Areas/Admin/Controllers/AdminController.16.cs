@@ -16,18 +16,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult BlockCustomer(string id)
         {
-            var loginUser = getLoginUser();
-            if (loginUser == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => u.CustomerManagement);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.CustomerManagement))
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
             ApplicationUser user = db.Users.Find(id);
             user.IsActive = false;
@@ -57,18 +49,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ReactivateCustomer(string id)
         {
-            var loginUser = getLoginUser();
-            if (loginUser == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => u.CustomerManagement);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType != userType.admin && (loginUser.LoginType != userType.staff || !loginUser.CustomerManagement))
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
             ApplicationUser user = db.Users.Find(id);
             user.IsActive = true;

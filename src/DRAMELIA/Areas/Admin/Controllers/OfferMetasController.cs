@@ -131,18 +131,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ApprovePayment(int id, OfferMeta offerMeta)
         {
-            var login_user = getLoginUser();
-            if (login_user == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => u.OfferManagement);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (login_user.LoginType == userType.staff && !login_user.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (login_user.LoginType != userType.admin && (login_user.LoginType != userType.staff || !login_user.OfferManagement))
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
             offerMeta = db.OfferMetas.Find(id);
             offerMeta.UpdatedAt = GetCurrentTime();
@@ -157,18 +149,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult RejectPayment(int id, OfferMeta offerMeta)
         {
-            var login_user = getLoginUser();
-            if (login_user == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => u.OfferManagement);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (login_user.LoginType == userType.staff && !login_user.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (login_user.LoginType != userType.admin && (login_user.LoginType != userType.staff || !login_user.OfferManagement))
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
             offerMeta = db.OfferMetas.Find(id);
             offerMeta.UpdatedAt = GetCurrentTime();

@@ -33,18 +33,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         }
         public ActionResult Invoice(int? id)
         {
-            var loginUser = getLoginUser();
-            if (loginUser == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => true);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType != userType.admin && loginUser.LoginType != userType.staff)
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
 
             VendorPackages vendorPackages = db.VendorPackages.Find(id);
@@ -56,18 +48,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
         }
         public ActionResult DownloadPdf(int? id)
         {
-            var loginUser = getLoginUser();
-            if (loginUser == null)
+            var refusal = AdminGate.Refusal(getLoginUser(), u => true);
+            if (refusal != null)
             {
-                return RedirectToAction("Login", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType == userType.staff && !loginUser.IsActive)
-            {
-                return RedirectToAction("LogOut", "Account", new { area = "" });
-            }
-            if (loginUser.LoginType != userType.admin && loginUser.LoginType != userType.staff)
-            {
-                return RedirectToAction("Index", "Home", new { area = "" });
+                return refusal;
             }
 
             return new ActionAsPdf("Invoice", new { id = id })
