@@ -36,8 +36,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
             }
             db.SaveChanges();
-            var chatss = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
-            foreach (Chat chat in chatss)
+            var chatsToRemove = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
+            foreach (Chat chat in chatsToRemove)
             {
                 db.Chats.Remove(chat);
             }
@@ -78,9 +78,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
             }
             else
             {
-                Blog b = db.Blogs.Find(id);
+                Blog blog = db.Blogs.Find(id);
 
-                 RemoveFileFromServer(b.Thumbnail);
+                 RemoveFileFromServer(blog.Thumbnail);
 
                 fileName = Path.GetFileNameWithoutExtension(file.FileName);
                 extension = Path.GetExtension(file.FileName);
@@ -115,14 +115,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
         }
         public ActionResult PartialNotification()
         {
-            var notificaitons = db.Notifications.Where(n => n.ReadAt == null).OrderByDescending(v=> v.CreatedAt).ToList();
-            return PartialView(notificaitons);
+            var notifications = db.Notifications.Where(n => n.ReadAt == null).OrderByDescending(v=> v.CreatedAt).ToList();
+            return PartialView(notifications);
         }
         public ActionResult ReadNotification(int? id, string url)
         {
-            Notifications n = db.Notifications.Find(id);
-            n.ReadAt = DateTime.Now;
-            db.Entry(n).State = System.Data.Entity.EntityState.Modified;
+            Notifications notification = db.Notifications.Find(id);
+            notification.ReadAt = DateTime.Now;
+            db.Entry(notification).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             if (Url.IsLocalUrl(url))
             {

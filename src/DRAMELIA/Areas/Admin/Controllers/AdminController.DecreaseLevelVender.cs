@@ -19,16 +19,16 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult DecreaseLevelVender(string id)
         {
-            ApplicationUser ui = getLoginUser();
-            if (ui != null)
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
 
-                if (ui.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
 
                     ViewBag.Panel = "Admin";
-                    ViewBag.DisplayName = ui.DisplayName;
-                    ViewBag.Image = ui.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -41,48 +41,48 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.VendorManagement = true;
 
                 }
-                else if (ui.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
-                    if (ui.IsActive == false)
+                    if (loginUser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!ui.VendorManagement)
+                    if (!loginUser.VendorManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = ui.DisplayName;
-                    ViewBag.Image = ui.ImageUrl;
-                    if (ui.AdManagement)
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
+                    if (loginUser.AdManagement)
                     {
                         ViewBag.AdManagement = true;
                     }
-                    if (ui.BlogsManagement)
+                    if (loginUser.BlogsManagement)
                     {
                         ViewBag.BlogsManagement = true;
                     }
-                    if (ui.CategoryManagement)
+                    if (loginUser.CategoryManagement)
                     {
                         ViewBag.CategoryManagement = true;
                     }
-                    if (ui.CustomerManagement)
+                    if (loginUser.CustomerManagement)
                     {
                         ViewBag.CustomerManagement = true;
                     }
-                    if (ui.OfferManagement)
+                    if (loginUser.OfferManagement)
                     {
                         ViewBag.OfferManagement = true;
                     }
                    
-                    if (ui.PackageManagement)
+                    if (loginUser.PackageManagement)
                     {
                         ViewBag.PackageManagement = true;
                     }
-                    if (ui.StaffManagement)
+                    if (loginUser.StaffManagement)
                     {
                         ViewBag.StaffManagement = true;
                     }
-                    if (ui.VendorManagement)
+                    if (loginUser.VendorManagement)
                     {
                         ViewBag.VendorManagement = true;
                     }
@@ -98,7 +98,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 return RedirectToAction("Login", "Account", new { area = "" });
             }
             ApplicationUser user = db.Users.Find(id);
-            TimeZoneInfo tdadTimeZone = TimeZoneInfo.FindSystemTimeZoneById("US Mountain Standard Time");
+            TimeZoneInfo mountainTime = TimeZoneInfo.FindSystemTimeZoneById("US Mountain Standard Time");
             user.UpdatedAt = System.DateTime.Now;
             user.Level = VendorVM.VendorLevel.ordinary;
             db.Entry(user).State = EntityState.Modified;

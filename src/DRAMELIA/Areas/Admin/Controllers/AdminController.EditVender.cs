@@ -80,7 +80,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             }
 
             var user = db.Users.Find(id);
-            TimeZoneInfo islamabadTime = TimeZoneInfo.FindSystemTimeZoneById("US Mountain Standard Time");
+            TimeZoneInfo mountainTime = TimeZoneInfo.FindSystemTimeZoneById("US Mountain Standard Time");
             user.UpdatedAt = DateTime.Now;
             user.Level = ViewModel.VendorVM.VendorLevel.star;
 

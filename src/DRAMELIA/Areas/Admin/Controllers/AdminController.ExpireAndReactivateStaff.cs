@@ -25,27 +25,27 @@ namespace DRAMELIA.Areas.Admin.Controllers
             user.IsActive = false;
             db.Entry(user).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
-            var recievedChats = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
+            var chats = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
 
-            foreach (var chat in recievedChats)
+            foreach (var chat in chats)
             {
 
                 var messages = db.Messages.Where(m => m.ChatId == chat.Id);
 
 
-                foreach (var mes in messages)
+                foreach (var message in messages)
 
                 {
-                    db.Messages.Remove(mes);
+                    db.Messages.Remove(message);
 
                 }
             }
 
             db.SaveChanges();
-            var recievedChatsDup = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
+            var chatsToRemove = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
 
 
-            foreach (var chat in recievedChatsDup)
+            foreach (var chat in chatsToRemove)
             {
 
                 db.Chats.Remove(chat);

@@ -48,8 +48,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 db.Entry(ad).State = System.Data.Entity.EntityState.Modified;
             }
             this.db.SaveChanges();
-            var invoice = db.VendorPackages.Where(o => o.UserId == user.Id);
-            foreach(var package in invoice)
+            var packages = db.VendorPackages.Where(o => o.UserId == user.Id);
+            foreach(var package in packages)
             {
                 package.Status = VendorPackages.InvoiceStatus.expired;
                 db.Entry(package).State = System.Data.Entity.EntityState.Modified;
@@ -60,23 +60,23 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
 
 
-            var ch = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
+            var chats = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
 
-            foreach (var i in ch)
+            foreach (var chat in chats)
             {
-                var msgs = db.Messages.Where(m => m.ChatId == i.Id);
-                foreach (var ads in msgs)
+                var messages = db.Messages.Where(m => m.ChatId == chat.Id);
+                foreach (var message in messages)
                 {
-                    db.Messages.Remove(ads);
+                    db.Messages.Remove(message);
                 }
             }
             this.db.SaveChanges();
 
-            var cha = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
+            var chatsToRemove = db.Chats.Where(p => p.User1 == user.Id || p.User2 == user.Id);
 
-            foreach (var app in cha)
+            foreach (var chat in chatsToRemove)
             {
-                db.Chats.Remove(app);
+                db.Chats.Remove(chat);
             }
 
             this.db.SaveChanges();

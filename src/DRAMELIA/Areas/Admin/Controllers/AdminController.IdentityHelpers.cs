@@ -6,8 +6,6 @@ using Microsoft.AspNet.Identity;
 using Microsoft.AspNet.Identity.Owin;
 using Microsoft.Owin.Security;
 using Microsoft.AspNet.Identity.EntityFramework;
-using Microsoft.AspNet.Identity.Owin;
-using Microsoft.Owin.Security;
 using System.Data.SqlClient;
 
 namespace DRAMELIA.Areas.Admin.Controllers
@@ -33,8 +31,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 // Find looks up by primary key and may return null if the account record no longer
                 // exists.
-                ApplicationUser cur_user = db.Users.Find(userId);
-                return cur_user;
+                ApplicationUser user = db.Users.Find(userId);
+                return user;
             }
             return null;
         }

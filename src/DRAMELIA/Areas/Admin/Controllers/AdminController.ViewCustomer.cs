@@ -13,14 +13,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
     {
         public ActionResult ViewCustomer(bool active)
         {
-            var m = getLoginUser();
-            if (m != null)
+            var loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (m.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = m.DisplayName;
-                    ViewBag.Image = m.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -32,33 +32,33 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (m.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
-                    if (!m.IsActive)
+                    if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!m.CustomerManagement)
+                    if (!loginUser.CustomerManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = m.DisplayName;
-                    ViewBag.Image = m.ImageUrl;
-                    if (m.AdManagement)
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
+                    if (loginUser.AdManagement)
                     { ViewBag.AdManagement = true; }
-                    if (m.BlogsManagement)
+                    if (loginUser.BlogsManagement)
                     { ViewBag.BlogsManagement = true; }
-                    if (m.CategoryManagement)
+                    if (loginUser.CategoryManagement)
                     { ViewBag.CategoryManagement = true; }
-                    if (m.CustomerManagement)
+                    if (loginUser.CustomerManagement)
                     { ViewBag.CustomerManagement = true; }
-                    if (m.OfferManagement)
+                    if (loginUser.OfferManagement)
                     { ViewBag.OfferManagement = true; }
-                    if (m.PackageManagement)
+                    if (loginUser.PackageManagement)
                     { ViewBag.PackageManagement = true; }
-                    if (m.StaffManagement)
+                    if (loginUser.StaffManagement)
                     { ViewBag.StaffManagement = true; }
-                    if (m.VendorManagement)
+                    if (loginUser.VendorManagement)
                     { ViewBag.VendorManagement = true; }
                 }
                 else

@@ -100,127 +100,114 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             // Each count loads every matching row into memory and then counts it; a count of zero
             // simply means no row matched.
-            ICollection<Offers> offers = new List<Offers>();
-            offers = db.Offers.Where(p => p.IsActive == true).ToList();
-            int i = 0;
+            ICollection<Offers> offers = db.Offers.Where(p => p.IsActive == true).ToList();
+            int offerCount = 0;
 
-            foreach (var sd in offers)
+            foreach (var offer in offers)
             {
-                i = i + 1;
+                offerCount = offerCount + 1;
             }
-            ViewBag.Offer = i;
+            ViewBag.Offer = offerCount;
 
-
-            ICollection<Packages> packages = new List<Packages>();
             // Packages, vendor packages, blogs, vendors and staff are counted only for records
             // tied to the signed-in user, while offers, ads, paid offer requests, customers,
             // categories and banners are site-wide totals.
-            packages = db.Packages.Where(p => p.IsActive == true && p.UserId == login_user.Id).ToList();
-            int j = 0;
+            ICollection<Packages> packages = db.Packages.Where(p => p.IsActive == true && p.UserId == login_user.Id).ToList();
+            int packageCount = 0;
 
-            foreach (var asd in packages)
+            foreach (var package in packages)
             {
-                j = j + 1;
+                packageCount = packageCount + 1;
             }
-            ViewBag.Package = j;
+            ViewBag.Package = packageCount;
 
-            ICollection<Ads> Ads = new List<Ads>();
-            Ads = db.Ads.Where(a => a.IsActive == true ).ToList();
-            int k = 0;
+            ICollection<Ads> ads = db.Ads.Where(a => a.IsActive == true ).ToList();
+            int adCount = 0;
 
-            foreach (var a in Ads)
+            foreach (var ad in ads)
             {
-                k = k + 1;
+                adCount = adCount + 1;
             }
-            ViewBag.Ad = k;
+            ViewBag.Ad = adCount;
 
-            ICollection<VendorPackages> vendorPackages = new List<VendorPackages>();
             // Vendor packages are matched on the one who assigned them, not on an owner, so a user
             // who assigned none sees zero even if paid packages exist.
-            vendorPackages = db.VendorPackages.Where(u => u.IsPaid == true && u.AssignBy == login_user.Id).ToList();
-            int l = 0;
+            ICollection<VendorPackages> vendorPackages = db.VendorPackages.Where(u => u.IsPaid == true && u.AssignBy == login_user.Id).ToList();
+            int vendorPackageCount = 0;
 
-            foreach (var sa in vendorPackages)
+            foreach (var vendorPackage in vendorPackages)
             {
-                l = l + 1;
+                vendorPackageCount = vendorPackageCount + 1;
             }
-            ViewBag.VendorPackage = l;
+            ViewBag.VendorPackage = vendorPackageCount;
 
+            ICollection<OfferMeta> offerMetas = db.OfferMetas.Where(u => u.Paid == true).ToList();
+            int offerMetaCount = 0;
 
-            ICollection<OfferMeta> offerMeta = new List<OfferMeta>();
-            offerMeta = db.OfferMetas.Where(u => u.Paid == true).ToList();
-            int aq = 0;
-
-            foreach (var dd in offerMeta)
+            foreach (var meta in offerMetas)
             {
-                aq = aq + 1;
+                offerMetaCount = offerMetaCount + 1;
             }
-            ViewBag.OfferMeta = aq;
+            ViewBag.OfferMeta = offerMetaCount;
 
-            ICollection<Blog> blogs = new List<Blog>();
-            blogs = db.Blogs.Where(u => u.IsActive == true && u.UserId == login_user.Id).ToList();
-            int q = 0;
+            ICollection<Blog> blogs = db.Blogs.Where(u => u.IsActive == true && u.UserId == login_user.Id).ToList();
+            int blogCount = 0;
 
-            foreach (var df in blogs)
+            foreach (var blog in blogs)
             {
-                q = q + 1;
+                blogCount = blogCount + 1;
             }
-            ViewBag.Blog = q;
+            ViewBag.Blog = blogCount;
 
-            List<ApplicationUser> users = new List<ApplicationUser>();
             // Vendors and staff count only active accounts that this user created; accounts made
             // by another administrator are left out.
-            users = db.Users.Where(u => u.LoginType == userType.vendor && u.IsActive == true && u.CreatedBy == login_user.Id).ToList();
-            int w = 0;
+            List<ApplicationUser> vendors = db.Users.Where(u => u.LoginType == userType.vendor && u.IsActive == true && u.CreatedBy == login_user.Id).ToList();
+            int vendorCount = 0;
 
-            foreach (var dg in users)
+            foreach (var vendor in vendors)
             {
-                w = w + 1;
+                vendorCount = vendorCount + 1;
             }
-            ViewBag.Vendor = w;
+            ViewBag.Vendor = vendorCount;
 
-            List<ApplicationUser> customers = new List<ApplicationUser>();
-            customers = db.Users.Where(u => u.LoginType == userType.customer && u.IsActive == true).ToList();
-            int e = 0;
+            List<ApplicationUser> customers = db.Users.Where(u => u.LoginType == userType.customer && u.IsActive == true).ToList();
+            int customerCount = 0;
 
-            foreach (var dh in customers)
+            foreach (var customer in customers)
             {
-                e = e + 1;
+                customerCount = customerCount + 1;
             }
-            ViewBag.Customer = e;
+            ViewBag.Customer = customerCount;
 
-            List<ApplicationUser> staffs = new List<ApplicationUser>();
-            staffs = db.Users.Where(u => u.LoginType == userType.staff && u.IsActive == true && u.CreatedBy == login_user.Id).ToList();
-            int r = 0;
+            List<ApplicationUser> staffs = db.Users.Where(u => u.LoginType == userType.staff && u.IsActive == true && u.CreatedBy == login_user.Id).ToList();
+            int staffCount = 0;
 
-            foreach (var dj in staffs)
+            foreach (var staff in staffs)
             {
-                r = r + 1;
+                staffCount = staffCount + 1;
             }
-            ViewBag.Staff = r;
+            ViewBag.Staff = staffCount;
 
             // Categories here means offer subcategories, counted in full with no active filter.
-            ICollection<OfferSubCategory> category = new List<OfferSubCategory>();
-            category = db.OfferSubCategories.ToList();
-            int t = 0;
+            ICollection<OfferSubCategory> subCategories = db.OfferSubCategories.ToList();
+            int categoryCount = 0;
 
-            foreach (var dl in category)
+            foreach (var subCategory in subCategories)
             {
-                t = t + 1;
+                categoryCount = categoryCount + 1;
             }
-            ViewBag.Category = t;
+            ViewBag.Category = categoryCount;
 
-            ICollection<Banner> banners = new List<Banner>();
             // Banners are counted with no active filter, so inactive ones are included in the
             // total.
-            banners = db.Banners.ToList();
-            int z = 0;
+            ICollection<Banner> banners = db.Banners.ToList();
+            int bannerCount = 0;
 
-            foreach (var dn in banners)
+            foreach (var banner in banners)
             {
-                z = z + 1;
+                bannerCount = bannerCount + 1;
             }
-            ViewBag.Banners = z;
+            ViewBag.Banners = bannerCount;
 
             return View();
         }

@@ -18,9 +18,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             ApplicationUser user = getLoginUser();
             if (user != null)
             {
-                // Compares the underlying integer values; the staff branch compares the enum
-                // directly, so both checks reach the same result.
-                if ((int)user.LoginType == (int)userType.admin)
+                if (user.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = user.DisplayName;

@@ -32,9 +32,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             else
             {
-                Banner checkfirst = db.Banners.Find(id);
+                Banner banner = db.Banners.Find(id);
 
-                RemoveFileFromServer(checkfirst.Thumbnail);
+                RemoveFileFromServer(banner.Thumbnail);
 
                 string _FileName = Path.GetFileNameWithoutExtension(file.FileName);
 

@@ -18,16 +18,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult ActiveBlog(int? id)
         {
-            ApplicationUser staffUser = getLoginUser();
-            if (staffUser != null)
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                // Both sides are cast to int here. The staff branch below compares the enum values
-                // directly, so either form matches the same users.
-                if ((int)staffUser.LoginType == (int)userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = staffUser.DisplayName;
-                    ViewBag.Image = staffUser.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     // Admins see every menu section, including invoices. The staff branch never
                     // sets InvoiceManagement, so staff never see it.
                     ViewBag.AdManagement = true;
@@ -41,50 +39,50 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (staffUser.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
                     // An inactive staff account is logged out rather than sent home, so its
                     // session ends.
-                    if (!staffUser.IsActive)
+                    if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
                     // The test is != true, so a null right counts as no right.
-                    if (staffUser.BlogsManagement != true)
+                    if (loginUser.BlogsManagement != true)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = staffUser.DisplayName;
-                    ViewBag.Image = staffUser.ImageUrl;
-                    if (staffUser.AdManagement == true)
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
+                    if (loginUser.AdManagement == true)
                     {
                         ViewBag.AdManagement = true;
                     }
-                    if (staffUser.BlogsManagement == true)
+                    if (loginUser.BlogsManagement == true)
                     {
                         ViewBag.BlogsManagement = true;
                     }
-                    if (staffUser.CategoryManagement == true)
+                    if (loginUser.CategoryManagement == true)
                     {
                         ViewBag.CategoryManagement = true;
                     }
-                    if (staffUser.CustomerManagement == true)
+                    if (loginUser.CustomerManagement == true)
                     {
                         ViewBag.CustomerManagement = true;
                     }
-                    if (staffUser.OfferManagement == true)
+                    if (loginUser.OfferManagement == true)
                     {
                         ViewBag.OfferManagement = true;
                     }
-                    if (staffUser.PackageManagement == true)
+                    if (loginUser.PackageManagement == true)
                     {
                         ViewBag.PackageManagement = true;
                     }
-                    if (staffUser.StaffManagement == true)
+                    if (loginUser.StaffManagement == true)
                     {
                         ViewBag.StaffManagement = true;
                     }
-                    if (staffUser.VendorManagement == true)
+                    if (loginUser.VendorManagement == true)
                     {
                         ViewBag.VendorManagement = true;
                     }

@@ -13,15 +13,15 @@ namespace DRAMELIA.Areas.Admin.Controllers
         /// </summary>
         public ActionResult Create()
         {
-            var data = getLoginUser();
+            var loginUser = getLoginUser();
             // A null user is treated as not logged in and sent to the login page.
-            if (data != null)
+            if (loginUser != null)
             {
-                if (data.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = data.DisplayName;
-                    ViewBag.Image = data.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -33,30 +33,30 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (data.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
                     // Checked before any menu flag is set, so an inactive staff member is logged
                     // out and never sees the page.
-                    if (!data.IsActive)
+                    if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!data.BlogsManagement)
+                    if (!loginUser.BlogsManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = data.DisplayName;
-                    ViewBag.Image = data.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     // Flags are only ever set to true here; a permission that is off leaves its
                     // ViewBag entry null, so the view must treat a missing entry as hidden.
-                    if (data.AdManagement) { ViewBag.AdManagement = true; }
-                    if (data.BlogsManagement) { ViewBag.BlogsManagement = true; }
-                    if (data.CategoryManagement) { ViewBag.CategoryManagement = true; }
-                    if (data.CustomerManagement) { ViewBag.CustomerManagement = true; }
-                    if (data.OfferManagement) { ViewBag.OfferManagement = true; }
-                    if (data.PackageManagement) { ViewBag.PackageManagement = true; }
-                    if (data.StaffManagement) { ViewBag.StaffManagement = true; }
-                    if (data.VendorManagement) { ViewBag.VendorManagement = true; }
+                    if (loginUser.AdManagement) { ViewBag.AdManagement = true; }
+                    if (loginUser.BlogsManagement) { ViewBag.BlogsManagement = true; }
+                    if (loginUser.CategoryManagement) { ViewBag.CategoryManagement = true; }
+                    if (loginUser.CustomerManagement) { ViewBag.CustomerManagement = true; }
+                    if (loginUser.OfferManagement) { ViewBag.OfferManagement = true; }
+                    if (loginUser.PackageManagement) { ViewBag.PackageManagement = true; }
+                    if (loginUser.StaffManagement) { ViewBag.StaffManagement = true; }
+                    if (loginUser.VendorManagement) { ViewBag.VendorManagement = true; }
                 }
                 else
                 {

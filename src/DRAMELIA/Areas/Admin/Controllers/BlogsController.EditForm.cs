@@ -14,14 +14,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
         {
             // Access is checked before the id, so anonymous or unauthorised callers are redirected
             // and never learn whether a post exists.
-            ApplicationUser admir = getLoginUser();
-            if (admir != null)
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (admir.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = admir.DisplayName;
-                    ViewBag.Image = admir.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -33,15 +33,15 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (admir.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
                     // Inactive staff are logged out rather than just refused, which ends their
                     // session.
-                    if (!admir.IsActive)
+                    if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    else if (!admir.BlogsManagement)
+                    else if (!loginUser.BlogsManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
@@ -49,40 +49,40 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     {
                         // Staff never get ViewBag.LoginType, so the view must treat it as possibly
                         // absent.
-                        ViewBag.DisplayName = admir.DisplayName;
-                        ViewBag.Image = admir.ImageUrl;
+                        ViewBag.DisplayName = loginUser.DisplayName;
+                        ViewBag.Image = loginUser.ImageUrl;
                         // Staff flags only ever set entries to true; an ungranted section is left
                         // unset, so the view must read a missing entry as hidden. Invoice and
                         // offer request sections are never granted to staff here.
-                        if (admir.AdManagement)
+                        if (loginUser.AdManagement)
                         {
                             ViewBag.AdManagement = true;
                         }
-                        if (admir.BlogsManagement)
+                        if (loginUser.BlogsManagement)
                         {
                             ViewBag.BlogsManagement = true;
                         }
-                        if (admir.CategoryManagement)
+                        if (loginUser.CategoryManagement)
                         {
                             ViewBag.CategoryManagement = true;
                         }
-                        if (admir.CustomerManagement)
+                        if (loginUser.CustomerManagement)
                         {
                             ViewBag.CustomerManagement = true;
                         }
-                        if (admir.OfferManagement)
+                        if (loginUser.OfferManagement)
                         {
                             ViewBag.OfferManagement = true;
                         }
-                        if (admir.PackageManagement)
+                        if (loginUser.PackageManagement)
                         {
                             ViewBag.PackageManagement = true;
                         }
-                        if (admir.StaffManagement)
+                        if (loginUser.StaffManagement)
                         {
                             ViewBag.StaffManagement = true;
                         }
-                        if (admir.VendorManagement)
+                        if (loginUser.VendorManagement)
                         {
                             ViewBag.VendorManagement = true;
                         }

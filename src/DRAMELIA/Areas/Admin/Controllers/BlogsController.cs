@@ -157,9 +157,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
             else
             {
-                Blog checkfirst = db.Blogs.Find(id);
+                Blog blog = db.Blogs.Find(id);
 
-                RemoveFileFromServer(checkfirst.Thumbnail);
+                RemoveFileFromServer(blog.Thumbnail);
 
                 string _FileName = Path.GetFileNameWithoutExtension(file.FileName);
 

@@ -18,14 +18,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult BlockCategory(int? id)
         {
-            var getUser = getLoginUser();
-            if (getUser != null)
+            var loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (getUser.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = getUser.DisplayName;
-                    ViewBag.Image = getUser.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -37,47 +37,47 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (getUser.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
-                    if (getUser.IsActive == false)
+                    if (loginUser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!getUser.CategoryManagement)
+                    if (!loginUser.CategoryManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = getUser.DisplayName;
-                    ViewBag.Image = getUser.ImageUrl;
-                    if (getUser.AdManagement == true)
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
+                    if (loginUser.AdManagement == true)
                     {
                         ViewBag.AdManagement = true;
                     }
-                    if (getUser.BlogsManagement == true)
+                    if (loginUser.BlogsManagement == true)
                     {
                         ViewBag.BlogsManagement = true;
                     }
-                    if (getUser.CategoryManagement == true)
+                    if (loginUser.CategoryManagement == true)
                     {
                         ViewBag.CategoryManagement = true;
                     }
-                    if (getUser.CustomerManagement == true)
+                    if (loginUser.CustomerManagement == true)
                     {
                         ViewBag.CustomerManagement = true;
                     }
-                    if (getUser.OfferManagement == true)
+                    if (loginUser.OfferManagement == true)
                     {
                         ViewBag.OfferManagement = true;
                     }
-                    if (getUser.PackageManagement == true)
+                    if (loginUser.PackageManagement == true)
                     {
                         ViewBag.PackageManagement = true;
                     }
-                    if (getUser.StaffManagement == true)
+                    if (loginUser.StaffManagement == true)
                     {
                         ViewBag.StaffManagement = true;
                     }
-                    if (getUser.VendorManagement == true)
+                    if (loginUser.VendorManagement == true)
                     {
                         ViewBag.VendorManagement = true;
                     }

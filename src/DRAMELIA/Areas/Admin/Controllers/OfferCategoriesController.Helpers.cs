@@ -38,10 +38,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 //On update it saves the new file and removes the old file
                 FileExtension = GetImageExtension(file.FileName);
-                var user = db.OfferCategories.Find(id);
+                var category = db.OfferCategories.Find(id);
                 // The old file is deleted before the new one is saved, so a failed save leaves no
                 // picture on disk.
-                RemoveFileFromServer(user.Thumbnail);
+                RemoveFileFromServer(category.Thumbnail);
                 fileName = Path.GetFileNameWithoutExtension(file.FileName);
                 fileName = fileName + DateTime.Now.ToString("yymmssfff") + FileExtension;
                 string path1 = "/img/category/" + fileName;

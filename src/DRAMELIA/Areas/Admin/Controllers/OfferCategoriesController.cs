@@ -19,9 +19,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
             var login_user = getLoginUser();
             if (login_user != null)
             {
-                // LoginType 0 gets every menu flag set, while staff only get the flags their own
+                // Admins get every menu flag set, while staff only get the flags their own
                 // record grants.
-                if (login_user.LoginType == 0)
+                if (login_user.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
                     ViewBag.DisplayName = login_user.DisplayName;
@@ -89,7 +89,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 else
                 {
-                    // Any login type other than 0 or staff is sent to the public home page instead of
+                    // Any login type other than admin or staff is sent to the public home page instead of
                     // seeing this list.
                     return RedirectToAction("Index", "Home", new { area = "" });
                 }

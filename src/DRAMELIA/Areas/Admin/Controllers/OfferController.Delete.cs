@@ -12,14 +12,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
         // GET: Admin/Offer/Delete/5
         public ActionResult Delete(int? id)
         {
-            ApplicationUser lu = getLoginUser();
-            if (lu != null)
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (lu.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = lu.DisplayName;
-                    ViewBag.Image = lu.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -31,49 +31,49 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (lu.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
-                    if (lu.IsActive == false)
+                    if (loginUser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    else if (!lu.OfferManagement)
+                    else if (!loginUser.OfferManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
                     else
                     {
-                        ViewBag.DisplayName = lu.DisplayName;
-                        ViewBag.Image = lu.ImageUrl;
-                        if (lu.AdManagement)
+                        ViewBag.DisplayName = loginUser.DisplayName;
+                        ViewBag.Image = loginUser.ImageUrl;
+                        if (loginUser.AdManagement)
                         {
                             ViewBag.AdManagement = true;
                         }
-                        if (lu.BlogsManagement)
+                        if (loginUser.BlogsManagement)
                         {
                             ViewBag.BlogsManagement = true;
                         }
-                        if (lu.CategoryManagement)
+                        if (loginUser.CategoryManagement)
                         {
                             ViewBag.CategoryManagement = true;
                         }
-                        if (lu.CustomerManagement)
+                        if (loginUser.CustomerManagement)
                         {
                             ViewBag.CustomerManagement = true;
                         }
-                        if (lu.OfferManagement)
+                        if (loginUser.OfferManagement)
                         {
                             ViewBag.OfferManagement = true;
                         }
-                        if (lu.PackageManagement)
+                        if (loginUser.PackageManagement)
                         {
                             ViewBag.PackageManagement = true;
                         }
-                        if (lu.StaffManagement)
+                        if (loginUser.StaffManagement)
                         {
                             ViewBag.StaffManagement = true;
                         }
-                        if (lu.VendorManagement)
+                        if (loginUser.VendorManagement)
                         {
                             ViewBag.VendorManagement = true;
                         }

@@ -25,16 +25,16 @@ namespace DRAMELIA.Areas.Admin.Controllers
         public ActionResult Edit(
        [Bind(Include = "Id,Name,Description,SalePrice,UnitPrice,IsActive,IsVerified,CategoryId,Thumbnail,CreatedAt,UpdatedAt,item,ExpiryDate,ItemLeft,InvoiceId,UserId")] Offers offers)
         {
-            #region Signal R
-            var whoLogin = getLoginUser();
-            if (whoLogin != null)
+            #region Login User
+            var loginUser = getLoginUser();
+            if (loginUser != null)
             {
                 #region Admin
-                if (whoLogin.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = whoLogin.DisplayName;
-                    ViewBag.Image = whoLogin.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -48,47 +48,47 @@ namespace DRAMELIA.Areas.Admin.Controllers
                 }
                 #endregion
                 #region Staff
-                else if (whoLogin.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
-                    if (!whoLogin.IsActive)
+                    if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!whoLogin.OfferManagement)
+                    if (!loginUser.OfferManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = whoLogin.DisplayName;
-                    ViewBag.Image = whoLogin.ImageUrl;
-                    if (whoLogin.AdManagement)
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
+                    if (loginUser.AdManagement)
                     {
                         ViewBag.AdManagement = true;
                     }
-                    if (whoLogin.BlogsManagement)
+                    if (loginUser.BlogsManagement)
                     {
                         ViewBag.BlogsManagement = true;
                     }
-                    if (whoLogin.CategoryManagement)
+                    if (loginUser.CategoryManagement)
                     {
                         ViewBag.CategoryManagement = true;
                     }
-                    if (whoLogin.CustomerManagement)
+                    if (loginUser.CustomerManagement)
                     {
                         ViewBag.CustomerManagement = true;
                     }
-                    if (whoLogin.OfferManagement)
+                    if (loginUser.OfferManagement)
                     {
                         ViewBag.OfferManagement = true;
                     }
-                    if (whoLogin.PackageManagement)
+                    if (loginUser.PackageManagement)
                     {
                         ViewBag.PackageManagement = true;
                     }
-                    if (whoLogin.StaffManagement)
+                    if (loginUser.StaffManagement)
                     {
                         ViewBag.StaffManagement = true;
                     }
-                    if (whoLogin.VendorManagement)
+                    if (loginUser.VendorManagement)
                     {
                         ViewBag.VendorManagement = true;
                     }

@@ -142,7 +142,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(offerMeta).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             TempData["approverequest"] = "success";
-            return RedirectToAction("Index", new { status = 1 });
+            return RedirectToAction("Index", new { status = (int)OfferMeta.Status.approvedbyadmin });
         }
 
         [HttpPost]
@@ -165,7 +165,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
             db.Entry(offers).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             TempData["rejectrequest"] = "success";
-            return RedirectToAction("Index", new { status = 3 });
+            return RedirectToAction("Index", new { status = (int)OfferMeta.Status.rejected });
         }
 
 
@@ -273,11 +273,11 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
         private ApplicationUser getLoginUser()
         {
-            var login_userid = User.Identity.GetUserId();
+            var userId = User.Identity.GetUserId();
 
-            if (login_userid != null)
+            if (userId != null)
             {
-                var login_user = db.Users.Find(login_userid);
+                var login_user = db.Users.Find(userId);
 
                 return login_user;
             }
@@ -288,9 +288,9 @@ namespace DRAMELIA.Areas.Admin.Controllers
         }
         protected DateTime GetCurrentTime()
         {
-            DateTime utcTime = System.DateTime.Now;
+            DateTime serverTime = System.DateTime.Now;
 
-            DateTime pstTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(utcTime, TimeZoneInfo.Local.Id, "Pakistan Standard Time");
+            DateTime pstTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(serverTime, TimeZoneInfo.Local.Id, "Pakistan Standard Time");
 
             return pstTime;
         }

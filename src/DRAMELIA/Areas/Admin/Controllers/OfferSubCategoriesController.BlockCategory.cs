@@ -62,14 +62,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 return new HttpStatusCodeResult(HttpStatusCode.BadRequest);
             }
-            OfferSubCategory OfferSubCategory = db.OfferSubCategories.Find(id);
-            if (OfferSubCategory == null)
+            OfferSubCategory offerSubCategory = db.OfferSubCategories.Find(id);
+            if (offerSubCategory == null)
             {
                 return HttpNotFound();
             }
-            OfferSubCategory.IsActive = false;
-            OfferSubCategory.UpdatedAt = GetCurrentTime();
-            db.Entry(OfferSubCategory).State = EntityState.Modified;
+            offerSubCategory.IsActive = false;
+            offerSubCategory.UpdatedAt = GetCurrentTime();
+            db.Entry(offerSubCategory).State = EntityState.Modified;
             db.SaveChanges();
             return RedirectToAction("Index", new { status = false });
         }

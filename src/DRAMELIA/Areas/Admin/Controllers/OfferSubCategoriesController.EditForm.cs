@@ -19,16 +19,16 @@ namespace DRAMELIA.Areas.Admin.Controllers
             #region
             // Every branch except admin or active staff returns a redirect before the id is
             // checked, so an unauthenticated request never reaches the lookup.
-            var identity = getLoginUser();
-            if (identity != null)
+            var loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (identity.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     // ViewBag.LoginType is only set for admins, so the view sees it as null for
                     // staff.
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = identity.DisplayName;
-                    ViewBag.Image = identity.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -40,31 +40,31 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (identity.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
                     // An inactive staff account is logged out rather than sent home, even though
                     // it is signed in.
-                    if (!identity.IsActive)
+                    if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!identity.CategoryManagement)
+                    if (!loginUser.CategoryManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = identity.DisplayName;
-                    ViewBag.Image = identity.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
 
                     // Staff only get flags their account grants; unset sections stay absent from
                     // the ViewBag, so the view must treat a missing flag as false.
-                    if (identity.AdManagement) { ViewBag.AdManagement = true; }
-                    if (identity.BlogsManagement) { ViewBag.BlogsManagement = true; }
-                    if (identity.CategoryManagement) { ViewBag.CategoryManagement = true; }
-                    if (identity.CustomerManagement) { ViewBag.CustomerManagement = true; }
-                    if (identity.OfferManagement) { ViewBag.OfferManagement = true; }
-                    if (identity.PackageManagement) { ViewBag.PackageManagement = true; }
-                    if (identity.StaffManagement) { ViewBag.StaffManagement = true; }
-                    if (identity.VendorManagement) { ViewBag.VendorManagement = true; }
+                    if (loginUser.AdManagement) { ViewBag.AdManagement = true; }
+                    if (loginUser.BlogsManagement) { ViewBag.BlogsManagement = true; }
+                    if (loginUser.CategoryManagement) { ViewBag.CategoryManagement = true; }
+                    if (loginUser.CustomerManagement) { ViewBag.CustomerManagement = true; }
+                    if (loginUser.OfferManagement) { ViewBag.OfferManagement = true; }
+                    if (loginUser.PackageManagement) { ViewBag.PackageManagement = true; }
+                    if (loginUser.StaffManagement) { ViewBag.StaffManagement = true; }
+                    if (loginUser.VendorManagement) { ViewBag.VendorManagement = true; }
                 }
                 else
                 {

@@ -14,10 +14,6 @@ namespace DRAMELIA.Areas.Admin.Controllers
     {
         ApplicationDbContext db = new ApplicationDbContext();
 
-        public OfferSubCategoriesController() : base()
-        {
-        }
-
         private string UploadUserImage(HttpPostedFileBase file, Boolean isFirst, int id)
         {
             string pic;
@@ -52,11 +48,11 @@ namespace DRAMELIA.Areas.Admin.Controllers
             {
                 // A missing id makes Find return null, and reading Thumbnail then throws before
                 // the new file is saved.
-                var user = db.OfferSubCategories.Find(id);
+                var subCategory = db.OfferSubCategories.Find(id);
 
                 // The old thumbnail is removed first; if the save below fails, the record keeps
                 // pointing at a deleted file.
-                RemoveFileFromServer(user.Thumbnail);
+                RemoveFileFromServer(subCategory.Thumbnail);
 
                 // Get filename.
                 pic = Path.GetFileNameWithoutExtension(file.FileName);
@@ -82,13 +78,13 @@ namespace DRAMELIA.Areas.Admin.Controllers
         {
             if (path != null)
             {
-                var Path = Request.MapPath(path);
+                var fullPath = Request.MapPath(path);
 
-                if (System.IO.File.Exists(Path))
+                if (System.IO.File.Exists(fullPath))
                 {
                     try
                     {
-                        System.IO.File.Delete(Path);
+                        System.IO.File.Delete(fullPath);
                         return true;
                     }
                     catch (Exception e)
@@ -113,8 +109,7 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
         protected DateTime GetCurrentTime()
         {
-            DateTime now;
-            now = DateTime.Now;
+            DateTime now = DateTime.Now;
 
             // The local server clock is converted, so the result does not depend on the host's own
             // time zone.

@@ -15,66 +15,66 @@ namespace DRAMELIA.Areas.Admin.Controllers
         /// </summary>
         public ActionResult Create()
         {
-            ApplicationUser userID = getLoginUser();
-            if (userID != null)
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (userID.LoginType == userType.staff)
+                if (loginUser.LoginType == userType.staff)
                 {
                     // Checked before any ViewBag entry is set, so an inactive staff member never
                     // gets a rendered page.
-                    if (!userID.IsActive)
+                    if (!loginUser.IsActive)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!userID.CategoryManagement)
+                    if (!loginUser.CategoryManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = userID.DisplayName;
-                    ViewBag.Image = userID.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     // Staff flags are copied only when true; an unset ViewBag entry is null, so
                     // the layout hides that menu section.
-                    if (userID.AdManagement)
+                    if (loginUser.AdManagement)
                     {
                         // Staff never receive InvoiceManagement or OfferRequestManagement here;
                         // only the admin branch sets those two.
                         ViewBag.AdManagement = true;
                     }
-                    if (userID.BlogsManagement)
+                    if (loginUser.BlogsManagement)
                     {
                         ViewBag.BlogsManagement = true;
                     }
-                    if (userID.CategoryManagement)
+                    if (loginUser.CategoryManagement)
                     {
                         ViewBag.CategoryManagement = true;
                     }
-                    if (userID.CustomerManagement)
+                    if (loginUser.CustomerManagement)
                     {
                         ViewBag.CustomerManagement = true;
                     }
-                    if (userID.OfferManagement)
+                    if (loginUser.OfferManagement)
                     {
                         ViewBag.OfferManagement = true;
                     }
-                    if (userID.PackageManagement)
+                    if (loginUser.PackageManagement)
                     {
                         ViewBag.PackageManagement = true;
                     }
-                    if (userID.StaffManagement)
+                    if (loginUser.StaffManagement)
                     {
                         ViewBag.StaffManagement = true;
                     }
-                    if (userID.VendorManagement)
+                    if (loginUser.VendorManagement)
                     {
                         ViewBag.VendorManagement = true;
                     }
                 }
-                else if (userID.LoginType == userType.admin)
+                else if (loginUser.LoginType == userType.admin)
                 {
                     // LoginType goes into ViewBag only for admins.
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = userID.DisplayName;
-                    ViewBag.Image = userID.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     // Admins get every menu section without checking their stored permission
                     // flags.
                     ViewBag.AdManagement = true;

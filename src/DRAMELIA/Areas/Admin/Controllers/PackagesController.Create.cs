@@ -15,16 +15,16 @@ namespace DRAMELIA.Areas.Admin.Controllers
         /// </summary>
         public ActionResult Create()
         {
-            ApplicationUser Person = getLoginUser();
-            if (Person != null)
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (Person.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     // Only administrators get a LoginType value; for staff the view sees it as
                     // null.
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = Person.DisplayName;
-                    ViewBag.Image = Person.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -36,63 +36,63 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (Person.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
                     // Inactive staff are signed out rather than shown the page, so a deactivated
                     // account cannot keep using an existing session.
-                    if (Person.IsActive == false)
+                    if (loginUser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!Person.PackageManagement)
+                    if (!loginUser.PackageManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
-                    ViewBag.DisplayName = Person.DisplayName;
-                    ViewBag.Image = Person.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
 
 
                     // Only granted sections are set; an ungranted section is left unset on
                     // ViewBag, so the view reads it as null, not false.
-                    if (Person.AdManagement == true)
+                    if (loginUser.AdManagement == true)
                     {
                         ViewBag.AdManagement = true;
                     }
 
 
-                    if (Person.BlogsManagement == true)
+                    if (loginUser.BlogsManagement == true)
                     {
                         ViewBag.BlogsManagement = true;
                     }
 
-                    if (Person.CategoryManagement == true)
+                    if (loginUser.CategoryManagement == true)
                     {
                         ViewBag.CategoryManagement = true;
                     }
 
-                    if (Person.CustomerManagement == true)
+                    if (loginUser.CustomerManagement == true)
                     {
                         ViewBag.CustomerManagement = true;
                     }
 
                     // Staff never get InvoiceManagement or OfferRequestManagement here, even
                     // though administrators get both.
-                    if (Person.OfferManagement == true)
+                    if (loginUser.OfferManagement == true)
                     {
                         ViewBag.OfferManagement = true;
                     }
 
-                    if (Person.PackageManagement == true)
+                    if (loginUser.PackageManagement == true)
                     {
                         ViewBag.PackageManagement = true;
                     }
 
-                    if (Person.StaffManagement == true)
+                    if (loginUser.StaffManagement == true)
                     {
                         ViewBag.StaffManagement = true;
                     }
 
-                    if (Person.VendorManagement == true)
+                    if (loginUser.VendorManagement == true)
                     {
                         ViewBag.VendorManagement = true;
                     }

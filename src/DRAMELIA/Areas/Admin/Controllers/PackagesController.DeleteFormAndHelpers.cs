@@ -20,16 +20,16 @@ namespace DRAMELIA.Areas.Admin.Controllers
         // GET: /Admin/Packages/Delete/5
         public ActionResult Delete(int? id)
         {
-            ApplicationUser AppUser = getLoginUser();
+            ApplicationUser loginUser = getLoginUser();
             #region Login User
-            if (AppUser != null)
+            if (loginUser != null)
             {
-                if (AppUser.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     #region Admin
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = AppUser.DisplayName;
-                    ViewBag.Image = AppUser.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
 
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
@@ -43,57 +43,57 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.VendorManagement = true;
                     #endregion
                 }
-                else if(AppUser.LoginType == userType.staff)
+                else if(loginUser.LoginType == userType.staff)
                 {
                     #region Staff
-                    if(AppUser.IsActive == false)
+                    if(loginUser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    if (!AppUser.PackageManagement)
+                    if (!loginUser.PackageManagement)
                     {
                         return RedirectToAction("Index", "Home", new { area = "" });
                     }
 
-                    ViewBag.DisplayName = AppUser.DisplayName;
-                    ViewBag.Image = AppUser.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     
-                    if (AppUser.AdManagement)
+                    if (loginUser.AdManagement)
                     {
                         ViewBag.AdManagement = true;
                     }
 
-                    if (AppUser.BlogsManagement)
+                    if (loginUser.BlogsManagement)
                     {
                         ViewBag.BlogsManagement = true;
                     }
 
-                    if (AppUser.CategoryManagement)
+                    if (loginUser.CategoryManagement)
                     {
                         ViewBag.CategoryManagement = true;
                     }
 
-                    if (AppUser.CustomerManagement)
+                    if (loginUser.CustomerManagement)
                     {
                         ViewBag.CustomerManagement = true;
                     }
 
-                    if (AppUser.OfferManagement)
+                    if (loginUser.OfferManagement)
                     {
                         ViewBag.OfferManagement = true;
                     }
 
-                    if (AppUser.PackageManagement)
+                    if (loginUser.PackageManagement)
                     {
                         ViewBag.PackageManagement = true;
                     }
 
-                    if (AppUser.StaffManagement)
+                    if (loginUser.StaffManagement)
                     {
                         ViewBag.StaffManagement = true;
                     }
 
-                    if (AppUser.VendorManagement)
+                    if (loginUser.VendorManagement)
                     {
                         ViewBag.VendorManagement = true;
                     }

@@ -17,14 +17,14 @@ namespace DRAMELIA.Areas.Admin.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult Edit([Bind(Include = "Id,Name,Price,UnitPrice,IsActive,Description,IsLimited,MaxOfferLimit,AdLimit,MaxAdLimit,CreatedAt,UpdatedAt,ShowToAll,Days,UserId")] Packages packages)
         {
-            ApplicationUser u = getLoginUser();
-            if (u != null)
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (u.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = u.DisplayName;
-                    ViewBag.Image = u.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -36,29 +36,29 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (u.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
-                    if (!u.IsActive)
+                    if (!loginUser.IsActive)
                         return RedirectToAction("LogOut", "Account", new { area = "" });
-                    if (!u.PackageManagement)
+                    if (!loginUser.PackageManagement)
                         return RedirectToAction("Index", "Home", new { area = "" });
-                    ViewBag.DisplayName = u.DisplayName;
-                    ViewBag.Image = u.ImageUrl;
-                    if (u.AdManagement)
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
+                    if (loginUser.AdManagement)
                         ViewBag.AdManagement = true;
-                    if (u.BlogsManagement)
+                    if (loginUser.BlogsManagement)
                         ViewBag.BlogsManagement = true;
-                    if (u.CategoryManagement)
+                    if (loginUser.CategoryManagement)
                         ViewBag.CategoryManagement = true;
-                    if (u.CustomerManagement)
+                    if (loginUser.CustomerManagement)
                         ViewBag.CustomerManagement = true;
-                    if (u.OfferManagement)
+                    if (loginUser.OfferManagement)
                         ViewBag.OfferManagement = true;
-                    if (u.PackageManagement)
+                    if (loginUser.PackageManagement)
                         ViewBag.PackageManagement = true;
-                    if (u.StaffManagement)
+                    if (loginUser.StaffManagement)
                         ViewBag.StaffManagement = true;
-                    if (u.VendorManagement)
+                    if (loginUser.VendorManagement)
                         ViewBag.VendorManagement = true;
                 }
                 else

@@ -18,16 +18,15 @@ namespace DRAMELIA.Areas.Admin.Controllers
         /// </summary>
         public ActionResult AnalyticsSummary(DateTime? d, DateTime? f, String username)
         {
-            //get loginUserControl control
-            // frist case login as an adminastor
-            ApplicationUser u = getLoginUser();
-            if (u != null)
+            // get the signed-in user; first case: signed in as an administrator
+            ApplicationUser loginUser = getLoginUser();
+            if (loginUser != null)
             {
-                if (u.LoginType == userType.admin)
+                if (loginUser.LoginType == userType.admin)
                 {
                     ViewBag.LoginType = "Admin";
-                    ViewBag.DisplayName = u.DisplayName;
-                    ViewBag.Image = u.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     ViewBag.AdManagement = true;
                     ViewBag.BlogsManagement = true;
                     ViewBag.CategoryManagement = true;
@@ -39,33 +38,33 @@ namespace DRAMELIA.Areas.Admin.Controllers
                     ViewBag.StaffManagement = true;
                     ViewBag.VendorManagement = true;
                 }
-                else if (u.LoginType == userType.staff)
+                else if (loginUser.LoginType == userType.staff)
                 {
                     // Inactive staff are logged out before any menu flag is set, so they never see
                     // the page.
-                    if (u.IsActive == false)
+                    if (loginUser.IsActive == false)
                     {
                         return RedirectToAction("LogOut", "Account", new { area = "" });
                     }
-                    ViewBag.DisplayName = u.DisplayName;
-                    ViewBag.Image = u.ImageUrl;
+                    ViewBag.DisplayName = loginUser.DisplayName;
+                    ViewBag.Image = loginUser.ImageUrl;
                     // A flag not granted is left unset, so the ViewBag entry stays null rather
                     // than false.
-                    if (u.AdManagement == true)
+                    if (loginUser.AdManagement == true)
                         ViewBag.AdManagement = true;
-                    if (u.BlogsManagement == true)
+                    if (loginUser.BlogsManagement == true)
                         ViewBag.BlogsManagement = true;
-                    if (u.CategoryManagement == true)
+                    if (loginUser.CategoryManagement == true)
                         ViewBag.CategoryManagement = true;
-                    if (u.CustomerManagement == true)
+                    if (loginUser.CustomerManagement == true)
                         ViewBag.CustomerManagement = true;
-                    if (u.OfferManagement == true)
+                    if (loginUser.OfferManagement == true)
                         ViewBag.OfferManagement = true;
-                    if (u.PackageManagement == true)
+                    if (loginUser.PackageManagement == true)
                         ViewBag.PackageManagement = true;
-                    if (u.StaffManagement == true)
+                    if (loginUser.StaffManagement == true)
                         ViewBag.StaffManagement = true;
-                    if (u.VendorManagement == true)
+                    if (loginUser.VendorManagement == true)
                         ViewBag.VendorManagement = true;
                 }
                 else

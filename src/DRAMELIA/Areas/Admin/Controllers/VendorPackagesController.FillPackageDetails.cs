@@ -102,18 +102,18 @@ namespace DRAMELIA.Areas.Admin.Controllers
 
 
 
-            Packages model = db.Packages.Find(PackageId);
+            Packages package = db.Packages.Find(PackageId);
             // Copy only Price and Days into a fresh Packages object so the JSON sent to the form
             // carries just these two values; every other property keeps its default.
-            var fmodel = new Packages
+            var priceAndDays = new Packages
             {
-                Price = model.Price,
-                Days = model.Days
+                Price = package.Price,
+                Days = package.Days
             };
 
             // AllowGet is needed because this action answers GET requests, and MVC refuses to
             // return JSON to a GET without it.
-            return Json(fmodel, JsonRequestBehavior.AllowGet);
+            return Json(priceAndDays, JsonRequestBehavior.AllowGet);
         }
     }
 }

@@ -40,8 +40,8 @@ namespace DRAMELIA.Areas.Admin.Controllers
             }
 
             VendorPackages vendorPackages = db.VendorPackages.Find(id);
-            string u_id = vendorPackages.AssignBy;
-            var user = db.Users.Find(u_id);
+            string assignBy = vendorPackages.AssignBy;
+            var user = db.Users.Find(assignBy);
             ViewBag.UserName = user.UserName;
             return View(vendorPackages);
 

@@ -101,10 +101,10 @@ namespace DRAMELIA.Areas.Admin.Controllers
             // Only active packages are offered; the query runs when the loop enumerates it, so the
             // list reflects the database at request time.
             var packages = db.Packages.Where(p => p.IsActive == true);
-            List<SelectListItem> Packagelist = new List<SelectListItem>();
+            List<SelectListItem> packageList = new List<SelectListItem>();
             foreach (var item in packages)
             {
-                Packagelist.Add(new SelectListItem
+                packageList.Add(new SelectListItem
                 {
                     Text = item.Name,
                     Value = item.Id.ToString(),
@@ -112,21 +112,21 @@ namespace DRAMELIA.Areas.Admin.Controllers
             }
             // The ViewBag keys PackageId and UserId must match the form field names so the helpers
             // find these lists.
-            ViewBag.PackageId = Packagelist;
+            ViewBag.PackageId = packageList;
             // Only active vendor accounts are offered, so a deactivated vendor cannot be picked
             // for a new assignment.
             var vendors = db.Users.Where(u => u.LoginType == userType.vendor && u.IsActive == true);
 
-            List<SelectListItem> list = new List<SelectListItem>();
+            List<SelectListItem> vendorList = new List<SelectListItem>();
             foreach (var item in vendors)
             {
-                list.Add(new SelectListItem
+                vendorList.Add(new SelectListItem
                 {
                     Text = item.UserName,
                     Value = item.Id,
                 });
             }
-            ViewBag.UserId = list;
+            ViewBag.UserId = vendorList;
             return View();
         }
         #endregion
