@@ -17,16 +17,16 @@ namespace DRAMELIA
 			app.CreatePerOwinContext<ApplicationSignInManager>(ApplicationSignInManager.Create);
 			app.UseCookieAuthentication(new CookieAuthenticationOptions
 			{
-				AuthenticationType = "ApplicationCookie",
+				AuthenticationType = DefaultAuthenticationTypes.ApplicationCookie,
 				LoginPath = new PathString("/Account/Login"),
 				Provider = new CookieAuthenticationProvider
 				{
-					OnValidateIdentity = SecurityStampValidator.OnValidateIdentity<ApplicationUserManager, ApplicationUser>(TimeSpan.FromMinutes(30.0), (ApplicationUserManager manager, ApplicationUser user) => user.GenerateUserIdentityAsync(manager))
+					OnValidateIdentity = SecurityStampValidator.OnValidateIdentity<ApplicationUserManager, ApplicationUser>(TimeSpan.FromMinutes(30), (manager, user) => user.GenerateUserIdentityAsync(manager))
 				}
 			});
-			app.UseExternalSignInCookie("ExternalCookie");
-			app.UseTwoFactorSignInCookie("TwoFactorCookie", TimeSpan.FromMinutes(5.0));
-			app.UseTwoFactorRememberBrowserCookie("TwoFactorRememberBrowser");
+			app.UseExternalSignInCookie(DefaultAuthenticationTypes.ExternalCookie);
+			app.UseTwoFactorSignInCookie(DefaultAuthenticationTypes.TwoFactorCookie, TimeSpan.FromMinutes(5));
+			app.UseTwoFactorRememberBrowserCookie(DefaultAuthenticationTypes.TwoFactorRememberBrowserCookie);
 		}
 		public void Configuration(IAppBuilder app)
 		{

@@ -176,6 +176,7 @@ namespace Microsoft.AspNet.Identity
         public const string ApplicationCookie = "ApplicationCookie";
         public const string ExternalCookie = "ExternalCookie";
         public const string TwoFactorCookie = "TwoFactorCookie";
+        public const string TwoFactorRememberBrowserCookie = "TwoFactorRememberBrowser";
     }
 
     public static class IdentityExtensions

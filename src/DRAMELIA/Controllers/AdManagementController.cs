@@ -371,8 +371,8 @@ namespace DRAMELIA.Controllers
             }
             else
             {
-                var data = db.Ads.Find(id);
-                RemoveFileFromServer(data.Thumbnail);
+                var ad = db.Ads.Find(id);
+                RemoveFileFromServer(ad.Thumbnail);
                 UniqueFileName = Path.GetFileNameWithoutExtension(file.FileName);
                 Extension = Path.GetExtension(file.FileName);
                 UniqueFileName = UniqueFileName + DateTime.Now.ToString("yymmssfff") + Extension;

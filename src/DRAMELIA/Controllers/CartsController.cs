@@ -111,15 +111,15 @@ namespace DRAMELIA.Controllers
         [ValidateAntiForgeryToken]
         public ActionResult RemoveCart(int id, Offers offers)
         {
-            Cart carts = db.Carts.Find(id);
-            if (carts.UserId != User.Identity.GetUserId())
+            Cart cart = db.Carts.Find(id);
+            if (cart.UserId != User.Identity.GetUserId())
             {
                 return RedirectToAction("Index");
             }
-            offers = db.Offers.Find(carts.OfferId);
-            offers.ItemLeft = offers.ItemLeft + carts.Quantity;
+            offers = db.Offers.Find(cart.OfferId);
+            offers.ItemLeft = offers.ItemLeft + cart.Quantity;
 
-            db.Carts.Remove(carts);
+            db.Carts.Remove(cart);
             db.SaveChanges();
             return RedirectToAction("Index");
         }

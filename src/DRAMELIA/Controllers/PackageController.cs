@@ -53,9 +53,9 @@ namespace DRAMELIA.Controllers
             }
 
             // Every active package is listed, with no filtering by the signed-in user.
-            List<Packages> pack = db.Packages.Where(p => p.IsActive == true).ToList();
+            List<Packages> packages = db.Packages.Where(p => p.IsActive == true).ToList();
 
-            return View(pack);
+            return View(packages);
         }
 
         private ApplicationUser getLoginUser()

@@ -110,22 +110,22 @@ namespace DRAMELIA.Controllers
             if (user.LoginType == userType.vendorEmployee)
             {
                 var packages = db.VendorPackages.Where(i => i.Status == status && i.UserId == user.CreatedBy);
-                var employee = db.VendorPackages.Where(i => i.UserId == user.CreatedBy);
+                var ownerPackages = db.VendorPackages.Where(i => i.UserId == user.CreatedBy);
                 ViewBag.NewUser = true;
-                foreach (var p in employee)
+                foreach (var p in ownerPackages)
                 {
                     ViewBag.NewUser = false;
                 }
                 return View(packages.ToList());
             }
-            var packages1 = db.VendorPackages.Where(i => i.Status == status && i.UserId == user.Id);
-            var employee1 = db.VendorPackages.Where(i => i.UserId == user.Id);
+            var ownPackages = db.VendorPackages.Where(i => i.Status == status && i.UserId == user.Id);
+            var allOwnPackages = db.VendorPackages.Where(i => i.UserId == user.Id);
             ViewBag.NewUser = true;
-            foreach (var p in employee1)
+            foreach (var p in allOwnPackages)
             {
                 ViewBag.NewUser = false;
             }
-            return View(packages1.ToList());
+            return View(ownPackages.ToList());
         }
 
         [HttpPost]
@@ -416,10 +416,10 @@ namespace DRAMELIA.Controllers
                 return RedirectToAction("Login", "Account");
             }
             string ownerId = findOwnerId(user);
-            var filterItem = db.VendorPackages.Where(u=>u.UserId == ownerId);
-            foreach(var i in filterItem)
+            var ownerPackages = db.VendorPackages.Where(u=>u.UserId == ownerId);
+            foreach(var package in ownerPackages)
             {
-                if(i.Status == VendorPackages.InvoiceStatus.activation_request)
+                if(package.Status == VendorPackages.InvoiceStatus.activation_request)
                 {
                     TempData["activateRequestError"] = "error";
                     return RedirectToAction("Index", "Package");
@@ -570,8 +570,8 @@ namespace DRAMELIA.Controllers
 
         protected DateTime GetCurrentTime()
         {
-            DateTime utcTime = DateTime.Now;
-            DateTime pakTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(utcTime, TimeZoneInfo.Local.Id, "Pakistan Standard Time");
+            DateTime serverTime = DateTime.Now;
+            DateTime pakTime = TimeZoneInfo.ConvertTimeBySystemTimeZoneId(serverTime, TimeZoneInfo.Local.Id, "Pakistan Standard Time");
             return pakTime;
         }
 
@@ -584,7 +584,7 @@ namespace DRAMELIA.Controllers
                 var item = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved && p.UserId == ownerId).FirstOrDefault();
                 if (item == null)
                 {
-                    return RedirectToAction("Index", "PackageInvoice", new { status = 2 });
+                    return RedirectToAction("Index", "PackageInvoice", new { status = (int)VendorPackages.InvoiceStatus.expired });
                 }
                 int id = item.Id;
                 var report = new ActionAsPdf("Invoice", new { Id = id });

@@ -65,7 +65,7 @@ namespace DRAMELIA.Models.Admin
     /// A second copy of the extension in another namespace; importing both namespaces makes the
     /// DisplayName call ambiguous.
     /// </summary>
-    public static class temp
+    public static class EnumExtensions
     {
         /// <summary>
         /// Throws unless the enum member carries a DisplayAttribute.

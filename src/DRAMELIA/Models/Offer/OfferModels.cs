@@ -89,7 +89,7 @@ namespace DRAMELIA.Models.Offer
         public virtual ICollection<Offers> OffersList { get; set; }
     }
 
-    public static class temp
+    public static class EnumExtensions
     {
         /// <summary>
         /// Throws when the enum value has no DisplayAttribute, because attrs[0] is read without a

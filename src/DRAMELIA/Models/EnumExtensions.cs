@@ -4,7 +4,7 @@ using System.Reflection;
 
 namespace DRAMELIA.Models
 {
-	public static class temp
+	public static class EnumExtensions
 	{
 		public static string DisplayName(this Enum value)
 		{
