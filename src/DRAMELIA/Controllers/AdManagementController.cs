@@ -267,11 +267,11 @@ namespace DRAMELIA.Controllers
                     db.Notifications.Add(notification);
                     db.SaveChanges();
                     TempData["publishAd"] = "success";
-                    var Dnotify = "/Admin/Admin/ReadNotification?id=" + notification.Id + "&url=" + notification.Url;
-                    var DnotifyMsg = "Vendor Published New Ad";
-                    var DnotifyCount = db.Notifications.Where(p => p.ReadAt == null).Count();
-                    int DnotifyType = 7;
-                    NotificationHub.SendNotification(DnotifyMsg, Dnotify, DnotifyCount.ToString(), DnotifyType);
+                    var url = "/Admin/Admin/ReadNotification?id=" + notification.Id + "&url=" + notification.Url;
+                    var message = "Vendor Published New Ad";
+                    var count = db.Notifications.Where(p => p.ReadAt == null).Count();
+                    int type = 7;
+                    NotificationHub.SendNotification(message, url, count.ToString(), type);
                     return RedirectToAction("Index");
                 }
             }
@@ -337,11 +337,11 @@ namespace DRAMELIA.Controllers
                     db.Notifications.Add(notification);
                     db.SaveChanges();
                     TempData["publishAd"] = "success";
-                    var Dnotify = "/Admin/Admin/ReadNotification?id=" + notification.Id + "&url=" + notification.Url;
-                    var DnotifyMsg = "Vendor Published New Ad";
-                    var DnotifyCount = db.Notifications.Where(p => p.ReadAt == null).Count();
-                    int DnotifyType = 7;
-                    NotificationHub.SendNotification(DnotifyMsg, Dnotify, DnotifyCount.ToString(), DnotifyType);
+                    var url = "/Admin/Admin/ReadNotification?id=" + notification.Id + "&url=" + notification.Url;
+                    var message = "Vendor Published New Ad";
+                    var count = db.Notifications.Where(p => p.ReadAt == null).Count();
+                    int type = 7;
+                    NotificationHub.SendNotification(message, url, count.ToString(), type);
                     return RedirectToAction("Index");
                 }
             }
