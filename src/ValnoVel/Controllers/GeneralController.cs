@@ -46,24 +46,24 @@ namespace ValnoVel.Controllers
 			{
 				return HttpNotFound();
 			}
-			var invoice = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved).ToList();
-			foreach (var i in invoice)
+			var invoices = db.VendorPackages.Where(p => p.Status == VendorPackages.InvoiceStatus.approved).ToList();
+			foreach (var invoice in invoices)
 			{
-				if (i.InvoiceValidity == 0)
+				if (invoice.InvoiceValidity == 0)
 				{
-					i.Status = VendorPackages.InvoiceStatus.expired;
-					db.Entry(i).State = System.Data.Entity.EntityState.Modified;
+					invoice.Status = VendorPackages.InvoiceStatus.expired;
+					db.Entry(invoice).State = System.Data.Entity.EntityState.Modified;
 					db.SaveChanges();
 				}
 				else
 				{
-					i.InvoiceValidity = (i.InvoiceValidity == null) ? null : i.InvoiceValidity - 1;
-					db.Entry(i).State = System.Data.Entity.EntityState.Modified;
+					invoice.InvoiceValidity = (invoice.InvoiceValidity == null) ? null : invoice.InvoiceValidity - 1;
+					db.Entry(invoice).State = System.Data.Entity.EntityState.Modified;
 					db.SaveChanges();
-					if (i.InvoiceValidity == 0)
+					if (invoice.InvoiceValidity == 0)
 					{
-						i.Status = VendorPackages.InvoiceStatus.expired;
-						db.Entry(i).State = System.Data.Entity.EntityState.Modified;
+						invoice.Status = VendorPackages.InvoiceStatus.expired;
+						db.Entry(invoice).State = System.Data.Entity.EntityState.Modified;
 						db.SaveChanges();
 					}
 				}

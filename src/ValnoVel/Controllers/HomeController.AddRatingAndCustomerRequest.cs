@@ -23,26 +23,26 @@ namespace ValnoVel.Controllers
         [HttpPost]
         public ActionResult AddRating(int id, string rating, string review)
         {
-            var usr = getLoginUser();
-            if(usr!=null) 
+            var user = getLoginUser();
+            if(user!=null) 
             {
-                if(!usr.IsActive)
+                if(!user.IsActive)
                 { 
                     return RedirectToAction("LogOut", "Account");
                 }
                 ViewBag.IsLogin = "LoggedIN";
-                ViewBag.DisplayName = usr.DisplayName;
-                ViewBag.ImageAddress = usr.ImageUrl;
-                if (usr.LoginType == userType.vendor) {
+                ViewBag.DisplayName = user.DisplayName;
+                ViewBag.ImageAddress = user.ImageUrl;
+                if (user.LoginType == userType.vendor) {
                     ViewBag.LoginType = "Vendor";
-                    ViewBag.UserId = usr.Id;
+                    ViewBag.UserId = user.Id;
 
-                }else if (usr.LoginType == userType.customer) {
+                }else if (user.LoginType == userType.customer) {
                     ViewBag.LoginType = "Customer";
 
-                }else if (usr.LoginType == userType.vendorEmployee) {
+                }else if (user.LoginType == userType.vendorEmployee) {
                     ViewBag.LoginType = "vendorEmployee";
-                    ViewBag.UserId = usr.CreatedBy;
+                    ViewBag.UserId = user.CreatedBy;
                 }
             }
             else
@@ -56,7 +56,7 @@ namespace ValnoVel.Controllers
             {
                 return new HttpStatusCodeResult(System.Net.HttpStatusCode.BadRequest);
             }
-            OfferMeta offerMeta = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.UserId == usr.Id);
+            OfferMeta offerMeta = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.UserId == user.Id);
             if (offerMeta == null)
             {
                 return HttpNotFound();
@@ -65,7 +65,7 @@ namespace ValnoVel.Controllers
             offerMeta.Review = review;
             db.Entry(offerMeta).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
-            VendorRating vr = new VendorRating
+            VendorRating vendorRating = new VendorRating
             {
                 Review = review,
                 Rating = ratingInt,
@@ -74,7 +74,7 @@ namespace ValnoVel.Controllers
                 CreatedAt = DateTime.Now
 
             };
-            db.VendorRatings.Add(vr);
+            db.VendorRatings.Add(vendorRating);
             db.SaveChanges();
             return RedirectToAction("OrderStatus", "Home", new { status = OfferMeta.Status.approved });
         }

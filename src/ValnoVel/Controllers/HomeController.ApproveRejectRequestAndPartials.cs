@@ -51,14 +51,14 @@ namespace ValnoVel.Controllers
                 return RedirectToAction("Login", "Account");
 
             string code = Guid.NewGuid().ToString();
-            var ofdata = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.OfferObject.UserId == user.Id);
-            if (ofdata == null)
+            var offerMeta = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.OfferObject.UserId == user.Id);
+            if (offerMeta == null)
                 return HttpNotFound();
-            ofdata.UpdatedAt = GetCurrentTime();
-            ofdata.IsActive = OfferMeta.Status.approved;
-            ofdata.Paid = true;
-            ofdata.Token = code;
-            db.Entry(ofdata).State = System.Data.Entity.EntityState.Modified;
+            offerMeta.UpdatedAt = GetCurrentTime();
+            offerMeta.IsActive = OfferMeta.Status.approved;
+            offerMeta.Paid = true;
+            offerMeta.Token = code;
+            db.Entry(offerMeta).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
             TempData["approveCustomerRequest"] = "success";
             return RedirectToAction("CustomerRequest", new { status = OfferMeta.Status.approved });
@@ -100,17 +100,17 @@ namespace ValnoVel.Controllers
                 return RedirectToAction("Login", "Account");
 
             // A rejected request has given its quantity back already.
-            var ofdata = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.OfferObject.UserId == user.Id && o.IsActive != OfferMeta.Status.rejected);
-            if (ofdata == null)
+            var offerMeta = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.OfferObject.UserId == user.Id && o.IsActive != OfferMeta.Status.rejected);
+            if (offerMeta == null)
                 return HttpNotFound();
-            ofdata.UpdatedAt = GetCurrentTime();
-            ofdata.IsActive = OfferMeta.Status.rejected;
-            ofdata.Paid = false;
-            db.Entry(ofdata).State = System.Data.Entity.EntityState.Modified;
+            offerMeta.UpdatedAt = GetCurrentTime();
+            offerMeta.IsActive = OfferMeta.Status.rejected;
+            offerMeta.Paid = false;
+            db.Entry(offerMeta).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
-            var qtyback = db.Offers.Find(ofdata.OfferId);
-            qtyback.ItemLeft = qtyback.ItemLeft + ofdata.Quantity;
-            db.Entry(qtyback).State = System.Data.Entity.EntityState.Modified;
+            var offer = db.Offers.Find(offerMeta.OfferId);
+            offer.ItemLeft = offer.ItemLeft + offerMeta.Quantity;
+            db.Entry(offer).State = System.Data.Entity.EntityState.Modified;
             db.SaveChanges();
 
             TempData["rejectCustomerRequest"] = "success";
@@ -128,10 +128,10 @@ namespace ValnoVel.Controllers
         public ActionResult PartialRating(int? id)
         {
             var offer = db.Offers.Find(id);
-            var VendorRating = db.VendorRatings.Where(p => p.VendorId == offer.UserId);
+            var vendorRatings = db.VendorRatings.Where(p => p.VendorId == offer.UserId);
             int totalRating = 0;
             int count = 0;
-            foreach (var item in VendorRating)
+            foreach (var item in vendorRatings)
             {
                 if (item.Rating != null)
                 {
@@ -141,9 +141,9 @@ namespace ValnoVel.Controllers
             }
             if (count != 0)
             {
-                decimal emp = ((decimal)totalRating / count);
-                decimal ss = Math.Round(emp, 1);
-                ViewBag.Rating = ss;
+                decimal average = ((decimal)totalRating / count);
+                decimal rounded = Math.Round(average, 1);
+                ViewBag.Rating = rounded;
             }
             else
                 ViewBag.NotRated = "Not Rated";

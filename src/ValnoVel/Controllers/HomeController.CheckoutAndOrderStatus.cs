@@ -54,41 +54,41 @@ namespace ValnoVel.Controllers
 
             foreach (var item in cart)
             {
-                DRAMELIA.Models.Offer.OfferMeta add = new DRAMELIA.Models.Offer.OfferMeta
+                OfferMeta offerMeta = new OfferMeta
                 {
                     OfferId = item.OfferId,
                     UserId = item.UserId,
                     Quantity = item.Quantity,
                     CreatedAt = GetCurrentTime()
                 };
-                db.OfferMetas.Add(add);
+                db.OfferMetas.Add(offerMeta);
 
                 carts = db.Carts.Find(item.Id);
                 string id = item.UserId;
                 db.Carts.Remove(carts);
-                DRAMELIA.Models.Admin.Notifications create = new DRAMELIA.Models.Admin.Notifications
+                Notifications notification = new Notifications
                 {
-                    Notification = DRAMELIA.Models.Admin.Notifications.NotificationType.offer_request,
-                    Type = DRAMELIA.Models.Admin.Notifications.Notifiable.admin,
+                    Notification = Notifications.NotificationType.offer_request,
+                    Type = Notifications.Notifiable.admin,
                     CreatedAt = GetCurrentTime(),
                     Url = "/Admin/OfferMetas?status=2",
                     User = id
                 };
-                db.Notifications.Add(create);
+                db.Notifications.Add(notification);
                 db.SaveChanges();
-                string url = "/Admin/Admin/ReadNotification?id=" + create.Id + "&url=" + create.Url;
-                string notification = "Customer Requested For Offer";
-                var count = db.Notifications.Where(p => p.ReadAt == null);
+                string url = "/Admin/Admin/ReadNotification?id=" + notification.Id + "&url=" + notification.Url;
+                string message = "Customer Requested For Offer";
+                var unread = db.Notifications.Where(p => p.ReadAt == null);
                 int type = 8;
-                NotificationHub.SendNotification(notification, url, count.Count().ToString(), type);
+                NotificationHub.SendNotification(message, url, unread.Count().ToString(), type);
 
             }
             db.SaveChanges();
-            return RedirectToAction("OrderStatus", "Home", new {  status = DRAMELIA.Models.Offer.OfferMeta.Status.pending });
+            return RedirectToAction("OrderStatus", "Home", new {  status = OfferMeta.Status.pending });
 
         }
 
-        public ActionResult OrderStatus(DRAMELIA.Models.Offer.OfferMeta.Status status)
+        public ActionResult OrderStatus(OfferMeta.Status status)
         {
             ApplicationUser user = getLoginUser();
             if (user != null)

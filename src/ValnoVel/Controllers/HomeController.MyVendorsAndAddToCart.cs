@@ -46,12 +46,12 @@ namespace ValnoVel.Controllers
 
             
             // Only active vendors, highest Level first.
-            var Vendors = db.Users.Where(v => v.LoginType == userType.vendor && v.IsActive == true).OrderByDescending(v => v.Level).ToList();
+            var vendors = db.Users.Where(v => v.LoginType == userType.vendor && v.IsActive == true).OrderByDescending(v => v.Level).ToList();
             // Passed to the partial, likely to mark the selected vendor.
             ViewBag.VendorId= id;
 
 
-            return PartialView("_VendorFilterPartial", Vendors);
+            return PartialView("_VendorFilterPartial", vendors);
         }
 
 
@@ -95,15 +95,15 @@ namespace ValnoVel.Controllers
             quantity = string.Format("{0}", Request.Form["offer_quantity"]);
             // Convert.ToInt32 yields 0 for null but throws on non-numeric text, so a missing field
             // ends in the 0 checks below, while bad text fails the request.
-            int OfferIds = Convert.ToInt32(id);
+            int offerId = Convert.ToInt32(id);
             int Quantity = Convert.ToInt32(quantity);
             cart = new Cart();
             cart.UserId = loginUser.Id;
-            cart.OfferId = OfferIds;
+            cart.OfferId = offerId;
             cart.CreatedAt = GetCurrentTime();
             cart.Quantity = Quantity;
 
-            offers = db.Offers.Find(OfferIds);
+            offers = db.Offers.Find(offerId);
             // Rejects an unknown offer, zero or negative quantities, and requests larger than the
             // remaining stock; e.g. ItemLeft 3 allows quantities 1 to 3.
             if (offers == null || Quantity <= 0 || Quantity > offers.ItemLeft)
@@ -117,7 +117,7 @@ namespace ValnoVel.Controllers
 
             // Find returns the instance the context already tracks, so this is the same object
             // validated above; the stock change below is applied to it before SaveChanges.
-            offers = db.Offers.Find(OfferIds);
+            offers = db.Offers.Find(offerId);
             // With ItemLeft 5 and Quantity 2, ItemLeft becomes 3, saved in the same SaveChanges as
             // the new cart row.
             offers.ItemLeft = offers.ItemLeft - cart.Quantity;

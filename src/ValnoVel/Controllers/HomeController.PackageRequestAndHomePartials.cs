@@ -115,14 +115,14 @@ namespace ValnoVel.Controllers
         public ActionResult TitaniumAgency()
         {
             // Top agencies are active vendors at the star level.
-            var ads = db.Users.Where(i => i.IsActive == true && i.LoginType == userType.vendor && i.Level == DRAMELIA.Areas.Admin.ViewModel.VendorVM.VendorLevel.star);
-            return PartialView(ads.ToList());
+            var agencies = db.Users.Where(i => i.IsActive == true && i.LoginType == userType.vendor && i.Level == DRAMELIA.Areas.Admin.ViewModel.VendorVM.VendorLevel.star);
+            return PartialView(agencies.ToList());
         }
         public ActionResult FeatureAgency()
         {
              // Featured agencies are active vendors at the ordinary level.
-             var ads = db.Users.Where(i => i.IsActive == true && i.LoginType == userType.vendor && i.Level == DRAMELIA.Areas.Admin.ViewModel.VendorVM.VendorLevel.ordinary);
-            return PartialView(ads.ToList());
+             var agencies = db.Users.Where(i => i.IsActive == true && i.LoginType == userType.vendor && i.Level == DRAMELIA.Areas.Admin.ViewModel.VendorVM.VendorLevel.ordinary);
+            return PartialView(agencies.ToList());
         }
 
         public ActionResult SplashScreen() {
@@ -131,8 +131,8 @@ namespace ValnoVel.Controllers
         }
         public ActionResult SliderText()
         {
-            var splash = db.SliderTexts;
-            return PartialView(splash.ToList());
+            var sliderTexts = db.SliderTexts;
+            return PartialView(sliderTexts.ToList());
         }
     }
 }

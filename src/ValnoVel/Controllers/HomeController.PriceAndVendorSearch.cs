@@ -15,28 +15,28 @@ namespace ValnoVel.Controllers
         public ActionResult Shop(string minimum, string maximum)
         {
             
-            ApplicationUser lUs = getLoginUser();
-            if(lUs != null)
+            ApplicationUser user = getLoginUser();
+            if(user != null)
             {
                 ViewBag.IsLogin = "LoggedIN";
-                ViewBag.DisplayName = lUs.DisplayName;
-                ViewBag.ImageAddress = lUs.ImageUrl;
+                ViewBag.DisplayName = user.DisplayName;
+                ViewBag.ImageAddress = user.ImageUrl;
                 // A user of any other type stays logged in but gets no LoginType or UserId.
-                if (lUs.LoginType == userType.vendor)
+                if (user.LoginType == userType.vendor)
                 {
                     ViewBag.LoginType = "Vendor";
-                    ViewBag.UserId = lUs.Id;
+                    ViewBag.UserId = user.Id;
                 }
-                else if (lUs.LoginType == userType.customer)
+                else if (user.LoginType == userType.customer)
                 {
                     ViewBag.LoginType = "Customer";
                 }
-                else if (lUs.LoginType == userType.vendorEmployee)
+                else if (user.LoginType == userType.vendorEmployee)
                 {
                     ViewBag.LoginType = "vendorEmployee";
                     // Staff carry the owning vendor's id in UserId, so vendor and employee views
                     // key on the same vendor.
-                    ViewBag.UserId = lUs.CreatedBy;
+                    ViewBag.UserId = user.CreatedBy;
                 }
             }
             // Interpolation turns a missing form field into an empty string rather than null, so
@@ -50,25 +50,25 @@ namespace ValnoVel.Controllers
         [HttpPost]
         public ActionResult VendorSearch(string vendorid)
         {
-            ApplicationUser lUs = getLoginUser();
-            if (lUs != null)
+            ApplicationUser user = getLoginUser();
+            if (user != null)
             {
                 ViewBag.IsLogin = "LoggedIN";
-                ViewBag.DisplayName = lUs.DisplayName;
-                ViewBag.ImageAddress = lUs.ImageUrl;
-                if (lUs.LoginType == userType.vendor)
+                ViewBag.DisplayName = user.DisplayName;
+                ViewBag.ImageAddress = user.ImageUrl;
+                if (user.LoginType == userType.vendor)
                 {
                     ViewBag.LoginType = "Vendor";
-                    ViewBag.UserId = lUs.Id;
+                    ViewBag.UserId = user.Id;
                 }
-                else if (lUs.LoginType == userType.customer)
+                else if (user.LoginType == userType.customer)
                 {
                     ViewBag.LoginType = "Customer";
                 }
-                else if (lUs.LoginType == userType.vendorEmployee)
+                else if (user.LoginType == userType.vendorEmployee)
                 {
                     ViewBag.LoginType = "vendorEmployee";
-                    ViewBag.UserId = lUs.CreatedBy;
+                    ViewBag.UserId = user.CreatedBy;
                 }
             }
             // The vendor comes from the "sub.Id" form field, which the vendorid parameter name

@@ -61,13 +61,13 @@ namespace ValnoVel.Controllers
             {
                 return RedirectToAction("Login","Account");
             }
-            var orders = db.OfferMetas.FirstOrDefault(o => o.Id == id && (o.UserId == userLogin.Id || o.OfferObject.UserId == userLogin.Id));
-            if (orders == null)
+            var order = db.OfferMetas.FirstOrDefault(o => o.Id == id && (o.UserId == userLogin.Id || o.OfferObject.UserId == userLogin.Id));
+            if (order == null)
             {
                 return HttpNotFound();
             }
             ViewBag.Id = id;
-            return View(orders);
+            return View(order);
         }
         [HttpPost]
         [ValidateAntiForgeryToken]
@@ -106,16 +106,16 @@ namespace ValnoVel.Controllers
                 return RedirectToAction("Login", "Account");
             }
             // A rejected request has given its quantity back already.
-            var orders = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.UserId == userLogin.Id && o.IsActive != OfferMeta.Status.rejected);
-            if (orders == null)
+            var order = db.OfferMetas.FirstOrDefault(o => o.Id == id && o.UserId == userLogin.Id && o.IsActive != OfferMeta.Status.rejected);
+            if (order == null)
             {
                 return HttpNotFound();
             }
-            orders.IsActive = OfferMeta.Status.rejected;
-            db.Entry(orders).State = EntityState.Modified;
+            order.IsActive = OfferMeta.Status.rejected;
+            db.Entry(order).State = EntityState.Modified;
             db.SaveChanges();
-            var offer = db.Offers.Find(orders.OfferId);
-            offer.ItemLeft = offer.ItemLeft + orders.Quantity;
+            var offer = db.Offers.Find(order.OfferId);
+            offer.ItemLeft = offer.ItemLeft + order.Quantity;
             db.Entry(offer).State = EntityState.Modified;
             db.SaveChanges();
             Notifications notification = new Notifications()
@@ -129,9 +129,9 @@ namespace ValnoVel.Controllers
             db.Notifications.Add(notification);
             db.SaveChanges();
             var url = "/Admin/Admin/ReadNotification?id=" + notification.Id + "&url=" + notification.Url;
-            var shortDisc = "Customer Cancel his offer request";
-            var UnReadNotiCount = db.Notifications.Where(p => p.ReadAt == null).Count().ToString();
-            NotificationHub.SendNotification(shortDisc, url, UnReadNotiCount, 8);
+            var message = "Customer Cancel his offer request";
+            var count = db.Notifications.Where(p => p.ReadAt == null).Count().ToString();
+            NotificationHub.SendNotification(message, url, count, 8);
             return RedirectToAction("OrderStatus", "Home", new { status = OfferMeta.Status.rejected });
         }
     }

@@ -49,65 +49,65 @@ namespace ValnoVel.Controllers
 
             }
 
-            ICollection<Offers> ListItem = new List<Offers>();
+            ICollection<Offers> offers = new List<Offers>();
 
 
             // Each filter code picks one criterion only; the other parameters are ignored, and any
             // code outside 1 to 7 lists every active offer, as null does.
             if (filter == null)
             {
-                ListItem = db.Offers.Where(d => d.IsActive == true).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true).ToList();
             }
             else if (filter.Equals(1))
             {
                 // The chosen category id is passed back so the view can keep it selected.
                 ViewBag.CatId = categoryId;
-                ListItem = db.Offers.Where(d => d.IsActive == true && d.CategoryId == categoryId).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true && d.CategoryId == categoryId).ToList();
 
             }
             else if (filter.Equals(2))
             {
-                ListItem = db.Offers.Where(d => d.IsActive == true && d.CategoryObject.SubCategoryId == subCategoryId).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true && d.CategoryObject.SubCategoryId == subCategoryId).ToList();
 
             }
             else if (filter.Equals(3))
             {
                 // Both bounds are inclusive; if either bound is missing, the comparison is never
                 // true and no offers come back.
-                ListItem = db.Offers.Where(d => d.IsActive == true && d.UnitPrice >= minimumPrice && d.UnitPrice <= maximumPrice).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true && d.UnitPrice >= minimumPrice && d.UnitPrice <= maximumPrice).ToList();
 
             }
             else if (filter.Equals(4))
             {
                 ViewBag.VendorId = vendorId;
-                ListItem = db.Offers.Where(d => d.IsActive == true && d.UserId == vendorId).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true && d.UserId == vendorId).ToList();
             }
             else if (filter.Equals(5))
             {
                 // Only the price-band filters hand the view a link to rebuild their own query
                 // string.
                 ViewBag.Filter = "/Home/Shop?filter=5";
-                ListItem = db.Offers.Where(d => d.IsActive == true && d.UnitPrice >= 1000).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true && d.UnitPrice >= 1000).ToList();
             }
 
             else if (filter.Equals(6))
             {
                 ViewBag.Filter = "/Home/Shop?filter=6";
-                ListItem = db.Offers.Where(d => d.IsActive == true && d.UnitPrice <= 1000).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true && d.UnitPrice <= 1000).ToList();
             }
             else if (filter.Equals(7))
             {
                 // The search runs in the database query, so case matching follows the database
                 // collation.
-                ListItem = db.Offers.Where(d => d.IsActive == true && d.Name.Contains(search_product)).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true && d.Name.Contains(search_product)).ToList();
             }
             else
             {
-                ListItem = db.Offers.Where(d => d.IsActive == true).ToList();
+                offers = db.Offers.Where(d => d.IsActive == true).ToList();
             }
 
             // Every branch loads the whole matching set at once, with no paging.
-            return View(ListItem);
+            return View(offers);
         }
     }
 }

@@ -51,31 +51,31 @@ namespace ValnoVel.Controllers
         /// </summary>
         public ActionResult Index()
         {
-            var apppuser = getLoginUser();
-            if (apppuser != null)
+            var user = getLoginUser();
+            if (user != null)
             {
 
                 ViewBag.IsLogin = "LoggedIN";
 
-                ViewBag.DisplayName = apppuser.DisplayName;
-                ViewBag.ImageAddress = apppuser.ImageUrl;
-                if (apppuser.LoginType == userType.vendor)
+                ViewBag.DisplayName = user.DisplayName;
+                ViewBag.ImageAddress = user.ImageUrl;
+                if (user.LoginType == userType.vendor)
                 {
                     ViewBag.LoginType = "Vendor";
 
 
-                    ViewBag.UserId = apppuser.Id;
+                    ViewBag.UserId = user.Id;
                 }
-                else if (apppuser.LoginType == userType.customer)
+                else if (user.LoginType == userType.customer)
                 {
                     ViewBag.LoginType = "Customer";
                 }
-                else if (apppuser.LoginType == userType.vendorEmployee)
+                else if (user.LoginType == userType.vendorEmployee)
                 {
                     ViewBag.LoginType = "vendorEmployee";
                     // For employees UserId is their CreatedBy, treated as the owning vendor's id,
                     // so vendor and staff pages key on the same vendor.
-                    ViewBag.UserId = apppuser.CreatedBy;
+                    ViewBag.UserId = user.CreatedBy;
                 }
 
             }

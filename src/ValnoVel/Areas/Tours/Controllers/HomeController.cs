@@ -83,7 +83,7 @@ namespace ValnoVel.Areas.Tours.Controllers
                 ViewBag.Error = TempData["Error"];
                 ViewBag.Success = TempData["Success"];
                 // Filter the ToursPackages list by the search bar value using LINQ
-                var filteredTours = db.ToursPackages.Where(tp => tp.Hotels.Any(hts => hts.Name.ToLower().Contains(SearchBar.ToLower()))).OrderByDescending(tp => tp.CreatedAt);
+                var filteredTours = db.ToursPackages.Where(tp => tp.Hotels.Any(hotel => hotel.Name.ToLower().Contains(SearchBar.ToLower()))).OrderByDescending(tp => tp.CreatedAt);
                 return View("Index", filteredTours.ToList().ToPagedList(pageIndex, pageSize));
             }
             else
@@ -110,7 +110,7 @@ namespace ValnoVel.Areas.Tours.Controllers
                 ViewBag.Error = TempData["Error"];
                 ViewBag.Success = TempData["Success"];
                 // Filter the ToursPackages list by the search price using LINQ
-                var filteredTours = db.ToursPackages.Where(tp => tp.Hotels.Any(hts => (MinPrice == null || tp.TourPrice >= MinPrice) && (MaxPrice == null || tp.TourPrice <= MaxPrice))).OrderByDescending(tp => tp.CreatedAt);
+                var filteredTours = db.ToursPackages.Where(tp => tp.Hotels.Any(hotel => (MinPrice == null || tp.TourPrice >= MinPrice) && (MaxPrice == null || tp.TourPrice <= MaxPrice))).OrderByDescending(tp => tp.CreatedAt);
                 return View("Index", filteredTours.ToList().ToPagedList(pageIndex, pageSize));
             }
             else
@@ -170,13 +170,13 @@ namespace ValnoVel.Areas.Tours.Controllers
             var article = db.Articles.Include("Comments").Include("Comments.Likes").SingleOrDefault(a => a.Id == ArticleId);
             var articles = db.Articles.ToList();
             // Set default page index if Page parameter is null
-            int PageIndex = (Page ?? 1);
+            int pageIndex = (Page ?? 1);
 
             // Check if article is null and redirect to Blog page with error message if true
             if (article == null)
             {
                 TempData["Error"] = "No Article With Such Id ~";
-                return RedirectToAction("Blog", new { page = PageIndex });
+                return RedirectToAction("Blog", new { page = pageIndex });
             }
 
             // Set the page title and active page values in ViewBag
@@ -188,7 +188,7 @@ namespace ValnoVel.Areas.Tours.Controllers
             ViewBag.Success = TempData["Success"];
 
             // Return the view with the necessary data
-            return View(new Tuple<IEnumerable<Article>, Article, int?, int?>(articles, article, ArticleId, PageIndex));
+            return View(new Tuple<IEnumerable<Article>, Article, int?, int?>(articles, article, ArticleId, pageIndex));
         }
         public ActionResult FilterArticles(string searchText, int? page)
         {
@@ -536,8 +536,8 @@ namespace ValnoVel.Areas.Tours.Controllers
             ViewBag.ActivePage = "Home";
             ViewBag.Error = TempData["Error"];
             ViewBag.Success = TempData["Success"];
-            var ToursPackages = db.ToursPackages.Where(tp => tp.Category == Category);
-            return View(ToursPackages.ToList().ToPagedList(pageIndex, pageSize));
+            var toursPackages = db.ToursPackages.Where(tp => tp.Category == Category);
+            return View(toursPackages.ToList().ToPagedList(pageIndex, pageSize));
         }
 
         public ActionResult ReadArticle(int? id)
@@ -573,8 +573,8 @@ namespace ValnoVel.Areas.Tours.Controllers
         public ActionResult ShowOurPackages()
         {
             ValnoVelDB db = new ValnoVelDB();
-            var ourpackage = db.OurPackages.Include("OurTourPackageImages").Include("OurPackageSubCategories").Include("OurPackageTourTypes").Include("OurPackagePlaceTypes").ToList();
-            return View(ourpackage);
+            var ourPackages = db.OurPackages.Include("OurTourPackageImages").Include("OurPackageSubCategories").Include("OurPackageTourTypes").Include("OurPackagePlaceTypes").ToList();
+            return View(ourPackages);
         }
 
 
@@ -625,10 +625,10 @@ namespace ValnoVel.Areas.Tours.Controllers
 
 
             // Get The Special Tour From The DB
-            var specialTours = db.SpecialTours.Include("SpecialTourImages").Include("ToursPackage").Include("ToursPackage.TourMap").Include("ToursPackage.Hotels").Include("ToursPackage.ToursPackageImages").Where(st => st.ToursPackage.Id == id).FirstOrDefault();
+            var specialTour = db.SpecialTours.Include("SpecialTourImages").Include("ToursPackage").Include("ToursPackage.TourMap").Include("ToursPackage.Hotels").Include("ToursPackage.ToursPackageImages").Where(st => st.ToursPackage.Id == id).FirstOrDefault();
 
             // Check If Special Tour With The Passed Id Exists If False Return Error
-            if (specialTours == null)
+            if (specialTour == null)
             {
                 TempData["Error"] = "No Blog For Sush Id ~";
                 return RedirectToAction("Index", "Home");
@@ -639,7 +639,7 @@ namespace ValnoVel.Areas.Tours.Controllers
             ViewBag.Success = TempData["Success"];
 
             // Return The View With The Special Tour
-            return View(specialTours);
+            return View(specialTour);
         }
 
 
