@@ -49,7 +49,7 @@ namespace ValnoVel.Controllers
 
             }
 
-            ICollection<Offers> offers = new List<Offers>();
+            ICollection<Offers> offers;
 
 
             // Each filter code picks one criterion only; the other parameters are ignored, and any
