@@ -1,3 +1,4 @@
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace DRAMELIA.Tests
@@ -260,6 +261,22 @@ namespace DRAMELIA.Tests
             Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", c));
             AssertChatGone(chat);
             Assert.Contains("Customer blocked.", b.Get(b.Location));
+        }
+
+        // A list page loaded with only the sign-in cookie (issue 28): each of its forms carries the one token the page made.
+        [Fact]
+        public void FirstRowButtonWorksOnPageLoadedWithOnlySignInCookie()
+        {
+            var (_, signedIn) = Site.SignedIn(0);
+            Site.AddUser(Site.Unique("cus"), 2);
+            Site.AddUser(Site.Unique("cus"), 2);
+            var b = new Browser();
+            b.Cookies.Add(signedIn.Cookies.GetCookies(new Uri(Site.Url))[".AspNet.ApplicationCookie"]);
+            var page = b.Get(A + "ViewCustomer?active=true");
+            var first = Regex.Match(page, $"action=\"{A}BlockCustomer/([^\"]+)\"").Groups[1].Value;
+            b.Post(A + "BlockCustomer/" + first, page);
+            Assert.Equal(A + "ViewCustomer?active=False", b.Location);
+            Assert.Equal(false, Site.Col("AspNetUsers", "IsActive", first));
         }
 
         [Fact]
